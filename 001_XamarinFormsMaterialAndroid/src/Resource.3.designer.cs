@@ -1,0 +1,13 @@
+namespace Xamarin.Forms.Material.Android
+{
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute ("Xamarin.Android.Build.Tasks", "13.2.2.120")]
+	public partial class Resource
+	{
+		public partial class Styleable
+		{
+			private Styleable ()
+			{
+			}
+		}
+	}
+}

@@ -1,0 +1,68 @@
+using MarcTron.Plugin.Controls;
+using SafeNotes.Controls;
+using SafeNotes.Helpers;
+using SafeNotes.Messages;
+using SafeNotes.Models;
+using SafeNotes.Services.LogicEntry;
+using SafeNotes.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace SafeNotes.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class OrderNotesPage : BasePage
+    {
+        private DataTemplate CreateNoteTemplate()
+        {
+            // The factory runs once per created row, so each row gets its own grid, labels and
+            // triggers; sharing these across rows would not work.
+            return new DataTemplate(() =>
+            {
+                // Colour bindings use the page-level object named MyBS as their source, not the
+                // row's note, so they read that object's BindingContext.
+                var bindingSource = this.FindByName<object>("MyBS");
+
+                var MyGrid = new Grid();
+                MyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                MyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+
+                var CheckLabel = new Label();
+                var noteText = new Label();
+
+			var firstRow = new RowDefinition() { Height = (GridLength)Application.Current.Resources["Size25"] };
+			MyGrid.RowDefinitions.Add(firstRow);
+			CheckLabel.Text = "\uF0C8";
+			CheckLabel.SetBinding(Label.TextColorProperty, new Binding("BindingContext.BackgroundColor", converter: new Converters.StringToInverseColorConverter(), source: bindingSource));
+			CheckLabel.FontFamily = "FAR";
+			CheckLabel.SetDynamicResource(Label.FontSizeProperty, "Size14");
+			CheckLabel.VerticalTextAlignment = TextAlignment.Center;
+			// Value is the string "True", so the trigger relies on IsCompleted being compared
+			// after conversion to text; a non-boolean value never matches.
+			var CheckstateTrigger = new DataTrigger(typeof(Label)) { Binding = new Binding("IsCompleted"), Value = "True" };
+			// While the trigger is active it replaces the text set above, and the original text
+			// returns when IsCompleted is no longer true.
+			CheckstateTrigger.Setters.Add(new Setter { Property = Label.TextProperty, Value = "\uF14A" });
+			CheckLabel.Triggers.Add(CheckstateTrigger);
+			MyGrid.Children.Add(CheckLabel);
+
+
+			Grid.SetColumn(noteText, 1);
+			noteText.SetBinding(Label.TextColorProperty, new Binding("BindingContext.BackgroundColor",  converter: new Converters.StringToInverseColorConverter(), source: bindingSource));
+			noteText.Margin = new Thickness(0);
+			noteText.VerticalOptions = LayoutOptions.Center;
+			noteText.SetBinding(Label.TextProperty, "Text");
+		    noteText.SetDynamicResource(Label.FontSizeProperty, "Size10");
+			// Long note text is cut to one line so every row stays the height of the single fixed
+			// row.
+			noteText.LineBreakMode = LineBreakMode.TailTruncation;
+			var StateTrigger = new DataTrigger(typeof(Label)) { Binding = new Binding("IsCompleted"), Value = "True" };
+			StateTrigger.Setters.Add(new Setter { Property = Label.TextDecorationsProperty, Value = new TextDecorationConverter().ConvertFromInvariantString("Strikethrough") });
+			noteText.Triggers.Add(StateTrigger);
+			MyGrid.Children.Add(noteText);
+
+                return MyGrid;
+            });
+		}
+    }
+}

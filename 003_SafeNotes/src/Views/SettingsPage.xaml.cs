@@ -1,0 +1,123 @@
+using Syncfusion.SfPicker.XForms;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace SafeNotes.Views
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class SettingsPage : BasePage
+	{
+		private Switch EnablePreviewImagesSwitch;
+		private Switch LimitImagePreviewSwitch;
+		private Switch AutoBackupSwitch;
+
+		public SettingsPage()
+		{
+			InitializeComponent();
+		}
+
+		/// <summary>
+		/// Builds the page in code. Binding paths are plain strings resolved at run time, so a
+		/// renamed property fails silently instead of at compile time.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			EnablePreviewImagesSwitch = CreateSwitch("EnablePreviewImages");
+			LimitImagePreviewSwitch = CreateSwitch("LimitNumberOfPreviewImages");
+			AutoBackupSwitch = CreateSwitch("EnableAutoBackup");
+
+			var layout = new StackLayout { Padding = 10, Spacing = 10 };
+
+			layout.Children.Add(CreateHeader("Security"));
+			layout.Children.Add(CreateSwitchRow("Disable PIN", CreateSwitch("DisablePIN")));
+			layout.Children.Add(CreateSwitchRow("Enable fingerprint", CreateSwitch("EnableFingerprint")));
+			layout.Children.Add(CreateSwitchRow("Autosave when leaving the app", CreateSwitch("AutosaveOnExitingApp")));
+			layout.Children.Add(CreateSwitchRow("Log in automatically on correct PIN", CreateSwitch("AutoLoginOnCorrectPin")));
+			layout.Children.Add(CreateSwitchRow("Ask for fingerprint on app start", CreateSwitch("AskFingerprintOnAppStart")));
+			layout.Children.Add(CreateSwitchRow("Ask for PIN after the app is minimized", CreateSwitch("AskPinAfterAppIsMinimized")));
+			layout.Children.Add(CreateSwitchRow("Allow screenshots", CreateSwitch("AllowToTakeScreenshots")));
+			layout.Children.Add(CreateCommandButton("Change e-mail", "OpenEmailPopupCommand"));
+			layout.Children.Add(CreateCommandButton("Change safe word", "OpenSafeWordPopupCommand"));
+
+			layout.Children.Add(CreateHeader("Preview images"));
+			layout.Children.Add(CreateSwitchRow("Show preview images", EnablePreviewImagesSwitch));
+			layout.Children.Add(CreateSwitchRow("Limit number of preview images", LimitImagePreviewSwitch));
+			layout.Children.Add(CreateCounterRow("Maximum images on home", "ReduceNumberOfPreviewImagesCommand", "MaxNumberOfImagesInHome", "IncreaseNumberOfPreviewImagesCommand"));
+
+			layout.Children.Add(CreateHeader("Backup"));
+			layout.Children.Add(CreateSwitchRow("Automatic backup", AutoBackupSwitch));
+			layout.Children.Add(CreateSwitchRow("Upload backups to the cloud", CreateSwitch("EnableAutoBackupUploadToCloud")));
+			layout.Children.Add(CreateCounterRow("Days between backups", "ReduceDaysCommand", "DaysPerBackup", "IncreaseDaysCommand"));
+			var signOutButton = CreateCommandButton("Sign out of OneDrive", "SignOutOneDriveCommand");
+			signOutButton.SetBinding(IsVisibleProperty, "IsSignedIn");
+			layout.Children.Add(signOutButton);
+			layout.Children.Add(CreateCommandButton("Open file manager", "OpenFileManagerCommand"));
+
+			layout.Children.Add(CreateHeader("Appearance"));
+			var colorLabel = new Label { VerticalOptions = LayoutOptions.Center };
+			colorLabel.SetBinding(Label.TextProperty, "SelectedColor.Name", BindingMode.TwoWay);
+			layout.Children.Add(CreateRow("Color", colorLabel));
+			var colorPicker = new SfPicker { PickerMode = PickerMode.Dialog };
+			colorPicker.SetBinding(SfPicker.ItemsSourceProperty, "AvailableColors", BindingMode.TwoWay);
+			colorPicker.SetBinding(SfPicker.SelectedItemProperty, "SelectedColor", BindingMode.TwoWay);
+			colorPicker.SetBinding(SfPicker.IsOpenProperty, "IsColorPickerOpen", BindingMode.TwoWay);
+			layout.Children.Add(colorPicker);
+			layout.Children.Add(CreateSwitchRow("Dark mode", CreateSwitch("UseDarkMode")));
+			layout.Children.Add(CreateSwitchRow("Show only titles", CreateSwitch("ShowOnlyTitles")));
+			layout.Children.Add(CreateSwitchRow("Show reminder icons", CreateSwitch("ShowReminderIcons")));
+			layout.Children.Add(CreateSwitchRow("Animate notes", CreateSwitch("EnableAnimationOnNotes")));
+			layout.Children.Add(CreateSwitchRow("Scroll compatibility mode", CreateSwitch("EnableScrollCompatibiltyMode")));
+			layout.Children.Add(CreateCounterRow("Columns in portrait", "ReduceColumnsCommand", "NumColumnsPortrait", "IncreaseColumnsCommand"));
+
+			Content = new ScrollView { Content = layout };
+		}
+
+		private static Label CreateHeader(string text)
+		{
+			return new Label { Text = text, FontAttributes = FontAttributes.Bold, Margin = new Thickness(0, 10, 0, 0) };
+		}
+
+		private static Switch CreateSwitch(string path)
+		{
+			var toggle = new Switch { VerticalOptions = LayoutOptions.Center };
+			// TwoWay, so flipping the switch writes the new value back to the bound property.
+			toggle.SetBinding(Switch.IsToggledProperty, path, BindingMode.TwoWay);
+			return toggle;
+		}
+
+		private static View CreateRow(string text, View control)
+		{
+			var row = new StackLayout { Orientation = StackOrientation.Horizontal };
+			// FillAndExpand on the label pushes the control to the row's right edge.
+			row.Children.Add(new Label { Text = text, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.FillAndExpand });
+			row.Children.Add(control);
+			return row;
+		}
+
+		private static View CreateSwitchRow(string text, Switch toggle)
+		{
+			return CreateRow(text, toggle);
+		}
+
+		private static Button CreateCommandButton(string text, string commandPath)
+		{
+			var button = new Button { Text = text };
+			button.SetBinding(Button.CommandProperty, commandPath);
+			return button;
+		}
+
+		/// <summary>
+		/// The shown value changes only through the minus and plus commands.
+		/// </summary>
+		private static View CreateCounterRow(string text, string reduceCommandPath, string valuePath, string increaseCommandPath)
+		{
+			var counter = new StackLayout { Orientation = StackOrientation.Horizontal };
+			counter.Children.Add(CreateCommandButton("-", reduceCommandPath));
+			var valueLabel = new Label { VerticalOptions = LayoutOptions.Center };
+			valueLabel.SetBinding(Label.TextProperty, valuePath, BindingMode.TwoWay);
+			counter.Children.Add(valueLabel);
+			counter.Children.Add(CreateCommandButton("+", increaseCommandPath));
+			return CreateRow(text, counter);
+		}
+	}
+}

@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+using SafeNotes.Interfaces;
+using Xamarin.Essentials;
+
+namespace SafeNotes.Droid.Implementations
+{
+    public class CacheCleaner : ICacheCleaner
+    {
+        public void CleanExternalCache()
+        {
+            var javaExternalCacheDir = Application.Context.ExternalCacheDir;
+            if (javaExternalCacheDir != null && javaExternalCacheDir.Exists())
+            {
+                DeleteRecursivelyJavaIo(javaExternalCacheDir);
+            }
+            
+            // One entry per storage volume; unmounted volumes give null entries.
+            var javaExternalCacheDirs = Application.Context.GetExternalFilesDirs(null);
+
+            if (javaExternalCacheDirs != null)
+            {
+                foreach (var javaExternalCacheDir2 in javaExternalCacheDirs)
+                {
+                    if (javaExternalCacheDir2 != null && javaExternalCacheDir2.Exists())
+                    {
+                        if (javaExternalCacheDir2.Path != FileSystem.AppDataDirectory)
+                        {
+                            DeleteRecursivelyJavaIo(javaExternalCacheDir2, false);
+                        }
+                    }
+                }
+            }
+        }
+
+        private void DeleteRecursivelyJavaIo(Java.IO.File dir, bool isCache = true)
+        {
+            var files = dir.ListFiles();
+            foreach (var file in files)
+            {
+                if (file.IsDirectory)
+                {
+                    // This call leaves isCache at its default of true, so only top-level files
+                    // keep the database, .wav and .snb exceptions; everything in subfolders is
+                    // deleted.
+                    DeleteRecursivelyJavaIo(file);
+                    // Deleted after its contents, since a non-empty directory won't delete.
+                    file.Delete();
+                }
+                else
+                {
+                    try
+                    {
+                        // Contains matches anywhere in the name, so "x.wav.tmp" is also kept.
+                        if (isCache || (file.Name != "database.db3" && 
+                                        !file.Name.Contains(".wav") && 
+                                        !file.Name.Contains(".snb")))
+                            file.Delete();
+                    }
+                    catch (Exception e)
+                    {
+                    }
+                }
+            } 
+        }
+    }
+}
