@@ -28,14 +28,23 @@ namespace SafeNotes
         public static CancellationTokenSource CancellationSource;
         public static CultureInfo SystemCultureInfo;
 
-        public static Xamarin.Essentials.DisplayInfo MainDisplayInfo;
-        public static double FontResizeMultiplier;
+        /// <summary>
+        /// Read once at type load, so later rotation or display changes aren't reflected.
+        /// </summary>
+        public static Xamarin.Essentials.DisplayInfo MainDisplayInfo = DeviceDisplay.MainDisplayInfo;
+        public static double FontResizeMultiplier = GetFontResizeMultiplier();
 
         public static IServiceProvider ServiceProvider { get; set; }
         public static string Payload { get; set; }
 
+        public App() : this(null)
+        {
+        }
+
         public App(string payload = null)
         {
+            Payload = payload;
+
             // Resize mode shrinks the Android window when the keyboard opens, so inputs stay
             // visible.
             Current.On<Xamarin.Forms.PlatformConfiguration.Android>().UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);

@@ -4,7 +4,6 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using SafeNotes.Models;
 using SafeNotes.Services;
-using SafeNotes.ViewModels.Base;
 using SafeNotes.Helpers;
 using Xamarin.Essentials;
 using SafeNotes.ViewModels;
@@ -14,16 +13,13 @@ using Plugin.SimpleAudioPlayer;
 
 namespace SafeNotes.Cells
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NoteView : ContentView
     {
-        public NoteView()
-        {
-            InitializeComponent();
-        }
-
         private sealed partial class NoteItemTemplate
         {
+            internal NoteView root;
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var grid = new Grid();

@@ -32,13 +32,24 @@ namespace SafeNotes.Cells
                 tapGesture.SetBinding(TapGestureRecognizer.CommandProperty,
                     new Binding("ImageTappedCommand", BindingMode.OneTime,
                         source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(NotesViewModel))));
-                // "." passes this item's own binding context, the note, as the command parameter.
+                // "." passes this item's own binding context, the NoteImage, as the command parameter.
                 tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty,
                     new Binding(".", BindingMode.OneTime));
                 image.GestureRecognizers.Add(tapGesture);
 
                 return image;
             });
+        }
+
+        private sealed class NoteImageTemplate
+        {
+            internal NoteView root;
+            internal object[] parentValues;
+
+            internal object LoadDataTemplate()
+            {
+                return CreateNoteImageTemplate().CreateContent();
+            }
         }
     }
 }

@@ -11,6 +11,11 @@ namespace SafeNotes.Cells
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NoteView : ContentView
     {
+        private Frame outerFrame;
+        private Label NoteTitle;
+        private BindableStackLayout MyBS;
+        private FlexLayout MyflexLayout;
+
         public NoteView()
         {
             InitializeComponent();
@@ -59,7 +64,7 @@ namespace SafeNotes.Cells
 
             var grid = new Grid();
             var contentLayout = new StackLayout();
-            contentLayout.SetDynamicResource(Layout.PaddingProperty, "Size5");
+            contentLayout.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "Size5");
 
             var headerLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
             NoteTitle = new Label { StyleId = "NoteTitle", FontAttributes = FontAttributes.Bold };
@@ -199,6 +204,27 @@ namespace SafeNotes.Cells
             var serviceProvider = new XamlServiceProvider();
             serviceProvider.Add(typeof(IProvideValueTarget), new SimpleValueTargetProvider(new object[] { setter }, typeof(Setter).GetProperty("Value"), (INameScope)null));
             return ((IMarkupExtension<BindingBase>)themeBinding).ProvideValue(serviceProvider);
+        }
+
+        /// <summary>
+        /// A tag chip on the card: the tag's name in its colours, without the remove icon of
+        /// TagListView.
+        /// </summary>
+        private sealed class LabelTemplate
+        {
+            internal NoteView root;
+            internal object[] parentValues;
+
+            internal object LoadDataTemplate()
+            {
+                var tagLabel = new Label { VerticalOptions = LayoutOptions.Center };
+                tagLabel.SetBinding(Label.TextProperty, "Name");
+                tagLabel.SetBinding(Label.TextColorProperty, "InverseColor");
+                var tagFrame = new Frame { CornerRadius = 15, Margin = new Thickness(2), Padding = new Thickness(5), HasShadow = false, Content = tagLabel };
+                tagFrame.SetBinding(VisualElement.BackgroundColorProperty, new Binding("BackgroundColor", converter: new StringToColorConverter()));
+                tagFrame.SetAppThemeColor(Frame.BorderColorProperty, (Color)Application.Current.Resources["PrimaryTextColor"], (Color)Application.Current.Resources["DarkPrimary"]);
+                return tagFrame;
+            }
         }
     }
 }

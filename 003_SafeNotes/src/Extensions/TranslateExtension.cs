@@ -25,7 +25,7 @@ namespace SafeNotes.Extensions
             {
                 Mode = BindingMode.OneWay,
                 Path = $"[{Text}]",
-                Source = LocalizationResourceManager.Instance
+                Source = Xamarin.CommunityToolkit.Helpers.LocalizationResourceManager.Current
             };
             return binding;
         }

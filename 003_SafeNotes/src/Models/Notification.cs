@@ -11,7 +11,7 @@ namespace SafeNotes.Models
     /// PropertyChanged fires only on a real change and rebinding the same value causes no UI
     /// refresh.
     /// </summary>
-    [Preserve(AllMembers = true)]
+    [Xamarin.Forms.Internals.Preserve(AllMembers = true)]
     public class Notification : BaseModel
     {
         #region Properties

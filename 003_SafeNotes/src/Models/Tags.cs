@@ -12,7 +12,7 @@ namespace SafeNotes.Models
     /// Colour tag row. Members marked [Ignore] are not stored in the tag table; they describe the
     /// tag's state against the note currently in NoteId.
     /// </summary>
-    [Preserve(AllMembers = true)]
+    [Xamarin.Forms.Internals.Preserve(AllMembers = true)]
     public class Tags : BaseModel
     {
         #region Properties

@@ -13,7 +13,7 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace SafeNotes.Services {
-    [Preserve(AllMembers = true)]
+    [Xamarin.Forms.Internals.Preserve(AllMembers = true)]
     internal class NotesService : INotesService {
         IEnumerable<string> notesPerTag = null;
 

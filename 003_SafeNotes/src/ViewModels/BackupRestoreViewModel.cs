@@ -17,7 +17,6 @@ using Xamarin.CommunityToolkit.Extensions;
 using Rg.Plugins.Popup.Services;
 using SafeNotes.ViewModels.Popups;
 using SafeNotes.Views.Popups;
-using SafeNotes.Views.Buttons;
 using Microsoft.AppCenter.Analytics;
 using Xamarin.Essentials;
 using Path = System.IO.Path;
@@ -463,11 +462,11 @@ namespace SafeNotes.ViewModels
             // is handled the same as Cancel below.
             if(Device.RuntimePlatform == "Android")
             {
-                action = await UserDialogs.Instance.ActionSheetAsync(AppResources.Import_your_backup_from_, "", AppResources.Cancel, cancelToken: App.CancellationSource.Token, options: options.ToArray());
+                action = await UserDialogs.Instance.ActionSheetAsync(AppResources.Import_your_backup_from_, "", AppResources.Cancel, cancelToken: App.CancellationSource.Token, buttons: options.ToArray());
             }
             else
             {
-                action = await UserDialogs.Instance.ActionSheetAsync(AppResources.Import_your_backup_from_, AppResources.Cancel, destructive, cancelToken: App.CancellationSource.Token, options: options.ToArray());
+                action = await UserDialogs.Instance.ActionSheetAsync(AppResources.Import_your_backup_from_, AppResources.Cancel, destructive, cancelToken: App.CancellationSource.Token, buttons: options.ToArray());
 
             }
 

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SafeNotes.ViewParts
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PhotoAudioViewer : ContentView
     {
         /// <summary>
@@ -15,14 +14,13 @@ namespace SafeNotes.ViewParts
         /// </summary>
         private Expander MyExpander;
         private StackLayout ImageLayout;
-        private StackLayout AudioLayout;
         private Slider MySlider;
 
         /// <summary>
         /// Builds the view in code; bindings resolve against the inherited BindingContext, which
         /// must expose IsExpanded, NoteImages, NoteAudios and CurrentAudio.
         /// </summary>
-        private void InitializeComponent()
+        private void BuildExpander()
         {
             MyExpander = new Expander
             {
@@ -105,7 +103,7 @@ namespace SafeNotes.ViewParts
             };
             ImageLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
             ImageLayout.SetBinding(BindableLayout.ItemsSourceProperty, "NoteImages");
-            BindableLayout.SetItemTemplate(ImageLayout, new DataTemplate(new ImageTemplateLoader { root = this }.LoadDataTemplate));
+            BindableLayout.SetItemTemplate(ImageLayout, loadDataTemplate);
             imageScroll.Content = ImageLayout;
             contentLayout.Children.Add(imageScroll);
 
@@ -114,9 +112,10 @@ namespace SafeNotes.ViewParts
                 Orientation = ScrollOrientation.Horizontal,
                 Margin = new Thickness(5, 0)
             };
-            AudioLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
+            // AudioLayout and its item template come from the XAML; detach it before moving it here.
+            Content = null;
+            AudioLayout.Orientation = StackOrientation.Horizontal;
             AudioLayout.SetBinding(BindableLayout.ItemsSourceProperty, "NoteAudios");
-            BindableLayout.SetItemTemplate(AudioLayout, new DataTemplate(new AudioTemplateLoader { root = this }.LoadDataTemplate));
             audioScroll.Content = AudioLayout;
             contentLayout.Children.Add(audioScroll);
 
@@ -133,7 +132,7 @@ namespace SafeNotes.ViewParts
                 Margin = new Thickness(0),
                 Padding = new Thickness(0)
             };
-            playerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = (double)Application.Current.Resources["Size50"] });
+            playerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = (int)Application.Current.Resources["Size50"] });
             playerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
 
             var playButtonFrame = new Frame

@@ -6,14 +6,13 @@ using Xamarin.Forms.Xaml;
 
 namespace SafeNotes.ViewParts
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PhotoAudioViewer : ContentView
     {
         DataTemplate loadDataTemplate;
         public PhotoAudioViewer()
         {
-            // Built in code before InitializeComponent; it is assigned to CollectionImages only
-            // after the XAML has created that element.
+            // Built in code before InitializeComponent; BuildExpander assigns it to ImageLayout
+            // once it has created that element.
             loadDataTemplate = new DataTemplate(() =>
             {
                 Image image = new Image()
@@ -53,7 +52,7 @@ namespace SafeNotes.ViewParts
                 return returnContent;
             });
             InitializeComponent();
-            CollectionImages.ItemTemplate = loadDataTemplate;
+            BuildExpander();
         }
 
         TapGestureRecognizer CreateTapGesture(string commandPath)

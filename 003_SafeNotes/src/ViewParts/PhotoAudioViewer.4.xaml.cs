@@ -3,10 +3,10 @@ using SafeNotes.Models;
 using SafeNotes.ViewModels;
 using System.Runtime.CompilerServices;
 using System.Timers;
+using System.Collections.Generic;
 using Acr.UserDialogs;
 using Plugin.AudioRecorder;
 using SafeNotes.Services;
-using SafeNotes.Utility;
 using SafeNotes.Views;
 using Syncfusion.SfImageEditor.XForms;
 using Syncfusion.XForms.Pickers;
@@ -14,18 +14,15 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Microsoft.AppCenter.Analytics;
-using static SafeNotes.LocalizedResources;
 using Point = System.Drawing.Point;
 
 namespace SafeNotes.ViewParts
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PhotoAudioViewer : ContentView
     {
-        public PhotoAudioViewer()
-        {
-            InitializeComponent();
-        }
+        private CarouselView mainImageouterCarousel, thumbnailOuterCarousel;
+        private readonly List<(string Foreign_Id, NoteImage Image)> thumbnails = new List<(string Foreign_Id, NoteImage Image)>();
+        private int oldPosition;
 
         /// <summary>
         /// Moves the thumbnail strip to the given photo only when that photo is the carousel's

@@ -7,11 +7,6 @@ namespace SafeNotes.ViewParts
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PhotoAudioViewer : ContentView
     {
-        public PhotoAudioViewer()
-        {
-            InitializeComponent();
-        }
-
         internal void ForceExpanderUpdate()
         {
             MyExpander.ForceUpdateSize();

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SafeNotes.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("Views/MenuMasterPage.xaml")]
     public partial class MenuMasterPage : BasePage
     {
@@ -26,6 +25,7 @@ namespace SafeNotes.Views
 
             var tagsLayout = new StackLayout { Padding = new Thickness(32, 0, 16, 0) };
             tagsLayout.SetBinding(BindableLayout.ItemsSourceProperty, nameof(MenuViewModel.AvailableTags));
+            BindableLayout.SetItemTemplate(tagsLayout, new DataTemplate(new TagItemTemplate().LoadDataTemplate));
 
             var enablePinLabel = new Label { Text = "Enable PIN" };
             enablePinLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(MenuViewModel.IsPinDisabled));

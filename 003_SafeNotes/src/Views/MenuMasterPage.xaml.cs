@@ -18,9 +18,11 @@ namespace SafeNotes.Views
         /// </summary>
         public MenuMasterPage(IBaseViewModel context = null) : base(context ?? new MenuViewModel())
         {
-            // Loads the compiled XAML layout; the null-coalesced context has already reached the
+            // Builds the menu in code; the null-coalesced context has already reached the
             // base constructor, so a null argument falls back to a new MenuViewModel.
-            InitializeComponent();
+            BuildLayout();
+            // A flyout page must have a title.
+            SetBinding(TitleProperty, nameof(MenuViewModel.Title));
         }
         #endregion
     }

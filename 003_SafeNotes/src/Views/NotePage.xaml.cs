@@ -1,5 +1,6 @@
 using SafeNotes.Controls;
 using SafeNotes.Helpers;
+using SafeNotes.Interfaces;
 using SafeNotes.Models;
 using SafeNotes.ViewModels;
 using System;
@@ -11,6 +12,11 @@ namespace SafeNotes.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotePage : BasePage
     {
+        public NotePage(IBaseViewModel context) : base(context)
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// The base handler runs first, then the editor is resized to the new page height.
         /// </summary>

@@ -1,4 +1,5 @@
 using SafeNotes.Helpers;
+using SafeNotes.Interfaces;
 using SafeNotes.Models;
 using SafeNotes.ViewModels;
 using Xamarin.Forms;
@@ -10,6 +11,11 @@ namespace SafeNotes.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotePageCompat : BasePage
     {
+        public NotePageCompat(IBaseViewModel context) : base(context)
+        {
+            InitializeComponent();
+        }
+
         protected override void OnAppearing()
         {
             base.OnAppearing();

@@ -2,7 +2,7 @@ using Microsoft.AppCenter.Analytics;
 using Microsoft.Extensions.DependencyInjection;
 using SafeNotes.Helpers;
 using SafeNotes.ViewModels;
-using SafeNotes.ViewModels.PopUps;
+using SafeNotes.ViewModels.Popups;
 using Xamarin.CommunityToolkit.Converters;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
@@ -10,9 +10,10 @@ using Xamarin.Forms.Xaml;
 
 namespace SafeNotes.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PinPage : BasePage
     {
+        private StackLayout MyStack2;
+
         private void InitializeComponent()
         {
             Visual = VisualMarker.Default;

@@ -67,14 +67,14 @@ public partial class PinPage : BasePage
             if (MyStack2.Children.Count == 4)
             {
                 var l = (Label)MyStack2.Children[^1];
-                await l.MoveTo(move, move, speed / 3, Easing.SinOut);
+                await l.TranslateTo(move, move, speed / 3, Easing.SinOut);
                 l.FadeTo(opacity, speed / 2, Easing.SinIn);
                 MyStack2.Children.Remove(l);
             }
             if (MyStack2.Children.Count >= 3)
             {
                 var l = (Label)MyStack2.Children[^1];
-                await l.MoveTo(2 * move, 2 * move, speed, Easing.SinOut);
+                await l.TranslateTo(2 * move, 2 * move, speed, Easing.SinOut);
                 l.FadeTo(opacity, speed / 2, Easing.SinIn);
                 MyStack2.Children.Remove(l);
             }
@@ -82,7 +82,7 @@ public partial class PinPage : BasePage
             if (MyStack2.Children.Count == 2)
             {
                 var l = (Label)MyStack2.Children[^1];
-                l.MoveTo(3 * move, 3 * move, 2 * speed, Easing.SinOut);
+                l.TranslateTo(3 * move, 3 * move, 2 * speed, Easing.SinOut);
                 l.FadeTo(opacity, 2 * speed, Easing.SinOut);
                 MyStack2.Children.Remove(l);
             }
@@ -90,7 +90,7 @@ public partial class PinPage : BasePage
             if (MyStack2.Children.Count == 1)
             {
                 var l = (Label)MyStack2.Children[^1];
-                l.MoveTo(-3 * move, -3 * move, 2 * speed, Easing.SinOut);
+                l.TranslateTo(-3 * move, -3 * move, 2 * speed, Easing.SinOut);
                 l.FadeTo(opacity, 2 * speed, Easing.SinOut);
                 MyStack2.Children.Remove(l);
             }

@@ -1,12 +1,9 @@
 using Acr.UserDialogs;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using SafeNotes.Resources.Strings;
 using SafeNotes.ViewModels;
-using SafeNotes.Util;
 using SafeNotes.Models;
 using SafeNotes.Services;
-using Plugin.InAppBilling.Abstractions;
 using Syncfusion.XForms.Buttons;
 using Microsoft.Extensions.DependencyInjection;
 using System.Security.Cryptography;

@@ -58,6 +58,7 @@ namespace SafeNotes.Views
 			colorLabel.SetBinding(Label.TextProperty, "SelectedColor.Name", BindingMode.TwoWay);
 			layout.Children.Add(CreateRow("Color", colorLabel));
 			var colorPicker = new SfPicker { PickerMode = PickerMode.Dialog };
+			colorPicker.ItemTemplate = CreateColorItemTemplate();
 			colorPicker.SetBinding(SfPicker.ItemsSourceProperty, "AvailableColors", BindingMode.TwoWay);
 			colorPicker.SetBinding(SfPicker.SelectedItemProperty, "SelectedColor", BindingMode.TwoWay);
 			colorPicker.SetBinding(SfPicker.IsOpenProperty, "IsColorPickerOpen", BindingMode.TwoWay);

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using SafeNotes.Models;
 using SafeNotes.Services;
 using SafeNotes.ViewModels;
-using SafeNotes.Enums;
 namespace SafeNotes.Views.Popups{
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class InfoView : ContentView{

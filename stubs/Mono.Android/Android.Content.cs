@@ -1,0 +1,55 @@
+// Stand-in for Android.Content (Xamarin.Android is not served): the app's folders, all under the data folder.
+using System;
+using System.IO;
+
+namespace Android.Content
+{
+    public class Context
+    {
+        public Java.IO.File FilesDir => new Java.IO.File(AndroidStandIn.FilesFolder());
+
+        public Java.IO.File CacheDir => Folder("cache");
+
+        public Java.IO.File ExternalCacheDir => Folder("external", "cache");
+
+        // One entry per storage volume; this device has one.
+        public Java.IO.File[] GetExternalFilesDirs(string type)
+        {
+            return new[] { Folder("external", "files", type ?? "") };
+        }
+
+        private static Java.IO.File Folder(params string[] parts)
+        {
+            var path = Path.Combine(AndroidStandIn.DataFolder, Path.Combine(parts));
+            return new Java.IO.File(Directory.CreateDirectory(path).FullName);
+        }
+    }
+}
+
+namespace Android.Content.PM
+{
+    [Flags]
+    public enum ConfigChanges
+    {
+        Orientation = 0x80,
+        ScreenLayout = 0x100,
+        UiMode = 0x200,
+        ScreenSize = 0x400,
+        SmallestScreenSize = 0x800
+    }
+
+    public enum ScreenOrientation
+    {
+        Unspecified = -1,
+        Landscape = 0,
+        Portrait = 1
+    }
+
+    public enum LaunchMode
+    {
+        Multiple = 0,
+        SingleTop = 1,
+        SingleTask = 2,
+        SingleInstance = 3
+    }
+}
