@@ -283,6 +283,19 @@ namespace SafeNotes
             }
         }
 
+        /// <summary>
+        /// After an uncontrolled minimization the PIN is asked again over the open page, when the
+        /// settings ask for it.
+        /// </summary>
+        protected override async void OnResume()
+        {
+            if (NeedToAskPassCode && Settings.AskPinAfterAppIsMinimized && !Settings.DisablePIN)
+            {
+                NeedToAskPassCode = false;
+                await MainPage.Navigation.PushModalAsync(PageFactory.GetSignIn());
+            }
+        }
+
         void SetupServices()
         {
             var services = new ServiceCollection();

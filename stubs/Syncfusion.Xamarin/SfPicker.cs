@@ -14,6 +14,8 @@ namespace Syncfusion.SfPicker.XForms
 
     public class SfPicker : View
     {
+        public DataTemplate ItemTemplate { get; set; }
+
         public static readonly BindableProperty ItemsSourceProperty =
             BindableProperty.Create(nameof(ItemsSource), typeof(object), typeof(SfPicker));
 

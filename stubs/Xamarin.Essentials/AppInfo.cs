@@ -7,7 +7,7 @@ namespace Xamarin.Essentials
 {
     public static class AppInfo
     {
-        internal static string VersionString
+        public static string VersionString
         {
             get
             {

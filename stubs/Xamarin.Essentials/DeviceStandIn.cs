@@ -36,6 +36,8 @@ namespace Xamarin.Essentials
 
         public static List<Uri> OpenedUris { get; } = new List<Uri>();
 
+        public static List<EmailMessage> Emails { get; } = new List<EmailMessage>();
+
         // How many times the app sent the person to its settings screen.
         public static int SettingsShown { get; set; }
 
@@ -56,6 +58,7 @@ namespace Xamarin.Essentials
             SpeechWordTime = TimeSpan.FromMilliseconds(50);
             Shares.Clear();
             OpenedUris.Clear();
+            Emails.Clear();
             SettingsShown = 0;
             Haptics.Clear();
             ClipboardText = null;

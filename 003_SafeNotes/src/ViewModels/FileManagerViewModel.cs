@@ -8,7 +8,6 @@ using Acr.UserDialogs;
 using Newtonsoft.Json;
 using Plugin.Fingerprint;
 using PCLExt.FileStorage;
-using PCLExt.FileStorage.Folders;
 using SafeNotes.Models;
 using SafeNotes.Helpers;
 using SafeNotes.Resources;

@@ -768,7 +768,7 @@ namespace SafeNotes.ViewModels
         /// </summary>
         private async Task UpdateSelectedStatus(object obj)
         {
-            if (obj is ItemTappedEventArgs item && item.ItemData is Note note)
+            if (obj is Syncfusion.ListView.XForms.ItemTappedEventArgs item && item.ItemData is Note note)
             {
                 if (note.IsAds)
                     return;

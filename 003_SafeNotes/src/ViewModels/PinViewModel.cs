@@ -117,7 +117,10 @@ namespace SafeNotes.ViewModels
                 _typedPin += key;
                 page?.AddLabel();
                 if (Settings.AutoLoginOnCorrectPin && !ChangePassWord && _typedPin == Settings.Password)
+                {
+                    _typedPin = "";
                     await SignedIn();
+                }
             }
         }
 

@@ -26,7 +26,7 @@ namespace SafeNotes.Views {
         Logic.OpenRatingUrl(false);
         PopupNavigation.Instance.PopAsync();
       } else {
-        Utils.ShowAlert(Resources.AppResources.Attention, Resources.AppResources.NoConnectivityToVote, "Ok");
+        Utils.ShowAlert(SafeNotes.Resources.AppResources.Attention, SafeNotes.Resources.AppResources.NoConnectivityToVote, "Ok");
         PopupNavigation.Instance.PopAsync();
       }
     }

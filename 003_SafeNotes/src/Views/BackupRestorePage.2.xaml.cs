@@ -25,7 +25,7 @@ namespace SafeNotes.Views
                 // resource entries, unlike the colors, which are read once when each card is
                 // built.
                 frame.SetDynamicResource(View.MarginProperty, "Size5");
-                frame.SetDynamicResource(Layout.PaddingProperty, "Size5");
+                frame.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "Size5");
                 frame.SetDynamicResource(Frame.CornerRadiusProperty, "Size10");
 
                 // Rows: name, last updated, contents; the Auto row sizes to the stack of icon

@@ -4,18 +4,12 @@ using Xamarin.Forms.Xaml;
 
 namespace SafeNotes.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BackupRestorePage : BasePage
     {
         /// <summary>
         /// One shared template builds a fresh card for every backup item.
         /// </summary>
         private static readonly DataTemplate BackupItemTemplate = new DataTemplate(CreateBackupItemView);
-
-        public BackupRestorePage()
-        {
-            InitializeComponent();
-        }
 
         private static object CreateBackupItemView()
         {
@@ -26,7 +20,7 @@ namespace SafeNotes.Views
             };
             // Dynamic resources keep sizes following the app's resource dictionary after creation.
             frame.SetDynamicResource(View.MarginProperty, "Size5");
-            frame.SetDynamicResource(Layout.PaddingProperty, "Size5");
+            frame.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "Size5");
             frame.SetDynamicResource(Frame.CornerRadiusProperty, "Size10");
 
             var stack = new StackLayout

@@ -1,5 +1,4 @@
 using SafeNotes.Controls;
-using SafeNotes.Localizations;
 using SafeNotes.Services;
 using SafeNotes.ViewModels;
 using System.IO.Compression;
@@ -10,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SafeNotes.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BackupRestorePage : BasePage
     {
         private sealed partial class BackupSelectors

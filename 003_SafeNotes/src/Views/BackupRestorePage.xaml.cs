@@ -12,11 +12,6 @@ namespace SafeNotes.Views
         private SfListView MyBackupList;
         private DataTemplate RightSwipeTemplate;
 
-        public BackupRestorePage()
-        {
-            InitializeComponent();
-        }
-
         private void InitializeComponent()
         {
             SetBinding(TitleProperty, Translate("BackupRestore"));
@@ -24,7 +19,7 @@ namespace SafeNotes.Views
             var titleView = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
-                Margin = (Thickness)StaticResource("Size5")
+                Margin = new Thickness((int)StaticResource("Size5"))
             };
 
             var titleLabel = new Label
@@ -41,7 +36,7 @@ namespace SafeNotes.Views
                 FontFamily = "MIOR",
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 VerticalTextAlignment = TextAlignment.Center,
-                Margin = (Thickness)StaticResource("Size5")
+                Margin = new Thickness((int)StaticResource("Size5"))
             };
             cloudIcon.SetDynamicResource(Label.FontSizeProperty, "IconSize16");
             var openCloudTap = new TapGestureRecognizer();
@@ -84,8 +79,8 @@ namespace SafeNotes.Views
             MyBackupList.Triggers.Add(listTrigger);
             MyBackupList.Behaviors.Add(new global::SafeNotes.Behaviors.Behaviors());
 
-            MyBackupList.ItemTemplate = new DataTemplate(LoadItemTemplate);
-            RightSwipeTemplate = new DataTemplate(LoadRightSwipeTemplate);
+            MyBackupList.ItemTemplate = LoadDataTemplate();
+            RightSwipeTemplate = BackupItemTemplate;
             MyBackupList.RightSwipeTemplate = RightSwipeTemplate;
             content.Children.Add(MyBackupList);
 

@@ -22,7 +22,7 @@ namespace SafeNotes.Views
             // base constructor, so a null argument falls back to a new MenuViewModel.
             BuildLayout();
             // A flyout page must have a title.
-            SetBinding(TitleProperty, nameof(MenuViewModel.Title));
+            this.SetBinding(TitleProperty, nameof(MenuViewModel.Title));
         }
         #endregion
     }

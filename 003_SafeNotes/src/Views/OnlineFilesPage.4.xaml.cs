@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SafeNotes.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OnlineFilesPage : BasePage
     {
         /// <summary>
@@ -25,7 +24,7 @@ namespace SafeNotes.Views
             // Dynamic resources keep following the app resources if they change later, unlike the
             // colors, which are read once when the entry is built.
             frame.SetDynamicResource(View.MarginProperty, "Size5");
-            frame.SetDynamicResource(Layout.PaddingProperty, "Size5");
+            frame.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "Size5");
             frame.SetDynamicResource(Frame.CornerRadiusProperty, "Size10");
 
             var stack = new StackLayout

@@ -17,14 +17,8 @@ using Xamarin.Forms.Xaml;
 
 namespace SafeNotes.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OnlineFilesPage : BasePage
     {
-        public OnlineFilesPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the card for one DriveItem. Each cell gets its own frame, labels and converters
         /// because the factory runs once per realized item.
@@ -42,7 +36,7 @@ namespace SafeNotes.Views
                     BorderColor = FindColor("DividerColor")
                 };
                 frame.SetDynamicResource(View.MarginProperty, "Size5");
-                frame.SetDynamicResource(Layout.PaddingProperty, "Size5");
+                frame.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "Size5");
                 frame.SetDynamicResource(Frame.CornerRadiusProperty, "Size10");
 
                 var content = new StackLayout();

@@ -3,7 +3,6 @@ using SafeNotes.Controls;
 using SafeNotes.Converters;
 using SafeNotes.Helpers;
 using SafeNotes.Models;
-using SafeNotes.PopupPages;
 using SafeNotes.ViewModels;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
@@ -11,14 +10,8 @@ using Xamarin.Forms.Xaml;
 
 namespace SafeNotes.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderNotesPage : BasePage
     {
-        public OrderNotesPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the card view for one note; each element binds to the note's properties, so the
         /// returned frame is used as a data template for the list.
@@ -31,7 +24,7 @@ namespace SafeNotes.Views
                 HasShadow = false,
                 BorderColor = (Color)Application.Current.Resources["DividerColor"]
             };
-            frame.SetDynamicResource(Layout.PaddingProperty, "Size5");
+            frame.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "Size5");
             frame.SetDynamicResource(Frame.CornerRadiusProperty, "Size10");
             // The note stores its colour as a string; the converter turns it into a Color for the
             // card.
@@ -71,7 +64,7 @@ namespace SafeNotes.Views
             itemsLayout.SetValue(StackLayout.SpacingProperty, 0d);
             // Checklist entries show only when the note is not a single text note.
             itemsLayout.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsSingleText", converter: new BoolInvertConverter()));
-            itemsLayout.SetValue(BindableStackLayout.ItemDataTemplateProperty, new DataTemplate(LoadNoteItemTemplate));
+            itemsLayout.SetValue(BindableStackLayout.ItemDataTemplateProperty, CreateNoteTemplate());
             content.Children.Add(itemsLayout);
 
             grid.Children.Add(content);
@@ -80,7 +73,7 @@ namespace SafeNotes.Views
             Grid.SetColumn(dragIndicator, 1);
             // The indicator needs the page's list view to start a drag, so the list must already
             // exist when a template instance is built.
-            dragIndicator.ListView = this.FindByName<SfListView>("listView");
+            dragIndicator.ListView = listView;
             dragIndicator.HorizontalOptions = LayoutOptions.Center;
             dragIndicator.SetDynamicResource(View.MarginProperty, "Size5");
             dragIndicator.VerticalOptions = LayoutOptions.Center;

@@ -1,16 +1,13 @@
 using MarcTron.Plugin.Controls;
 using SafeNotes.Controls;
 using SafeNotes.Helpers;
-using SafeNotes.Messages;
 using SafeNotes.Models;
-using SafeNotes.Services.LogicEntry;
 using SafeNotes.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace SafeNotes.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderNotesPage : BasePage
     {
         private DataTemplate CreateNoteTemplate()
@@ -19,9 +16,9 @@ namespace SafeNotes.Views
             // triggers; sharing these across rows would not work.
             return new DataTemplate(() =>
             {
-                // Colour bindings use the page-level object named MyBS as their source, not the
-                // row's note, so they read that object's BindingContext.
-                var bindingSource = this.FindByName<object>("MyBS");
+                // Colour bindings use the row's enclosing checklist layout (MyBS on the note card) as
+                // their source, not the row's item, so they read that layout's BindingContext.
+                var bindingSource = new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(BindableStackLayout));
 
                 var MyGrid = new Grid();
                 MyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
@@ -30,7 +27,7 @@ namespace SafeNotes.Views
                 var CheckLabel = new Label();
                 var noteText = new Label();
 
-			var firstRow = new RowDefinition() { Height = (GridLength)Application.Current.Resources["Size25"] };
+			var firstRow = new RowDefinition() { Height = new GridLength((int)Application.Current.Resources["Size25"]) };
 			MyGrid.RowDefinitions.Add(firstRow);
 			CheckLabel.Text = "\uF0C8";
 			CheckLabel.SetBinding(Label.TextColorProperty, new Binding("BindingContext.BackgroundColor", converter: new Converters.StringToInverseColorConverter(), source: bindingSource));

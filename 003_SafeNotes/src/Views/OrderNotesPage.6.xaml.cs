@@ -5,8 +5,6 @@ using Rg.Plugins.Popup.Extensions;
 
 using SafeNotes.Services;
 
-using Syncfusion.SfListView.XForms;
-
 using Xamarin.Forms;
 
 #pragma warning disable 1591

@@ -62,8 +62,8 @@ namespace SafeNotes.Views
             titleView.Children.Add(orderAlphabeticallyLabel);
             NavigationPage.SetTitleView(this, titleView);
 
-            Resources.Add("StandardTemplate", new DataTemplate(LoadStandardTemplate));
-            Resources.Add("AdsTemplate", new DataTemplate(LoadAdsTemplate));
+            Resources.Add("StandardTemplate", new DataTemplate(LoadNoteTemplate));
+            Resources.Add("AdsTemplate", CreateAdViewTemplate());
             Resources.Add("NoteTemplateSelector", new NoteTemplateSelector
             {
                 StandardTemplate = (DataTemplate)Resources["StandardTemplate"],

@@ -7,7 +7,7 @@ namespace SafeNotes.Views
     /// <summary>
     /// The maker's other apps; a tap opens the store.
     /// </summary>
-    public class OtherAppsPage : BasePage
+    internal class OtherAppsPage : BasePage
     {
         public OtherAppsPage(OtherAppsViewModel context) : base(context)
         {

@@ -7,7 +7,7 @@ namespace SafeNotes.Views
     /// <summary>
     /// Shows a note's PDF; Save writes the viewed document back to its file.
     /// </summary>
-    public class PDFViewerPage : BasePage
+    internal class PDFViewerPage : BasePage
     {
         public PDFViewerPage(PDFViewerViewModel context) : base(context)
         {

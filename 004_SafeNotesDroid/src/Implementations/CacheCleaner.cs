@@ -10,6 +10,7 @@ using Android.Widget;
 using SafeNotes.Interfaces;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SafeNotes.Droid.Implementations.CacheCleaner))]
 namespace SafeNotes.Droid.Implementations
 {
     public class CacheCleaner : ICacheCleaner

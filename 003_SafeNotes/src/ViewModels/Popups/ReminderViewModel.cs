@@ -159,7 +159,7 @@ namespace SafeNotes.ViewModels.Popups
 
         #region -- Constructor --
 
-        public ReminderViewModel(Notification noteNotification, Note note, NoteItem noteItem)
+        public ReminderViewModel(Notification noteNotification, Note note, NoteItem noteItem = null)
         {
             NoteNotification = noteNotification;
 
