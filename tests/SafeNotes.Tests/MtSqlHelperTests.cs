@@ -12,6 +12,10 @@ namespace SafeNotes.Tests
         public string Name { get; set; }
     }
 
+    public class Untabled : BaseModel
+    {
+    }
+
     public class MtSqlHelperTests
     {
         private static MtSqlHelper NewHelper()
@@ -45,6 +49,15 @@ namespace SafeNotes.Tests
             var found = helper.GetBy<Item>(nameof(Item.Name), "b").ToList();
             Assert.Single(found);
             Assert.Equal("b", found[0].Name);
+        }
+    
+        [Fact]
+        public void CountIsMinusOneForAMissingTable()
+        {
+            var helper = NewHelper();
+            helper.Save(new Item { Name = "a" });
+            Assert.Equal(1, helper.Count<Item>());
+            Assert.Equal(-1, helper.Count<Untabled>());
         }
     }
 }
