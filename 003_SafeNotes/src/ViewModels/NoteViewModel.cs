@@ -1204,7 +1204,8 @@ namespace SafeNotes.ViewModels
             AudioPlayerTappedCommand = new Command(AudioPlayerTapped, () => !IsRecording);
             RecordActionCommand = new Command(async () => await RunSafe(RecordAction), () => !IsBusy);
             MoreCommand = new Command(async p => await RunSafe(ShowMore(p)), _ => !IsBusy);
-            TapOnSpeechCommand = new Command(async () => await RunSafe(TapOnSpeech), () => !IsRecording);
+            // Not through RunSafe: the page stays usable while it speaks, and a second tap stops the speech.
+            TapOnSpeechCommand = new Command(async () => await TapOnSpeech(), () => !IsRecording);
             SelectAudioCommand = new Command(SelectAudio, _ => !IsRecording);
             OpenNoteReminderCommand = new Command(async () => await RunSafe(OpenNoteReminderPopup), () => !IsRecording);
             OpenNoteItemReminderCommand = new Command(async p => await RunSafe(OpenNoteItemReminder(p)), _ => !IsRecording);
