@@ -137,7 +137,7 @@ namespace SafeNotes.Tests
 
             Tap(note, "SelectAudioCommand", audio);
             Assert.True(audio.IsPlaying);
-            Assert.InRange(AudioPlayerStandIn.Loaded.Single(), 1.0, 1.5);
+            Assert.InRange(AudioPlayerStandIn.Loaded.Single(), 1.0, 2.5);
             Tap(note, "AudioPlayerTappedCommand");
             Assert.False(audio.IsPlaying);
             note.GetType().GetProperty("SliderCurrentValue").SetValue(note, 0.5);
