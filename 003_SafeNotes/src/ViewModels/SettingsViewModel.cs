@@ -1131,8 +1131,8 @@ namespace SafeNotes.ViewModels
             // Resumes the PIN-disable flow from AskToDisablePin. On success only the stored
             // setting is written; the backing field was already set to true by the DisablePIN
             // setter. On refusal, setting DisablePIN back to false also writes Settings.DisablePIN
-            // = false and marks the notes for reset. Unlike the wipe branch, this branch does not
-            // clear MyController.IsActionAuthorized.
+            // = false and marks the notes for reset. As in the wipe branch, the authorization is
+            // then reset.
             if (_triedToDisablePin)
             {
                 _triedToDisablePin = false;
@@ -1145,6 +1145,7 @@ namespace SafeNotes.ViewModels
                     DisablePIN = false;
                     UserDialogs.Instance.Toast(AppResources.The_operation_has_not_been_authorized_);
                 }
+                MyController.IsActionAuthorized = false;
             }
         }
 
@@ -1232,10 +1233,9 @@ namespace SafeNotes.ViewModels
             CanBuyNoAds = !Settings.HasBoughtNoAdsInAppProduct;
             if (Settings.HasBoughtNoAdsInAppProduct)
             {
-                // A new pro purchase turns automatic backup on in storage. The EnableAutoBackup
-                // field here is not refreshed, so leaving the page writes the old in-memory value
-                // back over it.
-                Settings.AutoBackup = true;
+                // A new pro purchase turns automatic backup on, in storage and on this page, so
+                // leaving the page writes it back on.
+                Settings.AutoBackup = EnableAutoBackup = true;
             }
 
             IsBusy = false;
@@ -1249,7 +1249,7 @@ namespace SafeNotes.ViewModels
             CanBuyNoAds = !Settings.HasBoughtNoAdsInAppProduct;
             if (Settings.HasBoughtNoAdsInAppProduct)
             {
-                Settings.AutoBackup = true;
+                Settings.AutoBackup = EnableAutoBackup = true;
             }
             IsBusy = false;
         }

@@ -1,3 +1,4 @@
+using SafeNotes.Resources;
 using Syncfusion.SfPicker.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -56,6 +57,10 @@ namespace SafeNotes.Views
 			layout.Children.Add(CreateHeader("Appearance"));
 			var colorLabel = new Label { VerticalOptions = LayoutOptions.Center };
 			colorLabel.SetBinding(Label.TextProperty, "SelectedColor.Name", BindingMode.TwoWay);
+			// Tapping the colour opens the picker dialog.
+			var colorTap = new TapGestureRecognizer();
+			colorTap.SetBinding(TapGestureRecognizer.CommandProperty, "SelectColorCommand");
+			colorLabel.GestureRecognizers.Add(colorTap);
 			layout.Children.Add(CreateRow("Color", colorLabel));
 			var colorPicker = new SfPicker { PickerMode = PickerMode.Dialog };
 			colorPicker.ItemTemplate = CreateColorItemTemplate();
@@ -68,7 +73,9 @@ namespace SafeNotes.Views
 			layout.Children.Add(CreateSwitchRow("Show reminder icons", CreateSwitch("ShowReminderIcons")));
 			layout.Children.Add(CreateSwitchRow("Animate notes", CreateSwitch("EnableAnimationOnNotes")));
 			layout.Children.Add(CreateSwitchRow("Scroll compatibility mode", CreateSwitch("EnableScrollCompatibiltyMode")));
-			layout.Children.Add(CreateCounterRow("Columns in portrait", "ReduceColumnsCommand", "NumColumnsPortrait", "IncreaseColumnsCommand"));
+			// The parameter picks the orientation: "0" portrait, any other landscape.
+			layout.Children.Add(CreateCounterRow("Columns in portrait", "ReduceColumnsCommand", "NumColumnsPortrait", "IncreaseColumnsCommand", "0"));
+			layout.Children.Add(CreateCounterRow(AppResources.Columns_in_landscape, "ReduceColumnsCommand", "NumColumnsLandscape", "IncreaseColumnsCommand", "1"));
 
 			Content = new ScrollView { Content = layout };
 		}
@@ -100,9 +107,9 @@ namespace SafeNotes.Views
 			return CreateRow(text, toggle);
 		}
 
-		private static Button CreateCommandButton(string text, string commandPath)
+		private static Button CreateCommandButton(string text, string commandPath, string commandParameter = null)
 		{
-			var button = new Button { Text = text };
+			var button = new Button { Text = text, CommandParameter = commandParameter };
 			button.SetBinding(Button.CommandProperty, commandPath);
 			return button;
 		}
@@ -110,14 +117,14 @@ namespace SafeNotes.Views
 		/// <summary>
 		/// The shown value changes only through the minus and plus commands.
 		/// </summary>
-		private static View CreateCounterRow(string text, string reduceCommandPath, string valuePath, string increaseCommandPath)
+		private static View CreateCounterRow(string text, string reduceCommandPath, string valuePath, string increaseCommandPath, string commandParameter = null)
 		{
 			var counter = new StackLayout { Orientation = StackOrientation.Horizontal };
-			counter.Children.Add(CreateCommandButton("-", reduceCommandPath));
+			counter.Children.Add(CreateCommandButton("-", reduceCommandPath, commandParameter));
 			var valueLabel = new Label { VerticalOptions = LayoutOptions.Center };
 			valueLabel.SetBinding(Label.TextProperty, valuePath, BindingMode.TwoWay);
 			counter.Children.Add(valueLabel);
-			counter.Children.Add(CreateCommandButton("+", increaseCommandPath));
+			counter.Children.Add(CreateCommandButton("+", increaseCommandPath, commandParameter));
 			return CreateRow(text, counter);
 		}
 	}
