@@ -4,6 +4,7 @@ using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
 using SafeNotes.Helpers;
 using SafeNotes.Interfaces;
 using SafeNotes.Resources;
@@ -133,6 +134,14 @@ namespace SafeNotes
                 : !Settings.DisablePIN
                 ? PageFactory.GetSignIn()
                 : new MainMDPage());
+
+            // Opened from a tapped reminder: the notes or note page shows it when it appears, and
+            // pages already listening are told now.
+            if (!string.IsNullOrEmpty(Payload))
+            {
+                MyController.TmpNotification = JsonConvert.DeserializeObject<Models.Notification>(Payload);
+                MessagingCenter.Send(this, "NewNotification");
+            }
 
             // Analytics failures are swallowed so they can never stop startup.
             try

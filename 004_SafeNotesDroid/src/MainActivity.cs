@@ -2,6 +2,7 @@ using Acr.UserDialogs;
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
+using Plugin.LocalNotification;
 using Xamarin.Forms.Platform.Android;
 
 namespace SafeNotes.Droid
@@ -18,7 +19,8 @@ namespace SafeNotes.Droid
             UserDialogs.Init(this);
             Rg.Plugins.Popup.Popup.Init(this);
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
-            LoadApplication(new App());
+            // A start from a tapped reminder carries the reminder for the app to show.
+            LoadApplication(new App(Intent?.GetStringExtra(NotificationCenter.ReturnRequest)));
         }
     }
 }

@@ -16,6 +16,9 @@ namespace Android.App
 
         public Window Window { get; } = new Window();
 
+        /// <summary>The intent the activity was started with (a launcher start has no extras).</summary>
+        public Intent Intent { get; set; } = new Intent();
+
         internal bool IsPaused { get; private set; } = true;
 
         protected virtual void OnCreate(Bundle savedInstanceState)

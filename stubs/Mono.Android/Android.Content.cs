@@ -24,6 +24,23 @@ namespace Android.Content
             return new Java.IO.File(Directory.CreateDirectory(path).FullName);
         }
     }
+
+    /// <summary>What an activity was started with: here only its string extras.</summary>
+    public class Intent
+    {
+        private readonly System.Collections.Generic.Dictionary<string, string> extras = new System.Collections.Generic.Dictionary<string, string>();
+
+        public Intent PutExtra(string name, string value)
+        {
+            extras[name] = value;
+            return this;
+        }
+
+        public string GetStringExtra(string name)
+        {
+            return extras.TryGetValue(name, out var value) ? value : null;
+        }
+    }
 }
 
 namespace Android.Content.PM

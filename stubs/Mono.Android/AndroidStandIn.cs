@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using Android.App;
+using Android.Content;
 using Android.OS;
 
 namespace Android
@@ -23,10 +24,15 @@ namespace Android
         public static Activity CurrentActivity { get; private set; }
 
         // The system starts an activity: OnCreate, then OnResume. A previous activity is paused first.
-        public static T Launch<T>(Bundle savedInstanceState = null) where T : Activity, new()
+        // A tapped notification starts it with an intent that carries the notification's data.
+        public static T Launch<T>(Bundle savedInstanceState = null, Intent intent = null) where T : Activity, new()
         {
             Minimize();
             var activity = new T();
+            if (intent != null)
+            {
+                activity.Intent = intent;
+            }
             CurrentActivity = activity;
             activity.PerformCreate(savedInstanceState);
             activity.PerformResume();

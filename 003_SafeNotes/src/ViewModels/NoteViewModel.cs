@@ -1545,7 +1545,7 @@ namespace SafeNotes.ViewModels
             {
                 try
                 {
-                    var shareRequest = new ShareFileRequest("Share PDF", new ShareFile(Note.PdfLocation, "text/plain"));                    
+                    var shareRequest = new ShareFileRequest("Share PDF", new ShareFile(Note.PdfLocation, "application/pdf"));                    
                     // On iOS the share sheet is anchored to the tapped view's on-screen bounds,
                     // which Xamarin.Essentials uses for popover presentation.
                     if (Device.RuntimePlatform == "iOS")

@@ -28,9 +28,9 @@ namespace SafeNotes.ViewModels
 
         public PDFViewerViewModel(Note note)
         {
-            // Opens the file read-write. This stream is held by the view model and is not disposed
-            // here.
-            PdfDocumentStream = File.Open(note.PdfLocation, FileMode.Open);
+            // The document is read into memory, so the file stays free for SavePDF to overwrite
+            // (an open file stream would lock it while the page is shown).
+            PdfDocumentStream = new MemoryStream(File.ReadAllBytes(note.PdfLocation));
             _location = note.PdfLocation;
         }
 

@@ -1295,6 +1295,7 @@ namespace SafeNotes.ViewModels
                 // notification id counter is then reset to 100, so new reminders start numbering
                 // from there again.
                 SqlHelper._sqlConnection.DeleteAll<Models.Notification>();
+                Plugin.LocalNotification.NotificationCenter.Current.CancelAll();
                 Settings.LatestNotificationId = 100;
             }
             IsBusy = false;

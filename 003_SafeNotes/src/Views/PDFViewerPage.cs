@@ -1,3 +1,4 @@
+using SafeNotes.Resources;
 using SafeNotes.ViewModels;
 using Syncfusion.SfPdfViewer.XForms;
 using Xamarin.Forms;
@@ -13,7 +14,7 @@ namespace SafeNotes.Views
         {
             var viewer = new SfPdfViewer();
             viewer.SetBinding(SfPdfViewer.InputFileStreamProperty, nameof(PDFViewerViewModel.PdfDocumentStream));
-            ToolbarItems.Add(new ToolbarItem { Text = "Save", Command = new Command(() => context.SavePDF(viewer.SaveDocument())) });
+            ToolbarItems.Add(new ToolbarItem { Text = AppResources.Save, Command = new Command(() => context.SavePDF(viewer.SaveDocument())) });
             Content = viewer;
         }
     }

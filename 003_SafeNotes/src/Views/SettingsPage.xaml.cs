@@ -1,3 +1,4 @@
+using SafeNotes.Resources;
 using Syncfusion.SfPicker.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -66,6 +67,7 @@ namespace SafeNotes.Views
 			layout.Children.Add(CreateSwitchRow("Dark mode", CreateSwitch("UseDarkMode")));
 			layout.Children.Add(CreateSwitchRow("Show only titles", CreateSwitch("ShowOnlyTitles")));
 			layout.Children.Add(CreateSwitchRow("Show reminder icons", CreateSwitch("ShowReminderIcons")));
+			layout.Children.Add(CreateCommandButton(AppResources.Remove_all_reminders, "RemoveAllRemindersCommand"));
 			layout.Children.Add(CreateSwitchRow("Animate notes", CreateSwitch("EnableAnimationOnNotes")));
 			layout.Children.Add(CreateSwitchRow("Scroll compatibility mode", CreateSwitch("EnableScrollCompatibiltyMode")));
 			layout.Children.Add(CreateCounterRow("Columns in portrait", "ReduceColumnsCommand", "NumColumnsPortrait", "IncreaseColumnsCommand"));

@@ -1,4 +1,6 @@
 using Acr.UserDialogs;
+using Newtonsoft.Json;
+using Plugin.LocalNotification;
 using Rg.Plugins.Popup.Services;
 using SafeNotes.Helpers;
 using SafeNotes.Models;
@@ -207,6 +209,7 @@ namespace SafeNotes.ViewModels.Popups
             }
 
             SqlHelper.Delete(NoteNotification);
+            NotificationCenter.Current.Cancel(NoteNotification.NotificationId);
             // The form is reset to the same defaults a new reminder gets, before the popup closes.
             NoteNotification = null;
 
@@ -239,6 +242,7 @@ namespace SafeNotes.ViewModels.Popups
             if (NoteNotification != null)
             {
                 SqlHelper.Delete(NoteNotification);
+                NotificationCenter.Current.Cancel(NoteNotification.NotificationId);
             }
 
             var notification = new Notification()
@@ -254,6 +258,17 @@ namespace SafeNotes.ViewModels.Popups
             // The counter is advanced only after a successful save, so a refused past time does
             // not use up an id.
             SqlHelper.Save(notification, true);
+
+            // The system shows it at that time; a tap hands the reminder back to the app
+            // (App(payload) → MyController.TmpNotification).
+            NotificationCenter.Current.Show(new NotificationRequest
+            {
+                NotificationId = notification.NotificationId,
+                Title = Title,
+                Description = Description,
+                ReturningData = JsonConvert.SerializeObject(notification),
+                NotifyTime = time
+            });
 
             Settings.LatestNotificationId++;
 
