@@ -71,6 +71,7 @@ namespace SafeNotes.Views
 			layout.Children.Add(CreateSwitchRow("Dark mode", CreateSwitch("UseDarkMode")));
 			layout.Children.Add(CreateSwitchRow("Show only titles", CreateSwitch("ShowOnlyTitles")));
 			layout.Children.Add(CreateSwitchRow("Show reminder icons", CreateSwitch("ShowReminderIcons")));
+			layout.Children.Add(CreateCommandButton(AppResources.Remove_all_reminders, "RemoveAllRemindersCommand"));
 			layout.Children.Add(CreateSwitchRow("Animate notes", CreateSwitch("EnableAnimationOnNotes")));
 			layout.Children.Add(CreateSwitchRow("Scroll compatibility mode", CreateSwitch("EnableScrollCompatibiltyMode")));
 			// The parameter picks the orientation: "0" portrait, any other landscape.
