@@ -10,7 +10,6 @@ namespace SafeNotes.Helpers
         public const string SquareCheck = "\uf14a";
         public const string ChevronUp = "\uf077";
         public const string ChevronDown = "\uf078";
-        public const string Star = "\uf005";
         public const string Share = "\uf1e0";
     }
 }

@@ -1244,7 +1244,7 @@ namespace SafeNotes.ViewModels
 
             if (Settings.PendingPurchase != null)
             {
-                await _inAppService.RestoreInApp(MyController.ProVersionItem, false);
+                await _inAppService.RestoreInApp(MyController.ProVersionItem, true);
                 if (Settings.HasBoughtNoAdsInAppProduct)
                 {
                     Settings.AutoBackup = true;
