@@ -46,7 +46,9 @@ namespace SafeNotes.Tests
             return AppHost.ViewModel<NotesViewModel>();
         }
 
-        private static MenuViewModel Menu => (MenuViewModel)((FlyoutPage)((NavigationPage)Application.Current.MainPage).CurrentPage).Flyout.BindingContext;
+        private static Page MenuPage => ((FlyoutPage)((NavigationPage)Application.Current.MainPage).CurrentPage).Flyout;
+
+        private static MenuViewModel Menu => (MenuViewModel)MenuPage.BindingContext;
 
         private static Page Open(Command command, string pageName)
         {
@@ -82,9 +84,9 @@ namespace SafeNotes.Tests
             var pro = (UnlockProViewModel)page.BindingContext;
             AppHost.WaitFor(() => pro.PriceText == "Now only 1,99 €");
 
-            Tap(page, "Buy");
+            Tap(page, AppResources.Buy);
             AppHost.WaitFor(() => Told("Billing seems to be unavailable, please try again later."));
-            Tap(page, "Restore");
+            Tap(page, AppResources.Restore);
             AppHost.WaitFor(() => Told(AppResources.Utils_RestoreInApp_Product_never_purchased));
             Assert.False(Settings.HasBoughtNoAdsInAppProduct);
             Assert.True(pro.CanBuyProVersion);
@@ -96,11 +98,11 @@ namespace SafeNotes.Tests
         {
             var page = OpenUnlockPro();
             BillingStandIn.QueuePurchase(PurchaseState.Purchased);
-            Tap(page, "Buy");
+            Tap(page, AppResources.Buy);
             AppHost.WaitFor(() => Settings.HasBoughtNoAdsInAppProduct);
             Assert.True(Told(AppResources.Thank_you__The_pro_version_is_now_unlocked_));
             Assert.False(CrossMTAdmob.Current.IsEnabled);
-            Assert.False(Menu.CanBuyNoAds);
+            Assert.False(All(MenuPage).OfType<Label>().Single(l => l.Text == "Remove ads").IsVisible);
             Assert.False(((UnlockProViewModel)page.BindingContext).CanBuyProVersion);
             Assert.True(Settings.AutoBackup);
             Assert.Contains(BillingStandIn.Calls, c => c.StartsWith("Finalize standin-token-"));
@@ -112,12 +114,12 @@ namespace SafeNotes.Tests
         {
             var page = OpenUnlockPro();
             BillingStandIn.QueuePurchaseError(PurchaseError.UserCancelled);
-            Tap(page, "Buy");
-            AppHost.WaitFor(() => DialogStandIn.Shown.Count(d => d.Kind == DialogKind.Toast) == 1);
+            Tap(page, AppResources.Buy);
+            AppHost.WaitFor(() => Told(AppResources.MenuViewModel_ShowRemoveAds_Cannot_remove_ads_right_now_));
             Assert.False(Settings.HasBoughtNoAdsInAppProduct);
 
             BillingStandIn.SetPurchase(MyController.ProVersionItem, PurchaseState.Purchased);
-            Tap(page, "Buy");
+            Tap(page, AppResources.Buy);
             AppHost.WaitFor(() => Settings.HasBoughtNoAdsInAppProduct);
             Assert.Single(BillingStandIn.Calls, "Purchase " + MyController.ProVersionItem);
             Assert.False(Menu.CanBuyNoAds);
@@ -128,7 +130,7 @@ namespace SafeNotes.Tests
         {
             var page = OpenUnlockPro();
             BillingStandIn.QueuePurchase(PurchaseState.Deferred);
-            Tap(page, "Buy");
+            Tap(page, AppResources.Buy);
             AppHost.WaitFor(() => Settings.PendingPurchase == MyController.ProVersionItem);
             Assert.False(Settings.HasBoughtNoAdsInAppProduct);
             BillingStandIn.SetPurchase(MyController.ProVersionItem, PurchaseState.Purchased);
@@ -137,7 +139,7 @@ namespace SafeNotes.Tests
             page = OpenUnlockPro();
             var data = AndroidStandIn.DataFolder;
             BillingStandIn.QueuePurchase(PurchaseState.Deferred);
-            Tap(page, "Buy");
+            Tap(page, AppResources.Buy);
             AppHost.WaitFor(() => Settings.PendingPurchase == MyController.ProVersionItem);
             AppHost.Start(data);
             BillingStandIn.Calls.Clear();
@@ -168,7 +170,7 @@ namespace SafeNotes.Tests
             DeviceStandIn.NetworkAccess = NetworkAccess.Internet;
 
             BillingStandIn.SetPurchase(MyController.ProVersionItem, PurchaseState.Purchased);
-            Tap(Open(Menu.ShowRemoveAdsCommand, nameof(UnlockProPage)), "Restore");
+            Tap(Open(Menu.ShowRemoveAdsCommand, nameof(UnlockProPage)), AppResources.Restore);
             AppHost.WaitFor(() => Settings.HasBoughtNoAdsInAppProduct);
             AppHost.CurrentPage.Navigation.PopAsync();
             Assert.False(notes.CanShowAds);
@@ -176,6 +178,101 @@ namespace SafeNotes.Tests
             AppHost.Start(AndroidStandIn.DataFolder);
             Assert.False(CrossMTAdmob.Current.IsEnabled);
             Assert.Empty(AdsStandIn.InterstitialLoads);
+        }
+
+        [Fact]
+        public void TheRateUsPromptComesOnLaterStartsAndAYesVoteAsksTheStoreOnce()
+        {
+            // Never on the first start; later, by chance (1 in 15) each time the notes page appears.
+            SignIn();
+            SignIn(AndroidStandIn.DataFolder);
+            for (var i = 0; i < 200 && PopupStandIn.Stack.Count == 0; i++)
+                Open(Menu.ShowHelpCommand, nameof(HelpPage)).Navigation.PopAsync();
+            var vote = PopupStandIn.Stack.Single();
+            Assert.IsType<AskToVote>(vote.Content);
+            Assert.True((DateTime.Now - Settings.LastTimeRateShowed).TotalMinutes < 1);
+
+            Tap(vote, AppResources.YesVote);
+            Assert.Empty(PopupStandIn.Stack);
+            Assert.True(Settings.HasVoted);
+            Assert.Equal(new[] { false }, StoreReviewStandIn.ReviewRequests);
+
+            // Voted: no prompt any more, even a day later.
+            Settings.LastTimeRateShowed = DateTime.Now.AddDays(-2);
+            for (var i = 0; i < 50; i++)
+                Open(Menu.ShowHelpCommand, nameof(HelpPage)).Navigation.PopAsync();
+            Assert.Empty(PopupStandIn.Stack);
+        }
+
+        [Fact]
+        public void PersonalisedAdsConsentIsAskedFromTheMenu()
+        {
+            SignIn();
+            Menu.ShowGDPRConsentCommand.Execute(null);
+            Tap(PopupStandIn.Stack.Single(), AppResources.ConsentYes);
+            Assert.Equal(1, Settings.UsePersonalizedAds);
+            Assert.True(CrossMTAdmob.Current.UserPersonalizedAds);
+            Assert.Empty(PopupStandIn.Stack);
+
+            Menu.ShowGDPRConsentCommand.Execute(null);
+            var no = All(PopupStandIn.Stack.Single()).OfType<Label>().Single(l => l.Text == AppResources.ConsentNo);
+            ((TapGestureRecognizer)no.GestureRecognizers.Single()).SendTapped(no);
+            Assert.Equal(0, Settings.UsePersonalizedAds);
+            Assert.False(CrossMTAdmob.Current.UserPersonalizedAds);
+            Assert.Empty(PopupStandIn.Stack);
+        }
+
+        [Fact]
+        public void AboutRatesOpensTheStoreAndWritesAnEmail()
+        {
+            SignIn();
+            var about = Open(Menu.ShowAboutCommand, nameof(AboutUsPage));
+            Tap(about, AppResources.RateUs);
+            Assert.Equal(new[] { false }, StoreReviewStandIn.ReviewRequests);
+            Tap(about, "Play Store");
+            Assert.Equal(new[] { "com.TorraRa.SafeNotes" }, StoreReviewStandIn.StoreListings);
+            Tap(about, AppResources.WriteToMe);
+            Assert.Equal("Safe Notes " + AppInfo.VersionString, DeviceStandIn.Emails.Single().Subject);
+        }
+
+        [Fact]
+        public void OtherAppsListsNoOtherProduct()
+        {
+            SignIn();
+            var page = (ContentPage)Open(Menu.ShowOtherAppsCommand, "OtherAppsPage");
+            Assert.Empty((IEnumerable)((ItemsView)page.Content).ItemsSource);
+        }
+
+        [Fact]
+        public void ReleaseNotesHelpTipsAndTheHelpPageOpenAndClose()
+        {
+            var notes = SignIn();
+            Menu.ShowReleaseNotesCommand.Execute(null);
+            var release = (ReleaseNotesViewModel)PopupStandIn.Stack.Single().Content.BindingContext;
+            Assert.Equal(MyController.ReleaseNotesAndroid, release.ReleaseNote);
+            release.CloseCommand.Execute(null);
+            Assert.Empty(PopupStandIn.Stack);
+
+            notes.OpenHelpCommand.Execute("Backup");
+            var tip = (InfoViewModel)PopupStandIn.Stack.Single().Content.BindingContext;
+            Assert.Equal(("Backup", "locka.png"), (tip.Testo, tip.Img));
+
+            var help = Open(Menu.ShowHelpCommand, nameof(HelpPage));
+            ((HelpViewModel)help.BindingContext).ContinueCommand.Execute(null);
+            AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
+        }
+
+        [Fact]
+        public void AnalyticsAndCrashReportsRecordTheAppsEvents()
+        {
+            var page = OpenUnlockPro();
+            Assert.Contains(AppCenterStandIn.Starts, s => s.Services.SequenceEqual(new[] { typeof(Analytics), typeof(Microsoft.AppCenter.Crashes.Crashes) }));
+            Assert.Contains(AppCenterStandIn.Events, e => e.Name == "FirstLaunchEver");
+            BillingStandIn.QueuePurchase(PurchaseState.Purchased);
+            Tap(page, AppResources.Buy);
+            AppHost.WaitFor(() => FirebaseStandIn.Events.Contains("ads_removed"));
+            Assert.Equal(new[] { "remove_ads_request", "ads_removed" }, FirebaseStandIn.Events);
+            Assert.Contains(AppCenterStandIn.Events, e => e.Name == "InApp purchased!");
         }
     }
 }
