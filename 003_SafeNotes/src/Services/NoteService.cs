@@ -216,6 +216,7 @@ namespace SafeNotes.Services
                 IsSingleText = note.IsSingleText,
                 Text = note.Text,
                 BackgroundColor = note.BackgroundColor,
+                TextColor = note.TextColor,
                 IsPreferred = note.IsPreferred
             };
         }

@@ -1582,7 +1582,10 @@ namespace SafeNotes.ViewModels
 
         private void SortItems(bool isAscending)
         {
+            // The service hands back reloaded lists: the drag handler moves to the new to-do list.
+            NoteItems.CollectionChanged -= NoteItems_CollectionChanged;
             (NoteItems, NoteItemsCompleted) = _noteService.SortItems(NoteItems, NoteItemsCompleted, Note, SelectedSegment, isAscending);
+            NoteItems.CollectionChanged += NoteItems_CollectionChanged;
         }
 
         private async Task OpenNoteItemReminder(object p)
@@ -1850,7 +1853,7 @@ namespace SafeNotes.ViewModels
                     // When an unchanged item has empty text, it is removed instead of kept blank.
                     if (string.IsNullOrEmpty(currentItem.Text))
                     {
-                        _noteService.RemoveNoteItem(CurrentItem, NoteItems, NoteItemsCompleted);
+                        _noteService.RemoveNoteItem(currentItem, NoteItems, NoteItemsCompleted);
                         UpdateTexts();
                         CurrentItem = null;
                         return;
