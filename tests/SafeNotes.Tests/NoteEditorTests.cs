@@ -8,6 +8,8 @@ using SafeNotes.Models;
 using SafeNotes.ViewModels;
 using SafeNotes.ViewModels.Popups;
 using SafeNotes.Views;
+using Syncfusion.ListView.XForms;
+using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -56,6 +58,33 @@ namespace SafeNotes.Tests
 
         private static string[] StoredTexts(NoteViewModel note, bool completed) =>
             SqlHelper._sqlConnection.Table<NoteItem>().Where(x => x.NoteId == note.Note.Id && x.IsCompleted == completed).OrderBy(x => x.Order).Select(x => x.Text).ToArray();
+
+        // The row a list draws for an item: its template, with the item as context, inside the list.
+        private static View Row(SfListView list, object item)
+        {
+            var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate;
+            var row = (View)template.CreateContent();
+            row.BindingContext = item;
+            row.Parent = list;
+            return row;
+        }
+
+        // A tap on the first view under root that is bound to the command, with the parameter it binds.
+        private static void Tap(Element root, System.Windows.Input.ICommand command)
+        {
+            foreach (var view in new[] { root }.Concat(root.Descendants()).OfType<View>())
+            {
+                var gesture = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault(g => g.Command == command);
+                if (gesture != null || TouchEffect.GetCommand(view) == command)
+                {
+                    command.Execute(gesture != null ? gesture.CommandParameter : TouchEffect.GetCommandParameter(view));
+                    return;
+                }
+            }
+            Assert.Fail("Nothing on the page is bound to the command.");
+        }
+
+        private static View Part(string name) => AppHost.CurrentPage.FindByName<View>(name);
 
         // The More button of the page's title bar, tapped with the answer the person picks.
         private static void More(string choice)
@@ -117,7 +146,7 @@ namespace SafeNotes.Tests
         public void ItemsAreAddedEditedAndDeleted()
         {
             var note = Checklist("Milk");
-            note.AddNewNoteItemCommand.Execute(null);
+            Tap(AppHost.CurrentPage, note.AddNewNoteItemCommand);
             var item = note.CurrentItem;
             Assert.True(item.IsInEditMode);
             item.Text = "Eggs";
@@ -163,13 +192,14 @@ namespace SafeNotes.Tests
         public void TickingMovesAnItemToDoneAndUntickingBack()
         {
             var note = Checklist("Milk", "Eggs");
-            note.UpdateCompleteStatusCommand.Execute(note.NoteItems[0]);
+            var list = Part("UnCompletedTaskView").Descendants().OfType<SfListView>().Single();
+            Tap(Row(list, note.NoteItems[0]), note.UpdateCompleteStatusCommand);
             Assert.Equal(new[] { "Eggs" }, Texts(note.NoteItems));
             Assert.Equal(new[] { "Milk" }, Texts(note.NoteItemsCompleted));
             Assert.Equal(new[] { "Milk" }, StoredTexts(note, true));
             Assert.Equal(("To do (1)", "Done (1)"), (note.ToDoText, note.DoneText));
 
-            note.UpdateCompleteStatusCommand.Execute(note.NoteItemsCompleted[0]);
+            Tap(Part("CompletedTaskView"), note.UpdateCompleteStatusCommand);
             Assert.Equal(new[] { "Eggs", "Milk" }, Texts(note.NoteItems));
             Assert.Equal(new[] { "Eggs", "Milk" }, StoredTexts(note, false));
         }
@@ -214,18 +244,12 @@ namespace SafeNotes.Tests
                 var tabs = AppHost.CurrentPage.Descendants().OfType<Label>().Where(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any(g => g.Command == note.ChangeSelectedSegmentCommand)).ToList();
                 Assert.Equal(2, tabs.Count);
                 Assert.True(note.IsAddToDoVisibile);
-                Tap(tabs[1]);
+                Tap(tabs[1], note.ChangeSelectedSegmentCommand);
                 Assert.Equal(1, note.SelectedSegment);
                 Assert.False(note.IsAddToDoVisibile);
-                Tap(tabs[0]);
+                Tap(tabs[0], note.ChangeSelectedSegmentCommand);
                 Assert.Equal(0, note.SelectedSegment);
             }
-        }
-
-        private static void Tap(View view)
-        {
-            var gesture = view.GestureRecognizers.OfType<TapGestureRecognizer>().First();
-            gesture.Command.Execute(gesture.CommandParameter);
         }
 
         [Fact]
@@ -291,23 +315,24 @@ namespace SafeNotes.Tests
         }
 
         [Fact]
-        public void TheBackgroundAndTextColoursArePickedAndStored()
+        public void TheBackgroundAndTextColoursArePickedFromTheTilesAndStored()
         {
             var notes = SignIn();
             var note = NewNote(notes);
             note.Note.Title = "Colours";
             note.TapOnChangeColorCommand.Execute(null);
-            Assert.True(note.IsColorSelectionVisible);
+            Assert.True(Part("ColorView").IsVisible);
+            var lists = Part("ColorView").Descendants().OfType<SfListView>().ToArray();
             var yellow = note.AvailableBackgroundColors.First(x => x.Name == "#FFF475");
-            note.SelectBackgroundColorCommand.Execute(yellow);
+            Tap(Row(lists[0], yellow), note.SelectBackgroundColorCommand);
             Assert.True(yellow.IsSelected);
-            note.SelectTextColorCommand.Execute(note.AvailableTextColors.First(x => x.Name == "#F28B82"));
+            AppHost.WaitFor(() => ((NavigationPage)Application.Current.MainPage).BarBackgroundColor == Color.FromHex("#FFF475"));
+            Tap(Row(lists[1], note.AvailableTextColors.First(x => x.Name == "#F28B82")), note.SelectTextColorCommand);
             Assert.Equal(Color.FromHex("#F28B82"), note.InverseColor);
-            note.AutoColorCommand.Execute(null);
+            Tap(Row(lists[1], note.AvailableTextColors.First(x => x.IsAuto)), note.AutoColorCommand);
             Assert.Equal(Logic.GetContrast(Color.FromHex("#FFF475"), true), note.InverseColor);
 
-            var custom = note.AvailableTextColors.Last();
-            note.PickColorCommand.Execute(custom);
+            Tap(Row(lists[1], note.AvailableTextColors.Last()), note.PickColorCommand);
             var picker = (ColorPickerViewModel)PopupStandIn.Stack.Last().Content.BindingContext;
             picker.SelectedColor = Color.FromHex("#123456");
             picker.SaveCommand.Execute(null);
@@ -330,12 +355,12 @@ namespace SafeNotes.Tests
         {
             var notes = SignIn();
             var note = NewNote(notes);
-            note.TapOnPreferredCommand.Execute(null);
+            Tap(Part("FooterView"), note.TapOnPreferredCommand);
             Assert.True(Stored<Note>(note.Note.Id).IsPreferred);
-            note.TapOnLockUnlockCommand.Execute(null);
+            Tap(Part("FooterView"), note.TapOnLockUnlockCommand);
             Assert.True(Stored<Note>(note.Note.Id).IsPrivate);
             Assert.Contains(DialogStandIn.Shown, d => d.Kind == DialogKind.Alert);
-            note.TapOnLockUnlockCommand.Execute(null);
+            Tap(Part("FooterView"), note.TapOnLockUnlockCommand);
             Assert.False(Stored<Note>(note.Note.Id).IsPrivate);
 
             var id = note.Note.Id;
@@ -358,19 +383,25 @@ namespace SafeNotes.Tests
             AppHost.CurrentPage.Navigation.PopAsync();
             AppHost.WaitFor(() => AppHost.CurrentPage is NotePage && note.SelectedLabels.Count == 1);
 
-            note.RemoveSelectedTagCommand.Execute(note.SelectedLabels[0]);
+            Tap(Part("TagView"), note.RemoveSelectedTagCommand);
             Assert.Empty(note.SelectedLabels);
             Assert.Empty(SqlHelper._sqlConnection.Table<NoteTags>().Where(x => x.NoteId == note.Note.Id));
         }
 
         [Fact]
-        public void TheEditorShowsItsParts()
+        public void TheSettingChoosesTheCompatPageAndBothShowTheirParts()
         {
-            NewNote();
-            var page = AppHost.CurrentPage;
-            var parts = page.Descendants().Select(x => x.GetType().Name).ToList();
-            foreach (var part in new[] { "CustomEntry", "CustomEditor", "UnCompletedTaskView", "CompletedTaskView", "PhotoAudioViewer", "TagListView", "AudioRecorderView", "ColorListView", "NoteFooterView" })
-                Assert.Contains(part, parts);
+            foreach (var compat in new[] { false, true })
+            {
+                NewNote(SignIn(compat));
+                Assert.IsType(compat ? typeof(NotePageCompat) : typeof(NotePage), AppHost.CurrentPage);
+                var parts = AppHost.CurrentPage.Descendants().Select(x => x.GetType().Name).ToList();
+                foreach (var part in new[] { "CustomEditor", "UnCompletedTaskView", "CompletedTaskView", "PhotoAudioViewer", "ColorListView" })
+                    Assert.Contains(part, parts);
+                if (!compat)
+                    foreach (var part in new[] { "CustomEntry", "TagListView", "AudioRecorderView", "NoteFooterView" })
+                        Assert.Contains(part, parts);
+            }
         }
     }
 }
