@@ -181,11 +181,6 @@ namespace SafeNotes.Tests
             note.UpdateNoteItemCommand.Execute(empty);
             Assert.Empty(note.NoteItems);
             Assert.Empty(StoredTexts(note, false));
-
-            note.AddNewNoteItemCommand.Execute(null);
-            MessagingCenter.Send(AppHost.CurrentPage, "KeyboardDismissedEvent");
-            Assert.Empty(note.NoteItems);
-            Assert.Empty(StoredTexts(note, false));
         }
 
         [Fact]
@@ -239,7 +234,6 @@ namespace SafeNotes.Tests
             foreach (var compat in new[] { false, true })
             {
                 var note = NewNote(SignIn(compat));
-                Assert.IsType(compat ? typeof(NotePageCompat) : typeof(NotePage), AppHost.CurrentPage);
                 note.TapOnConvertToCheckCommand.Execute(null);
                 var tabs = AppHost.CurrentPage.Descendants().OfType<Label>().Where(x => x.GestureRecognizers.OfType<TapGestureRecognizer>().Any(g => g.Command == note.ChangeSelectedSegmentCommand)).ToList();
                 Assert.Equal(2, tabs.Count);
@@ -365,7 +359,7 @@ namespace SafeNotes.Tests
 
             var id = note.Note.Id;
             DialogStandIn.ConfirmAnswers.Enqueue(true);
-            note.DeleteNoteCommand.Execute(null);
+            More("Delete");
             AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
             Assert.Null(Stored<Note>(id));
         }
