@@ -40,10 +40,17 @@ namespace Syncfusion.ListView.XForms
         public static readonly BindableProperty SelectedItemProperty =
             BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(SfListView), defaultBindingMode: BindingMode.TwoWay, propertyChanged: OnSelectedItemChanged);
 
+        public static readonly BindableProperty TapCommandProperty =
+            BindableProperty.Create(nameof(TapCommand), typeof(System.Windows.Input.ICommand), typeof(SfListView));
+
+        public static readonly BindableProperty HoldCommandProperty =
+            BindableProperty.Create(nameof(HoldCommand), typeof(System.Windows.Input.ICommand), typeof(SfListView));
+
         public static readonly BindableProperty SwipeOffsetProperty =
             BindableProperty.Create(nameof(SwipeOffset), typeof(double), typeof(SfListView), 100d);
 
         private bool syncingSelection;
+        private LayoutBase layoutManager = new LinearLayout();
         private object swipedItem;
         private double swipedBy;
 
@@ -63,6 +70,25 @@ namespace Syncfusion.ListView.XForms
         public DataTemplate LeftSwipeTemplate { get; set; }
 
         public DataTemplate RightSwipeTemplate { get; set; }
+
+        public DataTemplate GroupHeaderTemplate { get; set; }
+
+        /// <summary>Grouping of the items; the groups are not computed, as nothing is drawn.</summary>
+        public Syncfusion.DataSource.DataSource DataSource { get; set; } = new Syncfusion.DataSource.DataSource();
+
+        /// <summary>Run with an ItemTappedEventArgs when an item is tapped.</summary>
+        public System.Windows.Input.ICommand TapCommand
+        {
+            get => (System.Windows.Input.ICommand)GetValue(TapCommandProperty);
+            set => SetValue(TapCommandProperty, value);
+        }
+
+        /// <summary>Run with an ItemHoldingEventArgs when an item is long-pressed.</summary>
+        public System.Windows.Input.ICommand HoldCommand
+        {
+            get => (System.Windows.Input.ICommand)GetValue(HoldCommandProperty);
+            set => SetValue(HoldCommandProperty, value);
+        }
 
         public SelectionMode SelectionMode { get; set; } = SelectionMode.Single;
 
@@ -86,7 +112,22 @@ namespace Syncfusion.ListView.XForms
             set => SetValue(SwipeOffsetProperty, value);
         }
 
-        public LayoutBase LayoutManager { get; set; } = new LinearLayout();
+        /// <summary>The layout shares the list's binding context, so its properties can be bound.</summary>
+        public LayoutBase LayoutManager
+        {
+            get => layoutManager;
+            set
+            {
+                layoutManager = value;
+                SetInheritedBindingContext(value, BindingContext);
+            }
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            SetInheritedBindingContext(layoutManager, BindingContext);
+        }
 
         /// <summary>The first selected item; setting it selects it (and, unless in Multiple mode, only it).</summary>
         public object SelectedItem
@@ -214,8 +255,21 @@ namespace Syncfusion.ListView.XForms
         public SfListView ListView { get; set; }
     }
 
-    public abstract class LayoutBase
+    public abstract class LayoutBase : BindableObject
     {
+    }
+
+    /// <summary>Items in SpanCount columns.</summary>
+    public class GridLayout : LayoutBase
+    {
+        public static readonly BindableProperty SpanCountProperty =
+            BindableProperty.Create(nameof(SpanCount), typeof(int), typeof(GridLayout), 2);
+
+        public int SpanCount
+        {
+            get => (int)GetValue(SpanCountProperty);
+            set => SetValue(SpanCountProperty, value);
+        }
     }
 
     public class LinearLayout : LayoutBase
@@ -234,6 +288,20 @@ namespace Syncfusion.ListView.XForms
     public class ItemHoldingEventArgs : System.EventArgs
     {
         public object ItemData { get; set; }
+    }
+}
+
+namespace Syncfusion.DataSource
+{
+    public class DataSource
+    {
+        public System.Collections.ObjectModel.ObservableCollection<GroupDescriptor> GroupDescriptors { get; } = new System.Collections.ObjectModel.ObservableCollection<GroupDescriptor>();
+    }
+
+    /// <summary>Groups the items by the value of one property.</summary>
+    public class GroupDescriptor
+    {
+        public string PropertyName { get; set; }
     }
 }
 

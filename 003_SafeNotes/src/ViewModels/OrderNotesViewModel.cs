@@ -146,7 +146,7 @@ namespace SafeNotes.ViewModels
                 foreach (Note note in _notes)
                 {
                     note.Order = i++;
-                    SqlHelper.Save(note, true);
+                    SqlHelper.Save(note, false);
                 }
                 SqlHelper._sqlConnection.Commit();
 
@@ -292,7 +292,7 @@ namespace SafeNotes.ViewModels
                         if (note.Order != i)
                         {
                             note.Order = i;
-                            SqlHelper.Save(note, true);
+                            SqlHelper.Save(note, false);
                         }
                         i++;
                     }

@@ -1,0 +1,327 @@
+using System.Linq;
+using Acr.UserDialogs;
+using Rg.Plugins.Popup;
+using SafeNotes.Helpers;
+using SafeNotes.Models;
+using SafeNotes.ViewModels;
+using SafeNotes.Views;
+using Syncfusion.ListView.XForms;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
+
+namespace SafeNotes.Tests
+{
+    public class MainPageTests
+    {
+        /// <summary>
+        /// Starts at the PIN with the given rows stored, signs in and returns the notes list.
+        /// </summary>
+        private static NotesViewModel SignIn(params BaseModel[] rows)
+        {
+            AppHost.Start(showHelp: false);
+            var pin = AppHost.ViewModel<PinViewModel>();
+            foreach (var row in rows)
+                SqlHelper.Save((dynamic)row);
+            foreach (var key in new[] { "0", "0", "0", "0" })
+                pin.ButtonPressedCommand.Execute(key);
+            AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
+            var notes = AppHost.ViewModel<NotesViewModel>();
+            AppHost.WaitFor(() => notes.HasItems == rows.OfType<Note>().Any());
+            return notes;
+        }
+
+        private static Note Find(string id) => SqlHelper._sqlConnection.Find<Note>(id);
+
+        private static System.Collections.Generic.List<T> Stored<T>() where T : new() => SqlHelper._sqlConnection.Table<T>().ToList();
+
+        /// <summary>
+        /// A property of a view model that the app keeps internal (the note editor's, the reorder page's).
+        /// </summary>
+        private static object Get(string name) => AppHost.CurrentPage.BindingContext.GetType().GetProperty(name).GetValue(AppHost.CurrentPage.BindingContext);
+
+        private static bool IsEditor => AppHost.CurrentPage.BindingContext.GetType().Name == "NoteViewModel";
+
+        private static MainMDPage Main => (MainMDPage)((NavigationPage)Application.Current.MainPage).CurrentPage;
+
+        private static MenuViewModel Menu => (MenuViewModel)Main.Flyout.BindingContext;
+
+        private static SfListView List => (SfListView)((StackLayout)((NotesPage)Main.Detail.Navigation.NavigationStack[0]).Content).Children.OfType<RefreshView>().Single().Content;
+
+        /// <summary>
+        /// The titles listed; the list may be reloading on another thread meanwhile.
+        /// </summary>
+        private static string[] Shown(NotesViewModel notes) => notes.Notes.ToArray().Where(x => x != null && !x.IsAds).Select(x => x.Title).OrderBy(x => x).ToArray();
+
+        private static void ShowsExactly(NotesViewModel notes, params string[] titles) => AppHost.WaitFor(() => Shown(notes).SequenceEqual(titles.OrderBy(x => x)));
+
+        private static void Back()
+        {
+            Main.Detail.Navigation.PopAsync();
+            AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
+        }
+
+        [Fact]
+        public void EveryMenuEntryOpensItsPageOrPopup()
+        {
+            SignIn();
+            var menu = Menu;
+            void Opens(string page, Command command)
+            {
+                Main.IsPresented = true;
+                command.Execute(null);
+                AppHost.WaitFor(() => AppHost.CurrentPage.GetType().Name == page);
+                Assert.False(Main.IsPresented);
+                Back();
+            }
+            Opens("ManageTagsPage", menu.TapOnManageTagsCommand);
+            Opens("BackupRestorePage", menu.ShowBackupRestoreCommand);
+            Opens("SettingsPage", menu.ShowSettingsCommand);
+            Opens("PinPage", menu.ChangePinCommand);
+            Opens("UnlockProPage", menu.ShowRemoveAdsCommand);
+            Opens("AboutUsPage", menu.ShowAboutCommand);
+            Opens("HelpPage", menu.ShowHelpCommand);
+            Opens("OtherAppsPage", menu.ShowOtherAppsCommand);
+
+            menu.ShowGDPRConsentCommand.Execute(null);
+            Assert.IsType<AskConsent>(PopupStandIn.Stack.Last().Content);
+            menu.ShowReleaseNotesCommand.Execute(null);
+            Assert.IsType<Views.Popups.ReleaseNotesView>(PopupStandIn.Stack.Last().Content);
+            Assert.True(menu.CanBuyNoAds);
+            Assert.Equal(AppInfo.VersionString, menu.AppVersion);
+        }
+
+        [Fact]
+        public void TheNotesAndArchiveEntriesFlipTheList()
+        {
+            var notes = SignIn(new Note { Title = "active" }, new Note { Title = "old", IsArchived = true });
+            Assert.True(notes.IsShowingNotes);
+            ShowsExactly(notes, "active");
+            Menu.ShowArchiveCommand.Execute(null);
+            ShowsExactly(notes, "old");
+            Menu.ShowNotesCommand.Execute(null);
+            ShowsExactly(notes, "active");
+        }
+
+        [Fact]
+        public void TagChipsFilterTheListTogetherWithTheSearch()
+        {
+            var notes = SignIn(new Tags { Id = "work", Name = "work" }, new Tags { Id = "home", Name = "home" },
+                new Note { Id = "w1", Title = "w1", Text = "buy milk" }, new Note { Id = "w2", Title = "w2" }, new Note { Id = "h1", Title = "h1", Text = "milk" },
+                new NoteTags { NoteId = "w1", TagId = "work" }, new NoteTags { NoteId = "w2", TagId = "work" }, new NoteTags { NoteId = "h1", TagId = "home" });
+            ShowsExactly(notes, "h1", "w1", "w2");
+
+            Menu.ChangeSelectedTagsCommand.Execute(Menu.AvailableTags.Single(x => x.Name == "work"));
+            ShowsExactly(notes, "w1", "w2");
+            Assert.Equal("work", notes.TagFilters);
+
+            var search = ((StackLayout)((NotesPage)AppHost.CurrentPage).Content).Children.OfType<SearchBar>().Single();
+            search.Text = "MILK";
+            search.SearchCommand.Execute(search.SearchCommandParameter);
+            ShowsExactly(notes, "w1");
+
+            Menu.ChangeSelectedTagsCommand.Execute(Menu.AvailableTags.Single(x => x.Name == "work"));
+            ShowsExactly(notes, "h1", "w1");
+            Assert.False(notes.HasTagFiltersEnabled);
+        }
+
+        [Fact]
+        public void TappingANoteOpensItInTheEditor()
+        {
+            SignIn(new Note { Id = "n", Title = "shopping" });
+            List.TapCommand.Execute(new ItemTappedEventArgs { ItemData = AppHost.ViewModel<NotesViewModel>().Notes.Single(x => x.Id == "n") });
+            AppHost.WaitFor(() => IsEditor);
+            Assert.Equal("n", ((Note)Get("Note")).Id);
+        }
+
+        [Fact]
+        public void TheNewNoteButtonOpensAnEmptyEditor()
+        {
+            SignIn().AddNotesCommand.Execute(null);
+            AppHost.WaitFor(() => IsEditor);
+            Assert.True(string.IsNullOrEmpty(((Note)Get("Note")).Title));
+        }
+
+        [Fact]
+        public void PullToRefreshShowsNotesSavedMeanwhile()
+        {
+            var notes = SignIn(new Note { Title = "first" });
+            SqlHelper.Save(new Note { Title = "second" });
+            notes.RefreshCommand.Execute(null);
+            ShowsExactly(notes, "first", "second");
+            Assert.False(notes.IsRefreshing);
+        }
+
+        [Fact]
+        public void EmptyNotesAreDiscardedWhenTheListLoads()
+        {
+            var notes = SignIn(new Note { Title = "kept" }, new Note { Id = "empty" }, new Note { Id = "list" }, new NoteItem { NoteId = "list", Text = "milk" });
+            ShowsExactly(notes, null, "kept");
+            Assert.Null(Find("empty"));
+            Assert.Contains(DialogStandIn.Shown, d => d.Kind == DialogKind.Toast && d.Message == Resources.AppResources.EmptyNoteDiscarded);
+        }
+
+        [Fact]
+        public void LongPressSelectsNotesAndTheSelectedOnesAreDeleted()
+        {
+            var notes = SignIn(new Note { Id = "a", Title = "a" }, new Note { Id = "b", Title = "b" }, new Note { Id = "c", Title = "c" });
+            List.HoldCommand.Execute(new ItemHoldingEventArgs { ItemData = notes.Notes.Single(x => x.Id == "a") });
+            List.TapCommand.Execute(new ItemTappedEventArgs { ItemData = notes.Notes.Single(x => x.Id == "b") });
+            Assert.True(notes.IsMultiItemEnabled);
+            Assert.Equal(2, notes.NumSelectedNotes);
+
+            DialogStandIn.ConfirmAnswers.Enqueue(true);
+            notes.TapOnDeleteCommand.Execute(null);
+            ShowsExactly(notes, "c");
+            Assert.False(notes.IsMultiItemEnabled);
+            Assert.Equal(new[] { "c" }, Stored<Note>().Select(x => x.Id));
+        }
+
+        [Fact]
+        public void SwipingToDeleteRemovesTheNoteOnlyWhenConfirmed()
+        {
+            var notes = SignIn(new Note { Id = "a", Title = "a" });
+            DialogStandIn.ConfirmAnswers.Enqueue(false);
+            notes.DeleteNoteCommand.Execute(notes.Notes.Single());
+            ShowsExactly(notes, "a");
+            DialogStandIn.ConfirmAnswers.Enqueue(true);
+            notes.DeleteNoteCommand.Execute(notes.Notes.Single());
+            ShowsExactly(notes);
+            Assert.Null(Find("a"));
+        }
+
+        [Fact]
+        public void SwipingToArchiveMovesTheNoteToTheArchiveAndBack()
+        {
+            var notes = SignIn(new Note { Id = "a", Title = "a" }, new Note { Title = "b" });
+            DialogStandIn.ConfirmAnswers.Enqueue(true);
+            notes.ArchiveNoteCommand.Execute(notes.Notes.Single(x => x.Id == "a"));
+            ShowsExactly(notes, "b");
+            Assert.True(Find("a").IsArchived);
+
+            Menu.ShowArchiveCommand.Execute(null);
+            ShowsExactly(notes, "a");
+            DialogStandIn.ConfirmAnswers.Enqueue(true);
+            notes.ArchiveNoteCommand.Execute(notes.Notes.Single());
+            ShowsExactly(notes);
+            Menu.ShowNotesCommand.Execute(null);
+            ShowsExactly(notes, "a", "b");
+        }
+
+        [Fact]
+        public void SwipingTheStarMakesANoteAFavourite()
+        {
+            var notes = SignIn(new Note { Id = "a", Title = "a" });
+            notes.ChangePreferenceNoteCommand.Execute(notes.Notes.Single());
+            Assert.True(Find("a").IsPreferred);
+            Assert.True(notes.Notes.Single().IsPreferred);
+        }
+
+        [Fact]
+        public void PrivateNotesAreHiddenWithoutAPinUntilTheActionIsAuthorized()
+        {
+            var data = AppHost.Start(showHelp: false);
+            Settings.DisablePIN = true;
+            SqlHelper.Save(new Note { Title = "secret", IsPrivate = true });
+            SqlHelper.Save(new Note { Title = "open" });
+            AppHost.Start(data);
+            var notes = AppHost.ViewModel<NotesViewModel>();
+            ShowsExactly(notes, "open");
+
+            DialogStandIn.ConfirmAnswers.Enqueue(false);
+            notes.TapToLockUnlockCommand.Execute(null);
+            Assert.IsType<NotesPage>(AppHost.CurrentPage);
+
+            DialogStandIn.ConfirmAnswers.Enqueue(true);
+            notes.TapToLockUnlockCommand.Execute(null);
+            AppHost.WaitFor(() => AppHost.CurrentPage is PinPage);
+            Back();
+            Assert.False(notes.IsTemporaryUnlocked);
+            Assert.Contains(DialogStandIn.Shown, d => d.Message == Resources.AppResources.The_operation_has_not_been_authorized_);
+
+            DialogStandIn.ConfirmAnswers.Enqueue(true);
+            notes.TapToLockUnlockCommand.Execute(null);
+            AppHost.WaitFor(() => AppHost.CurrentPage is PinPage);
+            foreach (var key in new[] { "0", "0", "0", "0" })
+                AppHost.ViewModel<PinViewModel>().ButtonPressedCommand.Execute(key);
+            ShowsExactly(notes, "open", "secret");
+
+            notes.TapToLockUnlockCommand.Execute(null);
+            ShowsExactly(notes, "open");
+        }
+
+        [Fact]
+        public void TheGroupHeaderOpensTheReorderPageOfItsGroup()
+        {
+            SignIn().OpenReorderNotesCommand.Execute(new Syncfusion.DataSource.Extensions.GroupResult { Key = true });
+            AppHost.WaitFor(() => AppHost.CurrentPage is OrderNotesPage);
+            Assert.True((bool)Get("IsPreferredNotes"));
+        }
+
+        [Fact]
+        public void TheColumnsFollowTheOrientation()
+        {
+            var notes = SignIn();
+            Settings.NumColumnsLandscape = 3;
+            DeviceStandIn.Display = new DisplayInfo(1980, 1080, 2.625, DisplayOrientation.Landscape);
+            AppHost.CurrentPage.Layout(new Rectangle(0, 0, 754, 411));
+            Assert.Equal(3, notes.NumColumns);
+            Assert.Equal(3, ((GridLayout)List.LayoutManager).SpanCount);
+            DeviceStandIn.Display = DeviceStandIn.PhoneDisplay;
+            AppHost.CurrentPage.Layout(new Rectangle(0, 0, 411, 754));
+            Assert.Equal(2, ((GridLayout)List.LayoutManager).SpanCount);
+        }
+
+        [Fact]
+        public void TheMenuManagesTheTagsItsChipsShow()
+        {
+            SignIn();
+            Menu.TapOnManageTagsCommand.Execute(null);
+            AppHost.WaitFor(() => AppHost.CurrentPage is ManageTagsPage);
+            var tags = AppHost.ViewModel<ManageTagsViewModel>();
+            tags.NewTagName = "work";
+            tags.AddTagCommand.Execute(null);
+            tags.NewTagName = "home";
+            tags.AddTagCommand.Execute(null);
+            Assert.Equal(new[] { "home", "work" }, Menu.AvailableTags.Select(x => x.Name).OrderBy(x => x));
+
+            Menu.ChangeSelectedTagsCommand.Execute(Menu.AvailableTags.Single(x => x.Name == "home"));
+            tags.DeleteTagCommand.Execute(tags.Tags.Single(x => x.Name == "home"));
+            Assert.Equal(new[] { "work" }, Menu.AvailableTags.Select(x => x.Name));
+            Assert.Empty(Menu.SelectedTags);
+            Assert.Equal(new[] { "work" }, Stored<Tags>().Select(x => x.Name));
+        }
+
+        [Fact]
+        public void FromANoteTheTagsPageSetsWhichTagsTheNoteHas()
+        {
+            var notes = SignIn(new Tags { Id = "work", Name = "work" }, new Tags { Id = "home", Name = "home" }, new Note { Id = "n", Title = "n" }, new NoteTags { NoteId = "n", TagId = "home" });
+            ShowsExactly(notes, "n");
+            List.TapCommand.Execute(new ItemTappedEventArgs { ItemData = notes.Notes.Single() });
+            AppHost.WaitFor(() => IsEditor);
+            ((Command)Get("TapOnManageTagsCommand")).Execute(null);
+            AppHost.WaitFor(() => AppHost.CurrentPage is ManageTagsPage);
+            var tags = AppHost.ViewModel<ManageTagsViewModel>();
+            Assert.True(tags.Tags.Single(x => x.Name == "home").IsAssociated);
+            tags.ChangeAssociationCommand.Execute(tags.Tags.Single(x => x.Name == "work"));
+            tags.ChangeAssociationCommand.Execute(tags.Tags.Single(x => x.Name == "home"));
+            Assert.Equal(new[] { "work" }, Stored<NoteTags>().Where(x => x.NoteId == "n").Select(x => x.TagId));
+        }
+
+        [Fact]
+        public void TheMenuTurnsThePinOffAfterAuthorizingAndBackOn()
+        {
+            SignIn();
+            Menu.TapToLockUnlockCommand.Execute(null);
+            AppHost.WaitFor(() => AppHost.CurrentPage is PinPage);
+            foreach (var key in new[] { "0", "0", "0", "0" })
+                AppHost.ViewModel<PinViewModel>().ButtonPressedCommand.Execute(key);
+            AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
+            Assert.True(Settings.DisablePIN);
+            Assert.True(Menu.IsPinDisabled);
+            Menu.TapToLockUnlockCommand.Execute(null);
+            Assert.False(Settings.DisablePIN);
+        }
+    }
+}
