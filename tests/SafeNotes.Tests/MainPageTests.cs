@@ -47,6 +47,18 @@ namespace SafeNotes.Tests
 
         private static MenuViewModel Menu => (MenuViewModel)Main.Flyout.BindingContext;
 
+        /// <summary>
+        /// Taps the menu row that shows this text, or the chip of the tag of this name.
+        /// </summary>
+        private static void TapMenu(string text)
+        {
+            var rows = ((StackLayout)((ScrollView)((ContentPage)Main.Flyout).Content).Content).Children;
+            var row = rows.Concat(rows.OfType<StackLayout>().SelectMany(x => x.Children)).First(x =>
+                (x as Label)?.Text == text || (x as StackLayout)?.Children.Any(l => l.IsVisible && (l as Label)?.Text == text) == true || (x.BindingContext as Tags)?.Name == text);
+            var tap = row.GestureRecognizers.OfType<TapGestureRecognizer>().Single();
+            tap.Command.Execute(tap.CommandParameter);
+        }
+
         private static SfListView List => (SfListView)((StackLayout)((NotesPage)Main.Detail.Navigation.NavigationStack[0]).Content).Children.OfType<RefreshView>().Single().Content;
 
         /// <summary>
@@ -67,26 +79,26 @@ namespace SafeNotes.Tests
         {
             SignIn();
             var menu = Menu;
-            void Opens(string page, Command command)
+            void Opens(string page, string entry)
             {
                 Main.IsPresented = true;
-                command.Execute(null);
+                TapMenu(entry);
                 AppHost.WaitFor(() => AppHost.CurrentPage.GetType().Name == page);
                 Assert.False(Main.IsPresented);
                 Back();
             }
-            Opens("ManageTagsPage", menu.TapOnManageTagsCommand);
-            Opens("BackupRestorePage", menu.ShowBackupRestoreCommand);
-            Opens("SettingsPage", menu.ShowSettingsCommand);
-            Opens("PinPage", menu.ChangePinCommand);
-            Opens("UnlockProPage", menu.ShowRemoveAdsCommand);
-            Opens("AboutUsPage", menu.ShowAboutCommand);
-            Opens("HelpPage", menu.ShowHelpCommand);
-            Opens("OtherAppsPage", menu.ShowOtherAppsCommand);
+            Opens("ManageTagsPage", "Manage tags");
+            Opens("BackupRestorePage", "Backup and restore");
+            Opens("SettingsPage", "Settings");
+            Opens("PinPage", "Change PIN");
+            Opens("UnlockProPage", "Remove ads");
+            Opens("AboutUsPage", "About");
+            Opens("HelpPage", "Help");
+            Opens("OtherAppsPage", "Other apps");
 
-            menu.ShowGDPRConsentCommand.Execute(null);
+            TapMenu("Privacy consent");
             Assert.IsType<AskConsent>(PopupStandIn.Stack.Last().Content);
-            menu.ShowReleaseNotesCommand.Execute(null);
+            TapMenu("Release notes");
             Assert.IsType<Views.Popups.ReleaseNotesView>(PopupStandIn.Stack.Last().Content);
             Assert.True(menu.CanBuyNoAds);
             Assert.Equal(AppInfo.VersionString, menu.AppVersion);
@@ -98,9 +110,9 @@ namespace SafeNotes.Tests
             var notes = SignIn(new Note { Title = "active" }, new Note { Title = "old", IsArchived = true });
             Assert.True(notes.IsShowingNotes);
             ShowsExactly(notes, "active");
-            Menu.ShowArchiveCommand.Execute(null);
+            TapMenu("Archive");
             ShowsExactly(notes, "old");
-            Menu.ShowNotesCommand.Execute(null);
+            TapMenu("Notes");
             ShowsExactly(notes, "active");
         }
 
@@ -112,7 +124,7 @@ namespace SafeNotes.Tests
                 new NoteTags { NoteId = "w1", TagId = "work" }, new NoteTags { NoteId = "w2", TagId = "work" }, new NoteTags { NoteId = "h1", TagId = "home" });
             ShowsExactly(notes, "h1", "w1", "w2");
 
-            Menu.ChangeSelectedTagsCommand.Execute(Menu.AvailableTags.Single(x => x.Name == "work"));
+            TapMenu("work");
             ShowsExactly(notes, "w1", "w2");
             Assert.Equal("work", notes.TagFilters);
 
@@ -121,7 +133,7 @@ namespace SafeNotes.Tests
             search.SearchCommand.Execute(search.SearchCommandParameter);
             ShowsExactly(notes, "w1");
 
-            Menu.ChangeSelectedTagsCommand.Execute(Menu.AvailableTags.Single(x => x.Name == "work"));
+            TapMenu("work");
             ShowsExactly(notes, "h1", "w1");
             Assert.False(notes.HasTagFiltersEnabled);
         }
@@ -200,12 +212,12 @@ namespace SafeNotes.Tests
             ShowsExactly(notes, "b");
             Assert.True(Find("a").IsArchived);
 
-            Menu.ShowArchiveCommand.Execute(null);
+            TapMenu("Archive");
             ShowsExactly(notes, "a");
             DialogStandIn.ConfirmAnswers.Enqueue(true);
             notes.ArchiveNoteCommand.Execute(notes.Notes.Single());
             ShowsExactly(notes);
-            Menu.ShowNotesCommand.Execute(null);
+            TapMenu("Notes");
             ShowsExactly(notes, "a", "b");
         }
 
@@ -277,7 +289,7 @@ namespace SafeNotes.Tests
         public void TheMenuManagesTheTagsItsChipsShow()
         {
             SignIn();
-            Menu.TapOnManageTagsCommand.Execute(null);
+            TapMenu("Manage tags");
             AppHost.WaitFor(() => AppHost.CurrentPage is ManageTagsPage);
             var tags = AppHost.ViewModel<ManageTagsViewModel>();
             tags.NewTagName = "work";
@@ -286,7 +298,7 @@ namespace SafeNotes.Tests
             tags.AddTagCommand.Execute(null);
             Assert.Equal(new[] { "home", "work" }, Menu.AvailableTags.Select(x => x.Name).OrderBy(x => x));
 
-            Menu.ChangeSelectedTagsCommand.Execute(Menu.AvailableTags.Single(x => x.Name == "home"));
+            TapMenu("home");
             tags.DeleteTagCommand.Execute(tags.Tags.Single(x => x.Name == "home"));
             Assert.Equal(new[] { "work" }, Menu.AvailableTags.Select(x => x.Name));
             Assert.Empty(Menu.SelectedTags);
@@ -313,14 +325,14 @@ namespace SafeNotes.Tests
         public void TheMenuTurnsThePinOffAfterAuthorizingAndBackOn()
         {
             SignIn();
-            Menu.TapToLockUnlockCommand.Execute(null);
+            TapMenu("Disable PIN");
             AppHost.WaitFor(() => AppHost.CurrentPage is PinPage);
             foreach (var key in new[] { "0", "0", "0", "0" })
                 AppHost.ViewModel<PinViewModel>().ButtonPressedCommand.Execute(key);
             AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
             Assert.True(Settings.DisablePIN);
             Assert.True(Menu.IsPinDisabled);
-            Menu.TapToLockUnlockCommand.Execute(null);
+            TapMenu("Enable PIN");
             Assert.False(Settings.DisablePIN);
         }
     }

@@ -65,7 +65,7 @@ namespace SafeNotes.Tests
 
         private static string[] StoredOrder() => SqlHelper._sqlConnection.Table<Note>().Where(x => !x.IsPreferred).OrderBy(x => x.Order).ToList().Select(x => x.Title).ToArray();
 
-        private static void Back(NotesViewModel notes)
+        private static void Back()
         {
             AppHost.CurrentPage.Navigation.PopAsync();
             AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
@@ -91,7 +91,7 @@ namespace SafeNotes.Tests
             Assert.Equal(new[] { "c", "a", "b" }, StoredOrder());
             Assert.Equal(Day, SqlHelper._sqlConnection.Find<Note>("c").UpdatedAt);
 
-            Back(notes);
+            Back();
             ListShows(notes, "c", "a", "b");
         }
 
@@ -118,7 +118,7 @@ namespace SafeNotes.Tests
             Sort(AppResources.SortUpdatedAtDesc, "b", "c", "a");
             Sort(AppResources.Cancel, "b", "c", "a");
 
-            Back(notes);
+            Back();
             ListShows(notes, "b", "c", "a");
         }
 
@@ -132,7 +132,7 @@ namespace SafeNotes.Tests
             AppHost.Start(data);
             var notes = AppHost.ViewModel<NotesViewModel>();
             Assert.Equal(new[] { "open" }, Titles(OpenGroup(notes, false)));
-            Back(notes);
+            Back();
 
             DialogStandIn.ConfirmAnswers.Enqueue(true);
             notes.TapToLockUnlockCommand.Execute(null);
