@@ -38,6 +38,8 @@ namespace SafeNotes.Tests
 
         public void Dispose()
         {
+            AzureSignIn.Instance.SignOut().Wait();
+            Environment.SetEnvironmentVariable("SAFENOTES_GRAPH_URL", null);
             _server.Dispose();
         }
 
