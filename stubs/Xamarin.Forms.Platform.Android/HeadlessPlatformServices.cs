@@ -32,9 +32,30 @@ namespace Xamarin.Forms.Platform.Android
             return new HeadlessTicker();
         }
 
+        // Xamarin.Forms lists the types of every assembly given here (VisualTypeConverter). Microsoft.Graph 4.x is
+        // served without the Graph.Core it was built against, so listing its types throws once the backup or
+        // OneDrive code has loaded it: such an assembly is left out, as it holds nothing for Xamarin.Forms.
         public Assembly[] GetAssemblies()
         {
-            return AppDomain.CurrentDomain.GetAssemblies();
+            return AppDomain.CurrentDomain.GetAssemblies().Where(TypesLoad).ToArray();
+        }
+
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<Assembly, bool> Loadable =
+            new System.Collections.Concurrent.ConcurrentDictionary<Assembly, bool>();
+
+        private static bool TypesLoad(Assembly assembly)
+        {
+            return Loadable.GetOrAdd(assembly, a =>
+            {
+                try
+                {
+                    return a.IsDynamic || a.GetExportedTypes() != null;
+                }
+                catch (TypeLoadException)
+                {
+                    return false;
+                }
+            });
         }
 
         public string GetHash(string input)

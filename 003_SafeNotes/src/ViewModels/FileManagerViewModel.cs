@@ -213,7 +213,7 @@ namespace SafeNotes.ViewModels
             if (o is Backup backup)
                 try
                 {
-                    var view = (Page as BackupRestorePage).GetBackupList();
+                    var view = (Page as FileManagerPage).GetBackupList();
                     var request = new ShareFileRequest("Share PDF", new ShareFile(backup.Path, "text/plain"));
 
                     // On iOS the share sheet needs a source rectangle to anchor to. A 1x1
@@ -226,7 +226,7 @@ namespace SafeNotes.ViewModels
 
                     await Share.RequestAsync(request);
 
-                    (Page as BackupRestorePage)?.ResetSwipe();
+                    (Page as FileManagerPage)?.ResetSwipe();
                 }
                 catch (Exception ex)
                 {
