@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Windows.Input;
 using Acr.UserDialogs;
 using Plugin.InAppBilling;
 using Rg.Plugins.Popup;
@@ -11,6 +10,7 @@ using SafeNotes.Models;
 using SafeNotes.ViewModels;
 using SafeNotes.ViewModels.Popups;
 using SafeNotes.Views;
+using Syncfusion.ListView.XForms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -38,11 +38,11 @@ namespace SafeNotes.Tests
         private static MenuViewModel Menu =>
             (MenuViewModel)((FlyoutPage)((NavigationPage)Application.Current.MainPage).RootPage).Flyout.BindingContext;
 
-        // BackupRestoreViewModel and FileManagerViewModel are internal: their commands are tapped by name.
-        private static void Tap(string command, object parameter = null)
+        /// <summary>Taps the page's button that shows this text.</summary>
+        private static void Press(string text)
         {
-            var vm = AppHost.CurrentPage.BindingContext;
-            ((ICommand)vm.GetType().GetProperty(command).GetValue(vm)).Execute(parameter);
+            var button = Views(AppHost.CurrentPage).OfType<Button>().Single(x => x.Text == text);
+            button.Command.Execute(button.CommandParameter);
         }
 
         private static List<Backup> Listed()
@@ -76,11 +76,11 @@ namespace SafeNotes.Tests
         }
 
         /// <summary>The backup popup from the page's button, filled as the person switches it.</summary>
-        private static Backup CreateBackup(bool tags = true, bool media = false)
+        private static Backup CreateBackup(bool media = false)
         {
-            Tap("BackupCommand");
+            Press("Create backup");
             _option = (BackupOptionViewModel)PopupStandIn.Stack.Last().Content.BindingContext;
-            _option.ImportTags = tags;
+            _option.ImportTags = true;
             _option.ImportImages = _option.ImportAudio = media;
             _option.CreateBackupCommand.Execute(null);
             AppHost.WaitFor(() => PopupStandIn.Stack.Count == 0 && Listed().Count > 0);
@@ -111,15 +111,29 @@ namespace SafeNotes.Tests
         /// <summary>The texts of the list's card for a backup, built from the page's item template.</summary>
         private static List<string> Card(Backup backup)
         {
-            var list = (Syncfusion.ListView.XForms.SfListView)((BackupRestorePage)AppHost.CurrentPage).GetBackupList();
-            var card = (View)list.ItemTemplate.CreateContent();
+            var card = (View)List.ItemTemplate.CreateContent();
             card.BindingContext = backup;
-            return Texts(card).ToList();
+            return Views(card).OfType<Label>().Select(x => x.FormattedText?.ToString() ?? x.Text).ToList();
         }
 
-        private static IEnumerable<string> Texts(Element element) => element is Label label
-            ? new[] { label.FormattedText?.ToString() ?? label.Text }
-            : ((IElementController)element).LogicalChildren.SelectMany(Texts);
+        private static SfListView List => (SfListView)((dynamic)AppHost.CurrentPage).GetBackupList();
+
+        /// <summary>Taps an icon of the card that swiping a listed backup shows; false when the icon is hidden.</summary>
+        private static bool SwipeTap(Backup backup, string icon)
+        {
+            var list = List;
+            var card = (View)list.RightSwipeTemplate.CreateContent();
+            card.BindingContext = backup;
+            card.Parent = list;
+            var label = Views(card).OfType<Label>().Single(x => x.Text == icon);
+            var tap = (TapGestureRecognizer)label.GestureRecognizers.Single();
+            if (label.IsVisible)
+                tap.Command.Execute(tap.CommandParameter);
+            return label.IsVisible;
+        }
+
+        private static IEnumerable<Element> Views(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Views));
 
         private static string AutoBackupPath => Path.Combine(FileSystem.AppDataDirectory, BackupHelper.AutoBackupFileName);
 
@@ -169,7 +183,7 @@ namespace SafeNotes.Tests
             AppHost.CurrentPage.Navigation.PopAsync();
             AppHost.WaitFor(() => AppHost.CurrentPage is BackupRestorePage);
             DialogStandIn.ConfirmAnswers.Enqueue(true);
-            Tap("RestoreBackupCommand", Listed().Single(x => x.Path == backup.Path));
+            SwipeTap(Listed().Single(x => x.Path == backup.Path), "\uF05C");
             AppHost.WaitFor(() => DialogStandIn.Shown.Any(d => d.Message == "We have restored 1 Notes, 1 Tags, 1 Images and 1 audio files"));
 
             var db = SqlHelper._sqlConnection;
@@ -190,7 +204,8 @@ namespace SafeNotes.Tests
             OpenBackupPage();
             var backup = CreateBackup();
 
-            Tap("ShareBackupCommand", backup);
+            Assert.False(SwipeTap(backup, "\uE627"));
+            Assert.True(SwipeTap(backup, "\uE80D"));
             Assert.Equal(backup.Path, ((ShareFileRequest)DeviceStandIn.Shares.Single()).File.FullPath);
         }
 
@@ -203,7 +218,7 @@ namespace SafeNotes.Tests
             var backup = CreateBackup();
 
             DialogStandIn.ConfirmAnswers.Enqueue(true);
-            Tap("DeleteBackupCommand", backup);
+            SwipeTap(backup, "\uE872");
             Assert.False(File.Exists(backup.Path));
             Assert.Equal(0, SqlHelper._sqlConnection.Table<Backup>().Count());
             Assert.Empty(Listed());
@@ -249,7 +264,7 @@ namespace SafeNotes.Tests
             OpenBackupPage();
 
             DialogStandIn.ConfirmAnswers.Enqueue(true);
-            Tap("SyncBackupCommand", Listed().Single(x => x.Name == BackupHelper.AutoBackupFileName));
+            Assert.True(SwipeTap(Listed().Single(), "\uE627"));
             AppHost.WaitFor(() => Listed().Single().NumNotes == 2);
             Assert.Equal(new FileInfo(AutoBackupPath).Length, Listed().Single().Size);
         }
@@ -257,10 +272,9 @@ namespace SafeNotes.Tests
         [Fact]
         public void ABackupFileFromThePhoneIsImportedKeptAndListedAndThePickerCacheIsCleaned()
         {
-            SignIn();
+            var picked = Path.Combine(SignIn(), "picked.snb");
             AddNote("elsewhere");
             OpenBackupPage();
-            var picked = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".snb");
             File.Copy(CreateBackup().Path, picked);
 
             SignIn();
@@ -269,7 +283,7 @@ namespace SafeNotes.Tests
             OpenBackupPage();
             DialogStandIn.ActionSheetAnswers.Enqueue("Your phone");
             DeviceStandIn.FilePicks.Enqueue(picked);
-            Tap("ImportBackupCommand");
+            Press("Import backup");
 
             AppHost.WaitFor(() => Listed().Count == 1 && !File.Exists(cached));
             Assert.Equal("elsewhere", SqlHelper._sqlConnection.Table<Note>().Single().Title);
@@ -280,10 +294,9 @@ namespace SafeNotes.Tests
         [Fact]
         public void AnInvalidFileFromThePhoneIsRefused()
         {
-            SignIn();
-            OpenBackupPage();
-            var text = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            var text = Path.Combine(SignIn(), "notes.txt");
             var broken = Path.ChangeExtension(text, ".snb");
+            OpenBackupPage();
             File.WriteAllText(text, "{}");
             File.WriteAllText(broken, "not a backup");
 
@@ -292,7 +305,7 @@ namespace SafeNotes.Tests
                 var alerts = DialogStandIn.Shown.Count(d => d.Kind == DialogKind.Alert);
                 DialogStandIn.ActionSheetAnswers.Enqueue("Your phone");
                 DeviceStandIn.FilePicks.Enqueue(file);
-                Tap("ImportBackupCommand");
+                Press("Import backup");
                 AppHost.WaitFor(() => DialogStandIn.Shown.Count(d => d.Kind == DialogKind.Alert) == alerts + 1);
             }
             Assert.Equal(new[] { "This is not a valid backup file.", "Cannot restore this backup." },
@@ -317,7 +330,7 @@ namespace SafeNotes.Tests
             Assert.Contains("database.db3 (Database)", names);
             Assert.Contains(backup.Name + " (Backup)", names);
 
-            Tap("ShareBackupCommand", Listed().Single(x => x.Path == backup.Path));
+            SwipeTap(Listed().Single(x => x.Path == backup.Path), FontAwesomeIcons.Share);
             Assert.Equal(backup.Path, ((ShareFileRequest)DeviceStandIn.Shares.Single()).File.FullPath);
             Assert.DoesNotContain(DialogStandIn.Shown, d => d.Kind == DialogKind.Alert && d.Message == "Cannot share this backup");
         }
