@@ -144,7 +144,7 @@ namespace Microsoft.Identity.Client
         public Task RemoveAsync(IAccount account)
         {
             if (account is Account known)
-                SignInStandIn.Cache.Remove(known.Username);
+                SignInStandIn.Cache.TryRemove(known.Username, out _);
             return Task.CompletedTask;
         }
 

@@ -1,4 +1,5 @@
 // Stand-in control for the Microsoft.Identity.Client stand-in: the accounts a person signs in with, and the signed-in accounts.
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 namespace Microsoft.Identity.Client
@@ -12,7 +13,7 @@ namespace Microsoft.Identity.Client
         public static readonly Queue<string> Accounts = new Queue<string>();
 
         /// <summary>Signed-in accounts by name, kept like the device's token cache across app instances.</summary>
-        internal static readonly Dictionary<string, AuthenticationResult> Cache = new Dictionary<string, AuthenticationResult>();
+        internal static readonly ConcurrentDictionary<string, AuthenticationResult> Cache = new ConcurrentDictionary<string, AuthenticationResult>();
 
         /// <summary>Empties the queue and signs every account out.</summary>
         public static void Reset()

@@ -190,7 +190,7 @@ namespace SafeNotes.Tests
                 Open(Menu.ShowHelpCommand, nameof(HelpPage)).Navigation.PopAsync();
             var vote = PopupStandIn.Stack.Single();
             Assert.IsType<AskToVote>(vote.Content);
-            Assert.True((DateTime.Now - Settings.LastTimeRateShowed).TotalMinutes < 1);
+            AppHost.WaitFor(() => (DateTime.Now - Settings.LastTimeRateShowed).TotalMinutes < 1);
 
             Tap(vote, AppResources.YesVote);
             Assert.Empty(PopupStandIn.Stack);
