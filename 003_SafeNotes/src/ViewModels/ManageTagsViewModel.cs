@@ -15,6 +15,7 @@ namespace SafeNotes.ViewModels
     public class ManageTagsViewModel : BaseViewModel
     {
         private readonly ObservableRangeCollection<Tags> _availableTags, _selectedTags;
+        private readonly Note _note;
 
         public bool IsForNote { get; }
         public ObservableRangeCollection<Tags> Tags { get; } = new ObservableRangeCollection<Tags>();
@@ -28,6 +29,7 @@ namespace SafeNotes.ViewModels
         {
             _availableTags = availableTags;
             _selectedTags = selectedTags;
+            _note = note;
             IsForNote = !fromMenu && note != null;
             var noteTagIds = IsForNote ? DataManager.NoteTags.GetAll().Where(x => x.NoteId == note.Id).Select(x => x.TagId).ToList() : null;
             var tags = DataManager.Tags.GetAll().OrderBy(x => x.Name).ToList();
@@ -54,6 +56,8 @@ namespace SafeNotes.ViewModels
                 return;
             var tag = new Tags { Name = name };
             SqlHelper.Save(tag);
+            if (IsForNote)
+                tag.NoteId = _note.Id;
             Tags.Add(tag);
             _availableTags?.Add(tag);
             NewTagName = null;

@@ -97,6 +97,9 @@ namespace SafeNotes.ViewModels
         public override void OnAppearing()
         {
             base.OnAppearing();
+            // Settings and the store may have changed these while the menu was hidden.
+            IsPinDisabled = Settings.DisablePIN;
+            CanBuyNoAds = !Settings.HasBoughtNoAdsInAppProduct;
             if (MyController.ShouldResetTags)
                 LoadTags();
         }
