@@ -32,6 +32,13 @@ namespace SafeNotes.Tests
             if (AndroidStandIn.CurrentActivity != null)
                 AndroidStandIn.Finish();
             App.NeedToAskPassCode = false;
+            // The app's table caches live for a process, which on a phone has one database.
+            ClassManagers.DataManager.Tags.ClearList();
+            ClassManagers.DataManager.NoteTags.ClearList();
+            ClassManagers.DataManager.NoteItem.ClearList();
+            ClassManagers.DataManager.NoteImage.ClearList();
+            ClassManagers.DataManager.NoteAudio.ClearList();
+            ClassManagers.DataManager.Notification.ClearList();
             MyController.IsActionAuthorized = MyController.IsTemporaryUnlocked = MyController.ControlledMinimization = false;
             AndroidStandIn.Launch<MainActivity>();
             return dataFolder;

@@ -210,12 +210,12 @@ namespace SafeNotes.Tests
         {
             var note = OpenNewNote();
             TakePhoto(note, PermissionStatus.Denied);
-            Assert.Contains(DialogStandIn.Shown, d => d.Kind == DialogKind.Alert && d.Message == AppResources.Permissions_Denied);
-            Assert.Equal(1, DeviceStandIn.SettingsShown);
+            AppHost.WaitFor(() => DialogStandIn.Shown.Any(d => d.Kind == DialogKind.Alert && d.Message == AppResources.Permissions_Denied));
+            AppHost.WaitFor(() => DeviceStandIn.SettingsShown == 1);
 
             Answer(PermissionStatus.Denied);
             Tap(note, "RecordActionCommand");
-            Assert.Contains(DialogStandIn.Shown, d => d.Message == AppResources.You_need_to_grant_the_permission_to_use_the_microphone_to_use_this_feature);
+            AppHost.WaitFor(() => DialogStandIn.Shown.Any(d => d.Message == AppResources.You_need_to_grant_the_permission_to_use_the_microphone_to_use_this_feature));
             Assert.False(Get<bool>(note, "IsRecording"));
             Assert.Empty(Images(note));
             Assert.Empty(Audios(note));

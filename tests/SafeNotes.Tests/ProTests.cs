@@ -187,7 +187,11 @@ namespace SafeNotes.Tests
             SignIn();
             SignIn(AndroidStandIn.DataFolder);
             for (var i = 0; i < 200 && PopupStandIn.Stack.Count == 0; i++)
+            {
                 Open(Menu.ShowHelpCommand, nameof(HelpPage)).Navigation.PopAsync();
+                // The notes page decides on the prompt after it has loaded.
+                System.Threading.Thread.Sleep(300);
+            }
             var vote = PopupStandIn.Stack.Single();
             Assert.IsType<AskToVote>(vote.Content);
             AppHost.WaitFor(() => (DateTime.Now - Settings.LastTimeRateShowed).TotalMinutes < 1);

@@ -191,11 +191,12 @@ namespace SafeNotes.Tests
         [Fact]
         public void TheHomeListShowsNoMorePreviewImagesThanSet()
         {
-            var notes = SignIn();
+            var data = AppHost.Start(showHelp: false);
             var note = new Note { Title = "photos" };
             SqlHelper.Save(note);
             for (var i = 0; i < 3; i++)
                 SqlHelper.Save(new NoteImage { NoteId = note.Id });
+            var notes = SignIn(data);
             notes.OpenSettingsCommand.Execute(null);
             AppHost.WaitFor(() => AppHost.CurrentPage is SettingsPage);
             var settings = AppHost.ViewModel<SettingsViewModel>();

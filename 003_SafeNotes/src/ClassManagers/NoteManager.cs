@@ -13,7 +13,6 @@ using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
 using System.Collections.Specialized;
 using PCLExt.FileStorage;
-using PCLExt.FileStorage.Folders;
 using Plugin.LocalNotification;
 using System.Timers;
 
