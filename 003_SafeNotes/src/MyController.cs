@@ -13,7 +13,7 @@ namespace SafeNotes
         public const string FontAwesomePath = "SafeNotes.Fonts.fa-solid-900.ttf";
         public const string ReleaseNotesAndroid = "Checklists, reminders, photos, voice memos, PDF export and OneDrive backups.";
         public const string ReleaseNotesIOS = ReleaseNotesAndroid;
-        public static bool IsDebug = false;
+        public const bool IsDebug = false;
 
         public static bool ShouldResetNotes;
         public static bool ShouldResetTags;
