@@ -1,5 +1,6 @@
 // Stand-in for Acr.UserDialogs (not served here): dialogs answered from a queue, records what is shown.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -26,20 +27,22 @@ namespace Acr.UserDialogs
         /// <summary>Answers to ActionSheetAsync: the text of the button the person taps.</summary>
         public static readonly Queue<string> ActionSheetAnswers = new Queue<string>();
 
-        /// <summary>Everything shown, in order. Options: the tappable texts given (nulls left out).</summary>
-        public static readonly List<(DialogKind Kind, string Title, string Message, string[] Options)> Shown =
-            new List<(DialogKind Kind, string Title, string Message, string[] Options)>();
+        /// <summary>Everything shown, in order. Options: the tappable texts given (nulls left out). Background work adds to it while a test reads it.</summary>
+        public static readonly ConcurrentQueue<(DialogKind Kind, string Title, string Message, string[] Options)> Shown =
+            new ConcurrentQueue<(DialogKind Kind, string Title, string Message, string[] Options)>();
 
         public static void Reset()
         {
             ConfirmAnswers.Clear();
             ActionSheetAnswers.Clear();
-            Shown.Clear();
+            while (Shown.TryDequeue(out _))
+            {
+            }
         }
 
         internal static void Record(DialogKind kind, string title, string message, params string[] options)
         {
-            Shown.Add((kind, title, message, options.Where(o => o != null).ToArray()));
+            Shown.Enqueue((kind, title, message, options.Where(o => o != null).ToArray()));
         }
 
         internal static T Answer<T>(Queue<T> queue, DialogKind kind, string text)

@@ -1,4 +1,5 @@
 // Stand-in for the Google Play billing service behind Plugin.InAppBilling: what a test sets, and what the app asked.
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 namespace Plugin.InAppBilling
@@ -14,8 +15,8 @@ namespace Plugin.InAppBilling
         /// <summary>What GetPurchasesAsync returns: empty unless a test calls SetPurchase or queues a purchase.</summary>
         public static readonly List<InAppBillingPurchase> Purchases = new List<InAppBillingPurchase>();
 
-        /// <summary>Every call the app made, in order: "Connect", "Disconnect", "GetProductInfo ids", "GetPurchases", "Purchase id", "Finalize token".</summary>
-        public static readonly List<string> Calls = new List<string>();
+        /// <summary>Every call the app made, in order: "Connect", "Disconnect", "GetProductInfo ids", "GetPurchases", "Purchase id", "Finalize token". The app's background work adds to it while a test reads it.</summary>
+        public static readonly ConcurrentQueue<string> Calls = new ConcurrentQueue<string>();
 
         // A PurchaseState (the person went through the store sheet) or a PurchaseError (the store failed).
         private static readonly Queue<object> _answers = new Queue<object>();
@@ -90,7 +91,9 @@ namespace Plugin.InAppBilling
             {
                 _answers.Clear();
             }
-            Calls.Clear();
+            while (Calls.TryDequeue(out _))
+            {
+            }
         }
     }
 }

@@ -11,19 +11,19 @@ namespace Plugin.InAppBilling
 
         public Task<bool> ConnectAsync(bool enablePendingPurchases = true)
         {
-            BillingStandIn.Calls.Add("Connect");
+            BillingStandIn.Calls.Enqueue("Connect");
             return Task.FromResult(BillingStandIn.CanConnect);
         }
 
         public Task DisconnectAsync()
         {
-            BillingStandIn.Calls.Add("Disconnect");
+            BillingStandIn.Calls.Enqueue("Disconnect");
             return Task.CompletedTask;
         }
 
         public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds)
         {
-            BillingStandIn.Calls.Add("GetProductInfo " + string.Join(",", productIds));
+            BillingStandIn.Calls.Enqueue("GetProductInfo " + string.Join(",", productIds));
             lock (BillingStandIn.Products)
             {
                 IEnumerable<InAppBillingProduct> found = BillingStandIn.Products.Where(p => productIds.Contains(p.ProductId)).ToList();
@@ -33,7 +33,7 @@ namespace Plugin.InAppBilling
 
         public Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType)
         {
-            BillingStandIn.Calls.Add("GetPurchases");
+            BillingStandIn.Calls.Enqueue("GetPurchases");
             lock (BillingStandIn.Purchases)
             {
                 IEnumerable<InAppBillingPurchase> owned = BillingStandIn.Purchases.ToList();
@@ -44,13 +44,13 @@ namespace Plugin.InAppBilling
         // What the store answers comes from BillingStandIn's queue; with nothing queued, billing is unavailable.
         public Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType, string obfuscatedAccountId = null)
         {
-            BillingStandIn.Calls.Add("Purchase " + productId);
+            BillingStandIn.Calls.Enqueue("Purchase " + productId);
             return Task.FromResult(BillingStandIn.NextPurchase(productId));
         }
 
         public Task FinalizePurchaseAsync(string transactionIdentifier)
         {
-            BillingStandIn.Calls.Add("Finalize " + transactionIdentifier);
+            BillingStandIn.Calls.Enqueue("Finalize " + transactionIdentifier);
             return Task.CompletedTask;
         }
     }

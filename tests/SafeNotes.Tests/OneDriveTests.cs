@@ -225,7 +225,8 @@ namespace SafeNotes.Tests
             DialogStandIn.ConfirmAnswers.Enqueue(true);
             cloud.DeleteBackupCommand.Execute(cloud.Items.Single());
             AppHost.WaitFor(() => Told(AppResources.File_deleted_));
-            Assert.False(cloud.HasItems);
+            // The list drops the row after the toast.
+            AppHost.WaitFor(() => !cloud.HasItems);
             Assert.Empty(Directory.GetFiles(_cloud));
         }
 

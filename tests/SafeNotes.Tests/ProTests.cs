@@ -146,7 +146,7 @@ namespace SafeNotes.Tests
             BillingStandIn.SetPurchase(MyController.ProVersionItem, PurchaseState.Purchased);
             SignIn(data);
             AppHost.WaitFor(() => Settings.HasBoughtNoAdsInAppProduct && Settings.PendingPurchase == null);
-            Assert.Contains(BillingStandIn.Calls, c => c.StartsWith("Finalize standin-token-"));
+            AppHost.WaitFor(() => BillingStandIn.Calls.Any(c => c.StartsWith("Finalize standin-token-")));
         }
 
         [Fact]

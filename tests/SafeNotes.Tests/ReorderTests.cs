@@ -103,6 +103,8 @@ namespace SafeNotes.Tests
             Stored("c", 1, created: 2, updated: 2);
             Stored("a", 2, created: 3, updated: 1);
             var notes = SignIn();
+            // The list's first load runs on; a second one started meanwhile would list the notes twice.
+            ListShows(notes, "b", "c", "a");
             var page = OpenGroup(notes, false);
             void Sort(string option, params string[] expected)
             {

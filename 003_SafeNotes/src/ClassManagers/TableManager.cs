@@ -9,6 +9,9 @@ namespace SafeNotes.ClassManagers
     {
         private List<T> list;
 
+        // Counts ClearList calls: rows read before a change must not fill the cache after it.
+        private int version;
+
         public List<T> GetAll()
         {
             return list ?? (list = SqlHelper.GetAll<T>());
@@ -16,7 +19,8 @@ namespace SafeNotes.ClassManagers
 
         public async Task<List<T>> GetAllAsync()
         {
-            return list ?? (list = await SqlHelper.GetAllAsync<T>());
+            var read = version;
+            return list ?? Keep(await SqlHelper.GetAllAsync<T>(), read);
         }
 
         public List<T> GetAllQuery(string query)
@@ -28,11 +32,21 @@ namespace SafeNotes.ClassManagers
 
         public async Task<List<T>> GetAllQueryAsync(string query)
         {
-            return list ?? (list = await SqlHelper._sqlAsyncConnection.QueryAsync<T>(query));
+            var read = version;
+            return list ?? Keep(await SqlHelper._sqlAsyncConnection.QueryAsync<T>(query), read);
+        }
+
+        // Rows read while a change cleared the cache are returned but not kept.
+        private List<T> Keep(List<T> rows, int read)
+        {
+            if (read == version)
+                list = rows;
+            return rows;
         }
 
         public void ClearList()
         {
+            version++;
             if (list != null)
             {
                 // Clearing before dropping the reference also empties any list already returned to
