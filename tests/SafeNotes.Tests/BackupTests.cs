@@ -330,7 +330,7 @@ namespace SafeNotes.Tests
             Assert.Contains("database.db3 (Database)", names);
             Assert.Contains(backup.Name + " (Backup)", names);
 
-            SwipeTap(Listed().Single(x => x.Path == backup.Path), FontAwesomeIcons.Share);
+            SwipeTap(Listed().Single(x => x.Path == backup.Path), IconLabels.Share);
             Assert.Equal(backup.Path, ((ShareFileRequest)DeviceStandIn.Shares.Single()).File.FullPath);
             Assert.DoesNotContain(DialogStandIn.Shown, d => d.Kind == DialogKind.Alert && d.Message == "Cannot share this backup");
         }

@@ -239,5 +239,19 @@ namespace SafeNotes.Tests
             Assert.Empty(Audios(note));
             Assert.Equal(0, SqlHelper._sqlConnection.Table<NoteAudio>().Count());
         }
+
+        [Fact]
+        public void LeavingTheNoteWhileRecordingDiscardsTheRecording()
+        {
+            var note = OpenNewNote();
+            Answer(PermissionStatus.Granted);
+            Tap(note, "RecordActionCommand");
+            var recorder = App.ServiceProvider.GetService<IAudioService>().Recorder;
+            AppHost.CurrentPage.Navigation.PopAsync();
+            AppHost.WaitFor(() => !recorder.IsRecording && App.ServiceProvider.GetService<IAudioService>().Recorder == null);
+            Thread.Sleep(200);
+            Assert.Empty(Audios(note));
+            Assert.Equal(0, SqlHelper._sqlConnection.Table<NoteAudio>().Count());
+        }
     }
 }

@@ -390,10 +390,10 @@ namespace SafeNotes.Tests
                 NewNote(SignIn(compat));
                 Assert.IsType(compat ? typeof(NotePageCompat) : typeof(NotePage), AppHost.CurrentPage);
                 var parts = AppHost.CurrentPage.Descendants().Select(x => x.GetType().Name).ToList();
-                foreach (var part in new[] { "CustomEditor", "UnCompletedTaskView", "CompletedTaskView", "PhotoAudioViewer", "ColorListView" })
+                foreach (var part in new[] { "CustomEditor", "UnCompletedTaskView", "CompletedTaskView", "PhotoAudioViewer", "AudioRecorderView", "ColorListView" })
                     Assert.Contains(part, parts);
                 if (!compat)
-                    foreach (var part in new[] { "CustomEntry", "TagListView", "AudioRecorderView", "NoteFooterView" })
+                    foreach (var part in new[] { "CustomEntry", "TagListView", "NoteFooterView" })
                         Assert.Contains(part, parts);
             }
         }

@@ -157,7 +157,8 @@ namespace SafeNotes.Tests
         [Fact]
         public void AllRemindersAreRemovedFromSettings()
         {
-            OpenNote(new Note { Title = "Shop", IsSingleText = true });
+            var note = new Note { Title = "Shop", IsSingleText = true };
+            OpenNote(note);
             TapTitleButton("Reminder");
             SaveReminder("Buy", DateTime.Today.AddDays(1));
             AppHost.CurrentPage.Navigation.PopAsync();
@@ -169,6 +170,12 @@ namespace SafeNotes.Tests
             AppHost.WaitFor(() => NotificationStandIn.AllCancelled == 1);
             Assert.Empty(SqlHelper._sqlConnection.Table<Notification>());
             Assert.Equal(100, Settings.LatestNotificationId);
+
+            Application.Current.MainPage.SendBackButtonPressed();
+            AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
+            AppHost.ViewModel<NotesViewModel>().OpenNoteCommand.Execute(note);
+            AppHost.WaitFor(() => AppHost.CurrentPage is NotePage);
+            Assert.Null(AppHost.ViewModel<NoteViewModel>().NoteNotification);
         }
 
         private static PDFGeneratorViewModel OpenExport()

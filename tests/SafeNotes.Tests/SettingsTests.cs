@@ -70,11 +70,13 @@ namespace SafeNotes.Tests
             }
         }
 
-        private static Button[] CounterButtons(string rowText)
-        {
-            var row = Find<StackLayout>(AppHost.CurrentPage).First(r => r.Children.OfType<Label>().Any(l => l.Text == rowText));
-            return Find<Button>(row).ToArray();
-        }
+        private static Button[] CounterButtons(string rowText) => Find<Button>(Row(rowText)).ToArray();
+
+        private static StackLayout Row(string rowText) => Find<StackLayout>(AppHost.CurrentPage).First(r => r.Children.OfType<Label>().Any(l => l.Text == rowText));
+
+        private static T Control<T>(string rowText) where T : View => Row(rowText).Children.OfType<T>().Single();
+
+        private static void Tap(string buttonText) => Find<Button>(AppHost.CurrentPage).Single(b => b.Text == buttonText).SendClicked();
 
         private static bool Toasted(string message, int times = 1) => DialogStandIn.Shown.Count(d => d.Kind == DialogKind.Toast && d.Message == message) == times;
 
@@ -87,10 +89,10 @@ namespace SafeNotes.Tests
             settings.AutosaveOnExitingApp = false;
             settings.ShowReminderIcons = false;
             settings.ShowOnlyTitles = true;
-            settings.IncreaseFontSizeForNotes = true;
+            Control<Switch>("Larger font for notes").IsToggled = true;
             settings.EnableAnimationOnNotes = false;
             settings.EnableScrollCompatibiltyMode = true;
-            settings.PhotoQuality = 40;
+            Control<Stepper>("Photo quality").Value = 40;
             settings.AutoLoginOnCorrectPin = false;
             settings.EnableFingerprint = false;
             settings.AskFingerprintOnAppStart = true;
@@ -114,9 +116,9 @@ namespace SafeNotes.Tests
         {
             var settings = OpenFromNotes();
             var before = (int)Application.Current.Resources["Size20"];
-            settings.FontSize = 6;
+            Control<Stepper>("Font size").Value = 4;
             Assert.True((int)Application.Current.Resources["Size20"] > before);
-            Assert.Equal(6, Settings.FontSize);
+            Assert.Equal(4, Settings.FontSize);
         }
 
         [Fact]
@@ -139,11 +141,11 @@ namespace SafeNotes.Tests
             var settings = OpenFromNotes();
             settings.UseDarkMode = true;
             Assert.Equal(OSAppTheme.Dark, Application.Current.UserAppTheme);
-            settings.SelectedLanguage = "Italian";
+            Control<Picker>("Language").SelectedItem = "Italian";
             Assert.Equal("it", LocalizationResourceManager.Current.CurrentCulture.Name);
             AppHost.WaitFor(() => settings.Locales != null);
-            settings.UsePhoneSettings = false;
-            settings.SelectedLocale = settings.Locales.First(l => l.Language == "de");
+            Control<Switch>("Use the phone's voice").IsToggled = false;
+            Control<Picker>("Voice").SelectedItem = settings.Locales.First(l => l.Language == "de");
             Back();
 
             AppHost.Start(_data);
@@ -269,7 +271,7 @@ namespace SafeNotes.Tests
             Assert.Equal(100, Settings.LatestNotificationId);
 
             DialogStandIn.ConfirmAnswers.Enqueue(true);
-            settings.RemoveAllContentCommand.Execute(null);
+            Tap("Remove all content");
             Authorize(withPin: true);
             AppHost.WaitFor(() => SqlHelper._sqlConnection.Table<Note>().Count() == 0);
             Assert.Contains(DialogStandIn.Shown, d => d.Message == "All the data have been removed.");
@@ -279,8 +281,9 @@ namespace SafeNotes.Tests
         public void BuyingAndRestoringProAnswerUnpaidUntilTheStoreHasAPurchase()
         {
             var settings = OpenFromNotes();
-            settings.ShowRemoveAdsCommand.Execute(null);
-            settings.RestoreAdsCommand.Execute(null);
+            Tap("Buy");
+            AppHost.WaitFor(() => !settings.IsBusy);
+            Tap("Restore");
             AppHost.WaitFor(() => !settings.IsBusy);
             Assert.True(settings.CanBuyNoAds);
             Assert.False(Settings.HasBoughtNoAdsInAppProduct);

@@ -47,13 +47,7 @@ namespace SafeNotes.ClassManagers
         public void ClearList()
         {
             version++;
-            if (list != null)
-            {
-                // Clearing before dropping the reference also empties any list already returned to
-                // callers.
-                list.Clear();
-                list = null;
-            }
+            list = null;
         }
 
         /// <summary>

@@ -10,6 +10,5 @@ namespace SafeNotes.Helpers
         public const string SquareCheck = "\uf14a";
         public const string ChevronUp = "\uf077";
         public const string ChevronDown = "\uf078";
-        public const string Share = "\uf1e0";
     }
 }

@@ -254,7 +254,7 @@ namespace SafeNotes.ViewModels
 
                     RefreshList();
 
-                    (Page as BackupRestorePage)?.ResetSwipe();
+                    (Page as FileManagerPage)?.ResetSwipe();
                 }
 
             IsBusy = false;
@@ -298,7 +298,7 @@ namespace SafeNotes.ViewModels
                         MyController.ControlledMinimization = false;
                     }
 
-                    (Page as BackupRestorePage)?.ResetSwipe();
+                    (Page as FileManagerPage)?.ResetSwipe();
                     UserDialogs.Instance.HideLoading();
                 }
 
@@ -389,7 +389,7 @@ namespace SafeNotes.ViewModels
 
                         await RestoreData(bytes, false);
 
-                        (Page as BackupRestorePage)?.ResetSwipe();
+                        (Page as FileManagerPage)?.ResetSwipe();
                     }
                     catch (Exception ex)
                     {

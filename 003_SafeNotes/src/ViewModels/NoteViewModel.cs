@@ -409,7 +409,7 @@ namespace SafeNotes.ViewModels
                 // hides.
                 if (tmp != value && value)
                 {
-                    (Page as NotePage)?.StartAnimation();
+                    (Page as INotePage)?.StartAnimation();
                 }
                 OnPropertyChanged("IsAddToDoVisibile");
             }
@@ -1167,8 +1167,8 @@ namespace SafeNotes.ViewModels
                 HasMediaFiles = NoteImages.Any() || NoteAudios.Any();
                 HasCompletedItemList = NoteItemsCompleted.Any();
 
-                (Page as NotePage)?.ResizeExpander();
-                (Page as NotePage)?.ResizeCompleteItemsExpander();
+                (Page as INotePage)?.ResizeExpander();
+                (Page as INotePage)?.ResizeCompleteItemsExpander();
 
                 NoteNotification = DataManager.Notification.GetAll().FirstOrDefault(x => x.NoteId == note.Id);
 
@@ -1632,7 +1632,7 @@ namespace SafeNotes.ViewModels
         {
             if (obj is NoteImage image)
             {
-                var content = new ImagePopup(image);
+                var content = new ImagePopup(image) { BindingContext = this };
                 var popupPage = new MyPopupPage(content);
                 popupPage.Disappearing += (sender, e) =>
                 {
@@ -1695,7 +1695,7 @@ namespace SafeNotes.ViewModels
                         {
                             foreach (var file in files)
                                 SaveImage(file.GetStream(), false);
-                            (Page as NotePage)?.ResizeExpander();
+                            (Page as INotePage)?.ResizeExpander();
                             tcs.SetResult(true);
                         });
                         await tcs.Task;
@@ -1729,7 +1729,7 @@ namespace SafeNotes.ViewModels
             NoteImages.Add(image);
             HasMediaFiles = NoteImages.Any() || NoteAudios.Any();
             if (resizeExpander)
-                (Page as NotePage)?.ResizeExpander();
+                (Page as INotePage)?.ResizeExpander();
         }
 
         private async Task DeleteNoteItem(object obj)
@@ -1756,7 +1756,7 @@ namespace SafeNotes.ViewModels
                     SqlHelper.Save(Note);
 
                     HasMediaFiles = NoteImages.Any() || NoteAudios.Any();
-                    (Page as NotePage)?.ResizeExpander();
+                    (Page as INotePage)?.ResizeExpander();
                 }
             }
         }
@@ -1808,7 +1808,7 @@ namespace SafeNotes.ViewModels
                     if (CurrentAudio == currentItem)
                         CurrentAudio = null;
 
-                    (Page as NotePage)?.ResizeExpander();
+                    (Page as INotePage)?.ResizeExpander();
                 }
             }
         }
@@ -1832,9 +1832,9 @@ namespace SafeNotes.ViewModels
             // following scroll targets it and the add row hides on the next visibility check.
             CurrentItem = _noteService.AddNewNoteItem(Note, NoteItems);
             HasMediaFiles = NoteImages.Any() || NoteAudios.Any();
-            (Page as NotePage)?.ResizeExpander();
-            (Page as NotePage)?.ScrollUnCompletedItemListToEnd(NoteItemsCompleted.Count);
-            (Page as NotePage)?.ScrollUnCompletedItemListToItem(CurrentItem);
+            (Page as INotePage)?.ResizeExpander();
+            (Page as INotePage)?.ScrollUnCompletedItemListToEnd(NoteItems.Count);
+            (Page as INotePage)?.ScrollUnCompletedItemListToItem(CurrentItem);
             UpdateTexts();
         }
 
@@ -1910,7 +1910,7 @@ namespace SafeNotes.ViewModels
 
                 UpdateTexts();
                 HasCompletedItemList = NoteItemsCompleted.Any();
-                (Page as NotePage)?.ResizeCompleteItemsExpander();
+                (Page as INotePage)?.ResizeCompleteItemsExpander();
             }
         }
 
@@ -2208,7 +2208,7 @@ namespace SafeNotes.ViewModels
             MessagingCenter.Subscribe<Xamarin.Forms.Page>(this, "KeyboardEvent", (Xamarin.Forms.Page sender) =>
             {
                 if (CurrentItem != null)
-                    (Page as NotePage)?.ScrollUnCompletedItemListToItem(CurrentItem);
+                    (Page as INotePage)?.ScrollUnCompletedItemListToItem(CurrentItem);
             });
 
             MessagingCenter.Subscribe<Xamarin.Forms.Page>(this, "KeyboardDismissedEvent", (Xamarin.Forms.Page sender) =>
@@ -2316,11 +2316,11 @@ namespace SafeNotes.ViewModels
                     IsRecording = false;
                     RecorderStatus = AppResources.NoteViewModel_NoteViewModel_RecorderStopped;
                     // Stopping runs in the background so the page can close without waiting. The
-                    // flag is cleared first so the UI no longer shows recording. Passing true
+                    // flag is cleared first so the UI no longer shows recording. Passing false
                     // discards the unfinished file.
                     Task.Run(async () =>
                     {
-                        await _audioService.Recorder.StopRecording(true); // stop the recording and delete the sound, because we are disappearing
+                        await _audioService.Recorder.StopRecording(false); // stop the recording and delete the sound, because we are disappearing
                         _audioService.Recorder.AudioInputReceived -= Recorder_AudioInputReceived;
                         _audioService.Recorder = null;
                     });
@@ -2454,7 +2454,7 @@ namespace SafeNotes.ViewModels
                 SqlHelper.Save(audio);
                 NoteAudios.Add(audio);
                 HasMediaFiles = NoteImages.Any() || NoteAudios.Any();
-                (Page as NotePage)?.ResizeExpander();
+                (Page as INotePage)?.ResizeExpander();
             }
             else
             {
@@ -2493,7 +2493,7 @@ namespace SafeNotes.ViewModels
                         LoadAndPlayCurrentAudio();
                     }
 
-                    (Page as NotePage)?.ResizeExpander();
+                    (Page as INotePage)?.ResizeExpander();
                 }
                 catch (Exception)
                 {
@@ -2525,7 +2525,7 @@ namespace SafeNotes.ViewModels
             {
                 SliderMaximumValue = CrossSimpleAudioPlayer.Current.Duration;
                 TotalTime = ConvertSecondToString(CrossSimpleAudioPlayer.Current.Duration);
-                (Page as NotePage)?.SetSliderMax(SliderMaximumValue);
+                (Page as INotePage)?.SetSliderMax(SliderMaximumValue);
             }
         }
 
@@ -2540,9 +2540,9 @@ namespace SafeNotes.ViewModels
 
         private string ConvertSecondToString(double duration)
         {
-            // Formats whole minutes and the seconds remaining, padded to two digits. For example,
-            // 125.4 gives 125 / 60 = 2 and 125.4 % 60 = 5.4, which prints as "2:05".
-            return $"{(int)duration / 60}:{duration % 60:00}";
+            // Formats whole minutes and the whole seconds remaining, padded to two digits. For
+            // example, 125.4 gives 125 / 60 = 2 and 125 % 60 = 5, which prints as "2:05".
+            return $"{(int)duration / 60}:{(int)duration % 60:00}";
         }
 
         private void SliderDragCompleted()

@@ -996,10 +996,6 @@ namespace SafeNotes.ViewModels
                 s.Start();
             }
 
-            // Cleared before filtering. If the filter throws, the list stays empty and notes
-            // remains null.
-            Notes.Clear();
-
             List<Note> notes = null;
             try
             {
@@ -1016,9 +1012,11 @@ namespace SafeNotes.ViewModels
             s.Stop();
 
             // Collection changes must happen on the UI thread, since LoadNotes is often called
-            // from Task.Run.
+            // from Task.Run. The list is cleared there as well, so two loads that overlap do not
+            // both add their notes. If the filter threw, the list stays empty.
             Device.BeginInvokeOnMainThread(() =>
             {
+                Notes.Clear();
                 if (notes != null)
                 {
                     // On Android, with ads allowed, a placeholder is inserted at index 2 of a

@@ -1,5 +1,6 @@
 using Acr.UserDialogs;
 using Rg.Plugins.Popup.Services;
+using SafeNotes.ClassManagers;
 using SafeNotes.Helpers;
 using SafeNotes.Interfaces;
 using SafeNotes.Models;
@@ -1295,6 +1296,7 @@ namespace SafeNotes.ViewModels
                 // notification id counter is then reset to 100, so new reminders start numbering
                 // from there again.
                 SqlHelper._sqlConnection.DeleteAll<Models.Notification>();
+                DataManager.Notification.ClearList();
                 Plugin.LocalNotification.NotificationCenter.Current.CancelAll();
                 Settings.LatestNotificationId = 100;
             }

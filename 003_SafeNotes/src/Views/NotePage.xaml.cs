@@ -10,7 +10,7 @@ using Xamarin.Forms.Xaml;
 namespace SafeNotes.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class NotePage : BasePage
+    public partial class NotePage : BasePage, INotePage
     {
         public NotePage(IBaseViewModel context) : base(context)
         {

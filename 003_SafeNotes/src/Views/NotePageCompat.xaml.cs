@@ -9,7 +9,7 @@ using Frame = Xamarin.Forms.Frame;
 namespace SafeNotes.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class NotePageCompat : BasePage
+    public partial class NotePageCompat : BasePage, INotePage
     {
         public NotePageCompat(IBaseViewModel context) : base(context)
         {

@@ -39,6 +39,7 @@ namespace SafeNotes.Views
 			layout.Children.Add(CreateSwitchRow("Allow screenshots", CreateSwitch("AllowToTakeScreenshots")));
 			layout.Children.Add(CreateCommandButton("Change e-mail", "OpenEmailPopupCommand"));
 			layout.Children.Add(CreateCommandButton("Change safe word", "OpenSafeWordPopupCommand"));
+			layout.Children.Add(CreateCommandButton("Remove all content", "RemoveAllContentCommand"));
 
 			layout.Children.Add(CreateHeader("Preview images"));
 			layout.Children.Add(CreateSwitchRow("Show preview images", EnablePreviewImagesSwitch));
@@ -53,6 +54,7 @@ namespace SafeNotes.Views
 			signOutButton.SetBinding(IsVisibleProperty, "IsSignedIn");
 			layout.Children.Add(signOutButton);
 			layout.Children.Add(CreateCommandButton("Open file manager", "OpenFileManagerCommand"));
+			layout.Children.Add(CreateRow("Photo quality", CreateStepper("PhotoQuality", 10, 100, 10)));
 
 			layout.Children.Add(CreateHeader("Appearance"));
 			var colorLabel = new Label { VerticalOptions = LayoutOptions.Center };
@@ -70,6 +72,14 @@ namespace SafeNotes.Views
 			layout.Children.Add(colorPicker);
 			layout.Children.Add(CreateSwitchRow("Dark mode", CreateSwitch("UseDarkMode")));
 			layout.Children.Add(CreateSwitchRow("Show only titles", CreateSwitch("ShowOnlyTitles")));
+			layout.Children.Add(CreateRow(AppResources.Font_size, CreateStepper("FontSize", 0, 4, 1)));
+			layout.Children.Add(CreateSwitchRow("Larger font for notes", CreateSwitch("IncreaseFontSizeForNotes")));
+			layout.Children.Add(CreateSwitchRow("Use the phone's language", CreateSwitch("UseLanguagePhoneSettings")));
+			layout.Children.Add(CreateRow("Language", CreatePicker("Languages", "SelectedLanguage")));
+			layout.Children.Add(CreateSwitchRow("Use the phone's voice", CreateSwitch("UsePhoneSettings")));
+			var voicePicker = CreatePicker("Locales", "SelectedLocale");
+			voicePicker.ItemDisplayBinding = new Binding("Name");
+			layout.Children.Add(CreateRow("Voice", voicePicker));
 			layout.Children.Add(CreateSwitchRow("Show reminder icons", CreateSwitch("ShowReminderIcons")));
 			layout.Children.Add(CreateCommandButton(AppResources.Remove_all_reminders, "RemoveAllRemindersCommand"));
 			layout.Children.Add(CreateSwitchRow("Animate notes", CreateSwitch("EnableAnimationOnNotes")));
@@ -77,6 +87,10 @@ namespace SafeNotes.Views
 			// The parameter picks the orientation: "0" portrait, any other landscape.
 			layout.Children.Add(CreateCounterRow("Columns in portrait", "ReduceColumnsCommand", "NumColumnsPortrait", "IncreaseColumnsCommand", "0"));
 			layout.Children.Add(CreateCounterRow(AppResources.Columns_in_landscape, "ReduceColumnsCommand", "NumColumnsLandscape", "IncreaseColumnsCommand", "1"));
+
+			layout.Children.Add(CreateHeader("Pro"));
+			layout.Children.Add(CreateCommandButton(AppResources.Buy, "ShowRemoveAdsCommand"));
+			layout.Children.Add(CreateCommandButton(AppResources.Restore, "RestoreAdsCommand"));
 
 			Content = new ScrollView { Content = layout };
 		}
@@ -92,6 +106,21 @@ namespace SafeNotes.Views
 			// TwoWay, so flipping the switch writes the new value back to the bound property.
 			toggle.SetBinding(Switch.IsToggledProperty, path, BindingMode.TwoWay);
 			return toggle;
+		}
+
+		private static Stepper CreateStepper(string path, double minimum, double maximum, double increment)
+		{
+			var stepper = new Stepper(minimum, maximum, minimum, increment);
+			stepper.SetBinding(Stepper.ValueProperty, path, BindingMode.TwoWay);
+			return stepper;
+		}
+
+		private static Picker CreatePicker(string itemsPath, string selectedPath)
+		{
+			var picker = new Picker();
+			picker.SetBinding(Picker.ItemsSourceProperty, itemsPath);
+			picker.SetBinding(Picker.SelectedItemProperty, selectedPath, BindingMode.TwoWay);
+			return picker;
 		}
 
 		private static View CreateRow(string text, View control)

@@ -1,0 +1,10 @@
+namespace SafeNotes.Helpers
+{
+    /// <summary>
+    /// Code points of the Material Icons font ("MIOR").
+    /// </summary>
+    public static class IconLabels
+    {
+        public const string Share = "\uE80D";
+    }
+}
