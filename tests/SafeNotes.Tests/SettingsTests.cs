@@ -196,12 +196,20 @@ namespace SafeNotes.Tests
             var data = AppHost.Start(showHelp: false);
             var note = new Note { Title = "photos" };
             SqlHelper.Save(note);
-            for (var i = 0; i < 3; i++)
-                SqlHelper.Save(new NoteImage { NoteId = note.Id });
+            var images = Enumerable.Range(0, 3).Select(i => new NoteImage { NoteId = note.Id }).ToList();
+            images.ForEach(i => SqlHelper.Save(i));
+            Settings.PreviewImages = false;
             var notes = SignIn(data);
+            // The editor reads the photos first; the list, once previews are on, still sorts its own by date.
+            AppHost.WaitFor(() => notes.Notes.Any(n => n.Title == "photos"));
+            notes.OpenNoteCommand.Execute(notes.Notes.Single(n => n.Title == "photos"));
+            AppHost.WaitFor(() => AppHost.CurrentPage is NotePage);
+            Assert.Equal(images.Select(i => i.Id), AppHost.ViewModel<NoteViewModel>().NoteImages.Select(i => i.Id));
+            Back();
             notes.OpenSettingsCommand.Execute(null);
             AppHost.WaitFor(() => AppHost.CurrentPage is SettingsPage);
             var settings = AppHost.ViewModel<SettingsViewModel>();
+            settings.EnablePreviewImages = true;
             settings.LimitNumberOfPreviewImages = true;
             for (var i = 0; i < 5; i++)
                 settings.ReduceNumberOfPreviewImagesCommand.Execute(null);
@@ -209,6 +217,7 @@ namespace SafeNotes.Tests
             Back();
             AppHost.WaitFor(() => notes.Notes.Any(n => n.Title == "photos" && n.NoteImages.Count == 2));
             Assert.Equal(2, Settings.MaxNumberOfImagesInHome);
+            Assert.Equal(new[] { images[2].Id, images[1].Id }, notes.Notes.Single(n => n.Title == "photos").NoteImages.Select(i => i.Id));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using SafeNotes.Helpers;
 using SafeNotes.Models;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
@@ -8,6 +9,9 @@ namespace SafeNotes.ClassManagers
     public class TableManager<T> where T : BaseModel, new()
     {
         private List<T> list;
+
+        // Rows read by a column query, kept apart from the table's full rows, one list per query.
+        private readonly ConcurrentDictionary<string, List<T>> queries = new ConcurrentDictionary<string, List<T>>();
 
         // Counts ClearList calls: rows read before a change must not fill the cache after it.
         private int version;
@@ -25,22 +29,22 @@ namespace SafeNotes.ClassManagers
 
         public List<T> GetAllQuery(string query)
         {
-            // Once any Get method has filled the cache, the query is ignored and the cached rows
-            // come back unchanged.
-            return list ?? (list = SqlHelper._sqlConnection.Query<T>(query));
+            return queries.TryGetValue(query, out var rows) ? rows : (queries[query] = SqlHelper._sqlConnection.Query<T>(query));
         }
 
         public async Task<List<T>> GetAllQueryAsync(string query)
         {
             var read = version;
-            return list ?? Keep(await SqlHelper._sqlAsyncConnection.QueryAsync<T>(query), read);
+            return queries.TryGetValue(query, out var rows) ? rows : Keep(await SqlHelper._sqlAsyncConnection.QueryAsync<T>(query), read, query);
         }
 
         // Rows read while a change cleared the cache are returned but not kept.
-        private List<T> Keep(List<T> rows, int read)
+        private List<T> Keep(List<T> rows, int read, string query = null)
         {
-            if (read == version)
+            if (read == version && query == null)
                 list = rows;
+            else if (read == version)
+                queries[query] = rows;
             return rows;
         }
 
@@ -48,6 +52,7 @@ namespace SafeNotes.ClassManagers
         {
             version++;
             list = null;
+            queries.Clear();
         }
 
         /// <summary>

@@ -167,7 +167,9 @@ namespace SafeNotes.Services
             var noteImages = new ObservableRangeCollection<NoteImage>();
             var noteAudios = new ObservableRangeCollection<NoteAudio>();
 
-            var images = SafeNotes.ClassManagers.DataManager.NoteImage.GetAllQuery("select Id, NoteId, CreatedAt, UpdatedAt from NoteImage").Where(x => x.NoteId == note.Id).OrderBy(x => x.CreatedAt).ToList();
+            // The query selects only Id and NoteId. Other columns, including CreatedAt, are left
+            // at their defaults before the ordering is applied.
+            var images = SafeNotes.ClassManagers.DataManager.NoteImage.GetAllQuery("select Id, NoteId from NoteImage").Where(x => x.NoteId == note.Id).OrderBy(x => x.CreatedAt).ToList();
             noteImages.AddRange(images, NotifyCollectionChangedAction.Add);
 
             var audios = SafeNotes.ClassManagers.DataManager.NoteAudio.GetAll().Where(x => x.NoteId == note.Id).OrderBy(x => x.CreatedAt).ToList();

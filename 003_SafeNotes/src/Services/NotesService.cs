@@ -118,7 +118,7 @@ namespace SafeNotes.Services {
 
             if (Settings.PreviewImages) {
                 List<NoteImage> allNoteImages = await DataManager.NoteImage.GetAllQueryAsync(
-                    "select Id, NoteId, CreatedAt, UpdatedAt from NoteImage");
+                    "select Id, NoteId, UpdatedAt from NoteImage");
 
                 foreach (Note note in myNotes)
                     if (note.NoteImages.Any() == false || note.HasImagesChanged) {
