@@ -16,6 +16,18 @@ namespace MarcTron.Plugin.Controls
         public static readonly BindableProperty AutoSizeProperty =
             BindableProperty.Create("AutoSize", typeof(bool), typeof(MTAdView), false);
 
+        public BannerSize AdSize
+        {
+            get => (BannerSize)GetValue(AdSizeProperty);
+            set => SetValue(AdSizeProperty, value);
+        }
+
+        public bool AutoSize
+        {
+            get => (bool)GetValue(AutoSizeProperty);
+            set => SetValue(AutoSizeProperty, value);
+        }
+
         public event EventHandler AdsLoaded;
 
         public event EventHandler<MTEventArgs> AdsFailedToLoad;

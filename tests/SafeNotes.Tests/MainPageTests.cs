@@ -177,7 +177,9 @@ namespace SafeNotes.Tests
         [Fact]
         public void LongPressSelectsNotesAndTheSelectedOnesAreDeleted()
         {
-            var notes = SignIn(new Note { Id = "a", Title = "a" }, new Note { Id = "b", Title = "b" }, new Note { Id = "c", Title = "c" });
+            var notes = SignIn(new Note { Id = "a", Title = "a" }, new Note { Id = "b", Title = "b" }, new Note { Id = "c", Title = "c" }, new Note { Id = "d", Title = "d" });
+            // With four notes the third row is the ad slot, drawn by the ads' banner.
+            Assert.Equal(new[] { "NoteView", "NoteView", "MTAdView", "NoteView", "NoteView" }, notes.Notes.Select(x => ((DataTemplateSelector)List.ItemTemplate).SelectTemplate(x, List).CreateContent().GetType().Name));
             List.HoldCommand.Execute(new ItemHoldingEventArgs { ItemData = notes.Notes.Single(x => x.Id == "a") });
             List.TapCommand.Execute(new ItemTappedEventArgs { ItemData = notes.Notes.Single(x => x.Id == "b") });
             Assert.True(notes.IsMultiItemEnabled);
@@ -185,9 +187,9 @@ namespace SafeNotes.Tests
 
             DialogStandIn.ConfirmAnswers.Enqueue(true);
             notes.TapOnDeleteCommand.Execute(null);
-            ShowsExactly(notes, "c");
+            ShowsExactly(notes, "c", "d");
             Assert.False(notes.IsMultiItemEnabled);
-            Assert.Equal(new[] { "c" }, Stored<Note>().Select(x => x.Id));
+            Assert.Equal(new[] { "c", "d" }, Stored<Note>().Select(x => x.Id).OrderBy(x => x));
         }
 
         [Fact]
@@ -319,6 +321,35 @@ namespace SafeNotes.Tests
             tags.ChangeAssociationCommand.Execute(tags.Tags.Single(x => x.Name == "work"));
             tags.ChangeAssociationCommand.Execute(tags.Tags.Single(x => x.Name == "home"));
             Assert.Equal(new[] { "work" }, Stored<NoteTags>().Where(x => x.NoteId == "n").Select(x => x.TagId));
+        }
+
+        [Fact]
+        public void EachNoteKeepsItsTagsWhenAnotherNoteOrTheMenuOpensTheTagsPage()
+        {
+            var notes = SignIn(new Tags { Id = "home", Name = "home" }, new Tags { Id = "work", Name = "work" },
+                new Note { Id = "g", Title = "Groceries" }, new Note { Id = "r", Title = "Recipes" }, new Note { Id = "w", Title = "Work plan" });
+            void TapRow(string tag)
+            {
+                var row = AppHost.CurrentPage.Descendants().OfType<StackLayout>().Single(x => (x.BindingContext as Tags)?.Name == tag && x.GestureRecognizers.Any());
+                ((TapGestureRecognizer)row.GestureRecognizers.Single()).SendTapped(row);
+            }
+            foreach (var (title, tag) in new[] { ("Groceries", "home"), ("Recipes", "home"), ("Work plan", "work") })
+            {
+                ShowsExactly(notes, "Groceries", "Recipes", "Work plan");
+                List.TapCommand.Execute(new ItemTappedEventArgs { ItemData = notes.Notes.Single(x => x.Title == title) });
+                AppHost.WaitFor(() => IsEditor);
+                ((Command)Get("TapOnManageTagsCommand")).Execute(null);
+                AppHost.WaitFor(() => AppHost.CurrentPage is ManageTagsPage);
+                TapRow(tag);
+                Main.Detail.Navigation.PopAsync();
+                AppHost.WaitFor(() => IsEditor);
+                Back();
+            }
+            TapMenu("Manage tags");
+            AppHost.WaitFor(() => AppHost.CurrentPage is ManageTagsPage);
+            TapRow("home");
+            TapRow("work");
+            Assert.Equal(new[] { "g home", "r home", "w work" }, Stored<NoteTags>().Select(x => x.NoteId + " " + x.TagId).OrderBy(x => x));
         }
 
         [Fact]

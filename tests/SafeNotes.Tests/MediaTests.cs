@@ -95,7 +95,8 @@ namespace SafeNotes.Tests
             Assert.All(stored, i => Assert.Equal(Get<Note>(note, "Note").Id, i.NoteId));
             Assert.Equal(MediaStandIn.Files.Select(File.ReadAllBytes), stored.Select(i => Convert.FromBase64String(i.DataImage)));
             Assert.True(Get<bool>(note, "HasMediaFiles"));
-            Assert.Equal(3, Viewer().OfType<Image>().Count(i => i.Source != null));
+            // The viewer adds its image after the list has grown.
+            AppHost.WaitFor(() => Viewer().OfType<Image>().Count(i => i.Source != null) == 3);
         }
 
         [Fact]

@@ -8,9 +8,11 @@ using MailService;
 using Plugin.Fingerprint;
 using Rg.Plugins.Popup;
 using SafeNotes.Helpers;
+using SafeNotes.Resources;
 using SafeNotes.ViewModels;
 using SafeNotes.ViewModels.Popups;
 using SafeNotes.Views;
+using Xamarin.Forms;
 using Xunit;
 
 namespace SafeNotes.Tests
@@ -58,7 +60,10 @@ namespace SafeNotes.Tests
         [Fact]
         public void ChangingThePinAsksItTwiceAndRefusesAMismatch()
         {
-            SignIn().ChangePinCommand.Execute(null);
+            SignIn();
+            // The notes page's notice of the default PIN opens Change PIN.
+            var notice = ((StackLayout)((ContentPage)AppHost.CurrentPage).Content).Children.OfType<Label>().Single(l => l.IsVisible && l.Text == AppResources.You_are_still_using_the_default_PIN__Tap_here_to_change_it_);
+            ((TapGestureRecognizer)notice.GestureRecognizers.Single()).SendTapped(notice);
             AppHost.WaitFor(() => AppHost.CurrentPage is PinPage);
             var pin = AppHost.ViewModel<PinViewModel>();
             Assert.True(pin.ChangePassWord);
@@ -68,7 +73,7 @@ namespace SafeNotes.Tests
             Assert.Equal(MyController.DefaultPin, Settings.Password);
 
             Press(pin, "1", "2", "3", "4", "OK", "1", "2", "3", "4", "OK");
-            AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
+            AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage && !notice.IsVisible);
             Assert.Equal("1234", Settings.Password);
         }
 

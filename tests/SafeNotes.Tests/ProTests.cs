@@ -174,6 +174,8 @@ namespace SafeNotes.Tests
             AppHost.WaitFor(() => Settings.HasBoughtNoAdsInAppProduct);
             AppHost.CurrentPage.Navigation.PopAsync();
             Assert.False(notes.CanShowAds);
+            ((FlyoutPage)MenuPage.Parent).IsPresented = true;
+            Assert.False(All(MenuPage).OfType<Label>().Single(l => l.Text == "Remove ads").IsVisible);
             AdsStandIn.Reset();
             AppHost.Start(AndroidStandIn.DataFolder);
             Assert.False(CrossMTAdmob.Current.IsEnabled);

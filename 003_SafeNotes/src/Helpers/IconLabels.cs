@@ -6,5 +6,7 @@ namespace SafeNotes.Helpers
     public static class IconLabels
     {
         public const string Share = "\uE80D";
+        public const string Add = "\uE145";
+        public const string Delete = "\uE872";
     }
 }

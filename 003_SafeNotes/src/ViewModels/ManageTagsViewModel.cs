@@ -37,7 +37,9 @@ namespace SafeNotes.ViewModels
             {
                 foreach (var tag in tags)
                 {
-                    // The flag is set before the note, so reading the links back writes nothing.
+                    // The tags are shared by the app: the previous note is cleared before the flag
+                    // is set, so reading the links back writes nothing.
+                    tag.NoteId = null;
                     tag.IsAssociated = noteTagIds.Contains(tag.Id);
                     tag.NoteId = note.Id;
                 }
@@ -46,7 +48,7 @@ namespace SafeNotes.ViewModels
 
             AddTagCommand = new Command(AddTag);
             DeleteTagCommand = new Command<Tags>(DeleteTag);
-            ChangeAssociationCommand = new Command<Tags>(tag => tag.IsAssociated = !tag.IsAssociated);
+            ChangeAssociationCommand = new Command<Tags>(tag => tag.IsAssociated = !tag.IsAssociated, tag => IsForNote);
         }
 
         private void AddTag()

@@ -15,6 +15,12 @@ namespace SafeNotes.Views
             // Reads tags from the flyout assigned above, passing null when its context isn't a
             // MenuViewModel.
             Detail = new NavigationPage(PageFactory.GetNotesPage((Flyout.BindingContext as MenuViewModel)?.AvailableTags, (Flyout.BindingContext as MenuViewModel)?.SelectedTags));
+            // The flyout appears only once, so the menu reads its state again each time it is opened.
+            IsPresentedChanged += (sender, e) =>
+            {
+                if (IsPresented)
+                    (Flyout.BindingContext as MenuViewModel)?.OnAppearing();
+            };
         }
     }
 }

@@ -1,4 +1,6 @@
+using SafeNotes.Helpers;
 using SafeNotes.Models;
+using SafeNotes.Resources;
 using SafeNotes.ViewModels;
 using Xamarin.Forms;
 
@@ -12,22 +14,26 @@ namespace SafeNotes.Views
     {
         public ManageTagsPage(ManageTagsViewModel context) : base(context)
         {
-            Title = "Tags";
-            var entry = new Entry { Placeholder = "New tag", HorizontalOptions = LayoutOptions.FillAndExpand };
+            Title = AppResources.Tags;
+            var entry = new Entry { Placeholder = AppResources.New_tag, HorizontalOptions = LayoutOptions.FillAndExpand };
             entry.SetBinding(Entry.TextProperty, nameof(ManageTagsViewModel.NewTagName));
-            var addButton = new Button { Text = "+", Command = context.AddTagCommand };
+            entry.SetDynamicResource(Entry.FontSizeProperty, "Size16");
+            var addButton = new Button { Text = IconLabels.Add, FontFamily = "MIOR", Command = context.AddTagCommand };
+            addButton.SetDynamicResource(Button.FontSizeProperty, "IconSize16");
             var tags = new StackLayout();
             BindableLayout.SetItemsSource(tags, context.Tags);
             BindableLayout.SetItemTemplate(tags, new DataTemplate(() =>
             {
                 var name = new Label { VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.FillAndExpand };
                 name.SetBinding(Label.TextProperty, nameof(Tags.Name));
+                name.SetDynamicResource(Label.FontSizeProperty, "Size16");
                 var associated = new Switch { IsVisible = context.IsForNote, InputTransparent = true };
                 associated.SetBinding(Switch.IsToggledProperty, nameof(Tags.IsAssociated));
                 var associate = new TapGestureRecognizer { Command = context.ChangeAssociationCommand };
                 associate.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
-                var delete = new Button { Text = "X", Command = context.DeleteTagCommand };
+                var delete = new Button { Text = IconLabels.Delete, FontFamily = "MIOR", Command = context.DeleteTagCommand };
                 delete.SetBinding(Button.CommandParameterProperty, ".");
+                delete.SetDynamicResource(Button.FontSizeProperty, "IconSize16");
                 var row = new StackLayout { Orientation = StackOrientation.Horizontal, Children = { name, associated, delete } };
                 row.GestureRecognizers.Add(associate);
                 return row;
@@ -36,7 +42,7 @@ namespace SafeNotes.Views
             {
                 Content = new StackLayout
                 {
-                    Padding = 10,
+                    Padding = new Thickness((int)Application.Current.Resources["Size10"]),
                     Children = { new StackLayout { Orientation = StackOrientation.Horizontal, Children = { entry, addButton } }, tags }
                 }
             };
