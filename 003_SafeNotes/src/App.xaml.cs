@@ -135,13 +135,11 @@ namespace SafeNotes
                 ? PageFactory.GetSignIn()
                 : new MainMDPage());
 
-            // Opened from a tapped reminder: the notes or note page shows it when it appears, and
-            // pages already listening are told now.
+            // Opened from a tapped reminder: the notes or note page shows it when it appears after
+            // sign-in. Pages of an earlier App still listening are not told, or they would show it
+            // over the PIN page.
             if (!string.IsNullOrEmpty(Payload))
-            {
                 MyController.TmpNotification = JsonConvert.DeserializeObject<Models.Notification>(Payload);
-                MessagingCenter.Send(this, "NewNotification");
-            }
 
             // Analytics failures are swallowed so they can never stop startup.
             try
@@ -294,11 +292,12 @@ namespace SafeNotes
 
         /// <summary>
         /// After an uncontrolled minimization the PIN is asked again over the open page, when the
-        /// settings ask for it.
+        /// settings ask for it and the person had signed in: not over the help page or a PIN page.
         /// </summary>
         protected override async void OnResume()
         {
-            if (NeedToAskPassCode && Settings.AskPinAfterAppIsMinimized && !Settings.DisablePIN)
+            if (NeedToAskPassCode && Settings.AskPinAfterAppIsMinimized && !Settings.DisablePIN
+                && (MainPage as NavigationPage)?.RootPage is MainMDPage && MainPage.Navigation.ModalStack.Count == 0)
             {
                 NeedToAskPassCode = false;
                 await MainPage.Navigation.PushModalAsync(PageFactory.GetSignIn());

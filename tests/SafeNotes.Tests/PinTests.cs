@@ -67,6 +67,8 @@ namespace SafeNotes.Tests
             AppHost.WaitFor(() => AppHost.CurrentPage is PinPage);
             var pin = AppHost.ViewModel<PinViewModel>();
             Assert.True(pin.ChangePassWord);
+            Press(pin, "4", "2", "OK");
+            Assert.Equal(AppResources.Insert_the_new_PIN, pin.InfoText);
 
             Press(pin, "1", "2", "3", "4", "OK", "4", "3", "2", "1", "OK");
             Assert.Contains(DialogStandIn.Shown, d => d.Message == "The PINs do not match");
@@ -108,7 +110,13 @@ namespace SafeNotes.Tests
         [Fact]
         public void ThePinIsAskedAgainAfterMinimizingButNotAfterACameraTrip()
         {
-            SignIn();
+            // At the sign-in PIN page the page itself asks: no second one comes on restore.
+            var start = StartAtPin();
+            AndroidStandIn.Minimize();
+            AndroidStandIn.Restore();
+            Assert.Empty(Xamarin.Forms.Application.Current.MainPage.Navigation.ModalStack);
+            Press(start, "0", "0", "0", "0");
+            AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
             MyController.ControlledMinimization = true;
             AndroidStandIn.Minimize();
             AndroidStandIn.Restore();

@@ -136,6 +136,14 @@ namespace SafeNotes.Tests
             BillingStandIn.SetPurchase(MyController.ProVersionItem, PurchaseState.Purchased);
             AppHost.WaitFor(() => Settings.HasBoughtNoAdsInAppProduct && Settings.PendingPurchase == null);
 
+            // One that the store cancels, and so drops from its purchases, is no longer pending.
+            page = OpenUnlockPro();
+            BillingStandIn.QueuePurchase(PurchaseState.Deferred);
+            Tap(page, AppResources.Buy);
+            AppHost.WaitFor(() => Settings.PendingPurchase == MyController.ProVersionItem);
+            BillingStandIn.Reset();
+            AppHost.WaitFor(() => Settings.PendingPurchase == null && !Settings.HasBoughtNoAdsInAppProduct);
+
             page = OpenUnlockPro();
             var data = AndroidStandIn.DataFolder;
             BillingStandIn.QueuePurchase(PurchaseState.Deferred);

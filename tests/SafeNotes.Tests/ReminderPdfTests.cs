@@ -142,12 +142,15 @@ namespace SafeNotes.Tests
             SaveReminder("Buy", DateTime.Today.AddDays(1));
 
             // The app is closed; the person taps the notification and the system starts it with it.
+            // The earlier app's pages are still alive in the process: the reminder waits for the PIN.
             AndroidStandIn.Finish();
             var tap = new Intent().PutExtra(NotificationCenter.ReturnRequest, NotificationStandIn.Shown.Single().ReturningData);
             AndroidStandIn.Launch<MainActivity>(intent: tap);
+            Assert.Empty(PopupStandIn.Stack);
             SignIn();
             AppHost.WaitFor(() => PopupStandIn.Stack.Any(p => p.Content.BindingContext is NotificationViewModel));
             var shown = Popup<NotificationViewModel>();
+            Assert.Single(PopupStandIn.Stack);
             Assert.Equal(("Buy", DateTime.Today.AddDays(1)), (shown.Notification.NotificationTitle, shown.SelectedDate));
 
             shown.CloseCommand.Execute(null);

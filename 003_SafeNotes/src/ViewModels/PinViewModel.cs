@@ -132,6 +132,9 @@ namespace SafeNotes.ViewModels
             {
                 if (_newPin == null)
                 {
+                    // A new PIN needs its four digits; with fewer the new PIN is asked again.
+                    if (typed.Length < 4)
+                        return;
                     _newPin = typed;
                     InfoText = AppResources.Confirm_the_new_PIN;
                 }

@@ -50,6 +50,8 @@ namespace SafeNotes.Droid.Implementations
 
             if (state == PurchaseState.Purchased)
                 await App.ServiceProvider.GetService<IInAppPurchaseService>().RestoreInApp(MyController.ProVersionItem, true);
+            else if (state == PurchaseState.Canceled || state == PurchaseState.Purchasing)
+                Helpers.Settings.PendingPurchase = null;
         }
     }
 }
