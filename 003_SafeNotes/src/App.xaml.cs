@@ -280,6 +280,10 @@ namespace SafeNotes
                   "uwp={Your UWP App secret here};" +
                   "ios={Your iOS App secret here};",
                   typeof(Analytics), typeof(Crashes));
+
+            // The account MSAL already knows is taken without a prompt, before the automatic backup
+            // looks for it; with none the app stays signed out.
+            _ = AzureSignIn.Instance.SignIn(false);
         }
 
         protected override void OnSleep()

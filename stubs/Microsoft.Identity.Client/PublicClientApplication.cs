@@ -130,7 +130,8 @@ namespace Microsoft.Identity.Client
             {
                 if (account == null)
                     throw new MsalUiRequiredException("user_null", "No account was given for a silent sign-in.");
-                if (!(account is Account known) || !SignInStandIn.Cache.TryGetValue(known.Username, out var result))
+                // An account object from before the process's accounts were read is not known to it.
+                if (!(account is Account known) || !SignInStandIn.Cache.TryGetValue(known.Username, out var result) || result.Account != account)
                     throw new MsalUiRequiredException("no_tokens_found", "The account is not signed in.");
                 return result;
             });
@@ -143,8 +144,8 @@ namespace Microsoft.Identity.Client
 
         public Task RemoveAsync(IAccount account)
         {
-            if (account is Account known)
-                SignInStandIn.Cache.TryRemove(known.Username, out _);
+            if (account is Account known && SignInStandIn.Cache.TryRemove(known.Username, out _))
+                SignInStandIn.Save();
             return Task.CompletedTask;
         }
 
@@ -182,6 +183,7 @@ namespace Microsoft.Identity.Client
 
             var result = new AuthenticationResult(token.Groups[1].Value, new Account(username));
             SignInStandIn.Cache[username] = result;
+            SignInStandIn.Save();
             return result;
         }
     }

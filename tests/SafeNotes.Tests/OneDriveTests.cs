@@ -45,9 +45,9 @@ namespace SafeNotes.Tests
 
         private static MenuViewModel Menu => (MenuViewModel)((FlyoutPage)((NavigationPage)Application.Current.MainPage).RootPage).Flyout.BindingContext;
 
-        private static void StartAndSignIn()
+        private static void StartAndSignIn(string data = null)
         {
-            AppHost.Start(showHelp: false);
+            AppHost.Start(data, showHelp: false);
             foreach (var key in new[] { "0", "0", "0", "0" })
                 AppHost.ViewModel<PinViewModel>().ButtonPressedCommand.Execute(key);
             AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
@@ -189,10 +189,29 @@ namespace SafeNotes.Tests
             BackToMain();
             SignInOnCloudPage(CloudPage());
             BackToMain();
+            System.Console.Error.WriteLine("DBGT buy " + DateTime.Now.ToString("HH:mm:ss.fff"));
             BuyPro().EnableAutoBackup = true;
+            System.Console.Error.WriteLine("DBGT back " + DateTime.Now.ToString("HH:mm:ss.fff"));
             // Back on the main page the automatic backup is due, and is uploaded.
             BackToMain();
-            AppHost.WaitFor(() => File.Exists(Path.Combine(_cloud, BackupHelper.AutoBackupFileName)));
+            var uploaded = Path.Combine(_cloud, BackupHelper.AutoBackupFileName);
+            AppHost.WaitFor(() => File.Exists(uploaded));
+
+            // A new process on the same data folder, when the next automatic backup is due: the sign-in library
+            // reads its accounts back from its file, and the app takes the account at start. Before that, this run's
+            // notes page ends the backup checks it still has queued, which find the backup done today.
+            AppHost.WaitFor(() => SqlHelper.GetAll<Models.Backup>().All(x => x.OneDriveFileId != null));
+            Thread.Sleep(1000);
+            File.Delete(uploaded);
+            foreach (var auto in SqlHelper.GetAll<Models.Backup>())
+            {
+                auto.UpdatedAt = DateTimeOffset.Now.AddDays(-Settings.DaysPerBackup);
+                SqlHelper._sqlConnection.Update(auto);
+            }
+            SignInStandIn.Reset();
+            StartAndSignIn(Android.AndroidStandIn.DataFolder);
+            AppHost.WaitFor(() => File.Exists(uploaded));
+            Assert.True(((SettingsViewModel)Open<SettingsPage>(Menu.ShowSettingsCommand).BindingContext).IsSignedIn);
         }
 
         [Fact]
