@@ -189,9 +189,7 @@ namespace SafeNotes.Tests
             BackToMain();
             SignInOnCloudPage(CloudPage());
             BackToMain();
-            System.Console.Error.WriteLine("DBGT buy " + DateTime.Now.ToString("HH:mm:ss.fff"));
             BuyPro().EnableAutoBackup = true;
-            System.Console.Error.WriteLine("DBGT back " + DateTime.Now.ToString("HH:mm:ss.fff"));
             // Back on the main page the automatic backup is due, and is uploaded.
             BackToMain();
             var uploaded = Path.Combine(_cloud, BackupHelper.AutoBackupFileName);
