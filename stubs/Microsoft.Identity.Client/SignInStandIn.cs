@@ -1,5 +1,4 @@
 // Stand-in control for the Microsoft.Identity.Client stand-in: the accounts a person signs in with, and the signed-in accounts.
-using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -29,8 +28,7 @@ namespace Microsoft.Identity.Client
             {
                 lock (Gate)
                 {
-                    var data = Environment.GetEnvironmentVariable("SAFENOTES_DATA");
-                    var file = Path.Combine(string.IsNullOrEmpty(data) ? Path.Combine(Path.GetTempPath(), "safenotes-data") : data, "msal-accounts.txt");
+                    var file = Path.Combine(Android.AndroidStandIn.DataFolder, "msal-accounts.txt");
                     if (file != _cacheFile)
                     {
                         var lines = File.Exists(file) ? File.ReadAllLines(file) : new string[0];

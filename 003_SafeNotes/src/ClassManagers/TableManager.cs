@@ -29,7 +29,7 @@ namespace SafeNotes.ClassManagers
 
         public List<T> GetAllQuery(string query)
         {
-            return queries.TryGetValue(query, out var rows) ? rows : (queries[query] = SqlHelper._sqlConnection.Query<T>(query));
+            return queries.GetOrAdd(query, q => SqlHelper._sqlConnection.Query<T>(q));
         }
 
         public async Task<List<T>> GetAllQueryAsync(string query)
