@@ -113,18 +113,32 @@ namespace SafeNotes.Tests
             Assert.Equal("Milk" + NL + "Eggs", Stored<Note>(note.Note.Id).Text);
         }
 
+        // The title bar's Checklist button, tapped as a person taps it: only while it is shown.
+        private static void TapChecklist()
+        {
+            var bar = (Element)NavigationPage.GetTitleView(AppHost.CurrentPage) ?? AppHost.CurrentPage;
+            var button = bar.Descendants().OfType<Button>().Single(x => x.Text == "Checklist");
+            Assert.True(button.IsVisible);
+            ((IButtonController)button).SendClicked();
+        }
+
         [Fact]
         public void TextTurnsIntoAChecklistAndBack()
         {
-            var note = Checklist("Milk", "Eggs");
-            Assert.False(note.Note.IsSingleText);
-            Assert.Equal(new[] { "Milk", "Eggs" }, Texts(note.NoteItems));
-            Assert.Equal(new[] { "Milk", "Eggs" }, StoredTexts(note, false));
+            foreach (var compat in new[] { false, true })
+            {
+                var note = NewNote(SignIn(compat));
+                note.Note.Text = "Milk" + NL + "Eggs";
+                TapChecklist();
+                Assert.False(note.Note.IsSingleText);
+                Assert.Equal(new[] { "Milk", "Eggs" }, Texts(note.NoteItems));
+                Assert.Equal(new[] { "Milk", "Eggs" }, StoredTexts(note, false));
 
-            note.TapOnConvertToCheckCommand.Execute(null);
-            Assert.True(note.Note.IsSingleText);
-            Assert.Equal("Milk" + NL + "Eggs", Stored<Note>(note.Note.Id).Text);
-            Assert.Empty(StoredTexts(note, false));
+                TapChecklist();
+                Assert.True(note.Note.IsSingleText);
+                Assert.Equal("Milk" + NL + "Eggs", Stored<Note>(note.Note.Id).Text);
+                Assert.Empty(StoredTexts(note, false));
+            }
         }
 
         [Fact]
@@ -295,6 +309,7 @@ namespace SafeNotes.Tests
             More("Import text from TXT file");
             AppHost.WaitFor(() => note.NoteItems.Count == 3);
             Assert.Equal(new[] { "Milk", "Eggs", "Bread" }, StoredTexts(note, false));
+            AppHost.WaitFor(() => note.ToDoText == "To do (3)");
         }
 
         [Fact]

@@ -27,6 +27,9 @@ namespace SafeNotes.Tests
             foreach (var key in new[] { "0", "0", "0", "0" })
                 AppHost.ViewModel<PinViewModel>().ButtonPressedCommand.Execute(key);
             AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
+            // The list has loaded, as a person sees it before tapping on: a slow first load must not
+            // meet the next app's reminder.
+            AppHost.WaitFor(() => DialogStandIn.Shown.Any(d => d.Kind == DialogKind.HideLoading));
         }
 
         private static NoteViewModel OpenNote(Note note, params NoteItem[] items)

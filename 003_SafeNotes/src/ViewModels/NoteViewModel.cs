@@ -1621,6 +1621,7 @@ namespace SafeNotes.ViewModels
         private async Task ImportText()
         {
             await _noteService.ImportText(NoteItems, Note);
+            UpdateTexts();
         }
 
         private async Task TapOnShare()
