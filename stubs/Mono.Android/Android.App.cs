@@ -75,9 +75,5 @@ namespace Android.App
         public bool MainLauncher { get; set; }
 
         public ConfigChanges ConfigurationChanges { get; set; }
-
-        public ScreenOrientation ScreenOrientation { get; set; }
-
-        public LaunchMode LaunchMode { get; set; }
     }
 }

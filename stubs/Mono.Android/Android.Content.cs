@@ -54,19 +54,4 @@ namespace Android.Content.PM
         ScreenSize = 0x400,
         SmallestScreenSize = 0x800
     }
-
-    public enum ScreenOrientation
-    {
-        Unspecified = -1,
-        Landscape = 0,
-        Portrait = 1
-    }
-
-    public enum LaunchMode
-    {
-        Multiple = 0,
-        SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3
-    }
 }

@@ -23,11 +23,6 @@ namespace Android.Views
             Attributes.Flags = (Attributes.Flags & ~mask) | (flags & mask);
         }
 
-        public void AddFlags(WindowManagerFlags flags)
-        {
-            SetFlags(flags, flags);
-        }
-
         public void ClearFlags(WindowManagerFlags flags)
         {
             SetFlags(0, flags);

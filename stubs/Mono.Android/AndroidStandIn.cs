@@ -58,11 +58,6 @@ namespace Android
             CurrentActivity = null;
         }
 
-        public static void Reset()
-        {
-            CurrentActivity = null;
-        }
-
         // On Android SpecialFolder.Personal is the files dir; on Linux .NET reads it from XDG_DOCUMENTS_DIR.
         internal static string FilesFolder()
         {

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using Plugin.Media.Abstractions;
 
 namespace Plugin.Media
@@ -39,12 +38,11 @@ namespace Plugin.Media
                 if (Photos.Count == 0)
                     throw new InvalidOperationException("MediaStandIn.Photos is empty: nothing says what the person does in the " + source + ".");
                 var count = Photos.Dequeue();
-                var data = Environment.GetEnvironmentVariable("SAFENOTES_DATA");
-                var cache = Directory.CreateDirectory(Path.Combine(string.IsNullOrEmpty(data) ? Path.Combine(Path.GetTempPath(), "safenotes-data") : data, "cache")).FullName;
+                var cache = Directory.CreateDirectory(Path.Combine(Android.AndroidStandIn.DataFolder, "cache")).FullName;
                 for (var i = 0; i < count; i++)
                 {
                     var path = Path.Combine(cache, $"{source}-{DateTime.Now.Ticks}-{++_count}.png");
-                    File.WriteAllBytes(path, WhitePng(64));
+                    File.WriteAllBytes(path, WhitePng);
                     Files.Add(path);
                     result.Add(new MediaFile(path));
                 }
@@ -52,67 +50,13 @@ namespace Plugin.Media
             return result;
         }
 
-        // A grey-scale 8-bit PNG, every pixel white.
-        private static byte[] WhitePng(int size)
+        // A 64x64 grey-scale 8-bit PNG, every pixel white.
+        private static readonly byte[] WhitePng =
         {
-            var raw = new byte[size * (size + 1)];
-            for (var i = 0; i < raw.Length; i++)
-                raw[i] = i % (size + 1) == 0 ? (byte)0 : (byte)255;
-            var png = new MemoryStream();
-            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
-            var header = new byte[13];
-            BigEndian(header, 0, (uint)size);
-            BigEndian(header, 4, (uint)size);
-            header[8] = 8;
-            WriteChunk(png, "IHDR", header);
-            WriteChunk(png, "IDAT", ZLib(raw));
-            WriteChunk(png, "IEND", new byte[0]);
-            return png.ToArray();
-        }
-
-        private static byte[] ZLib(byte[] data)
-        {
-            var output = new MemoryStream();
-            output.WriteByte(0x78);
-            output.WriteByte(0x9C);
-            using (var deflate = new DeflateStream(output, CompressionLevel.Optimal, true))
-                deflate.Write(data, 0, data.Length);
-            uint a = 1, b = 0;
-            foreach (var d in data)
-            {
-                a = (a + d) % 65521;
-                b = (b + a) % 65521;
-            }
-            var adler = new byte[4];
-            BigEndian(adler, 0, (b << 16) | a);
-            output.Write(adler, 0, 4);
-            return output.ToArray();
-        }
-
-        private static void WriteChunk(Stream png, string type, byte[] data)
-        {
-            var chunk = new byte[data.Length + 12];
-            BigEndian(chunk, 0, (uint)data.Length);
-            for (var i = 0; i < 4; i++)
-                chunk[4 + i] = (byte)type[i];
-            Array.Copy(data, 0, chunk, 8, data.Length);
-            var crc = 0xFFFFFFFFu;
-            for (var i = 4; i < data.Length + 8; i++)
-            {
-                crc ^= chunk[i];
-                for (var k = 0; k < 8; k++)
-                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
-            }
-            BigEndian(chunk, data.Length + 8, ~crc);
-            png.Write(chunk, 0, chunk.Length);
-        }
-
-        private static void BigEndian(byte[] buffer, int offset, uint value)
-        {
-            buffer[offset] = (byte)(value >> 24);
-            buffer[offset + 1] = (byte)(value >> 16);
-            buffer[offset + 2] = (byte)(value >> 8);
-            buffer[offset + 3] = (byte)value;
-        }
+            137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 64, 0, 0, 0, 64, 8, 0, 0, 0, 0, 143, 2, 46,
+            2, 0, 0, 0, 41, 73, 68, 65, 84, 120, 218, 237, 204, 65, 17, 0, 0, 12, 2, 32, 251, 151, 214, 16, 251, 237, 32, 0,
+            233, 81, 4, 2, 129, 64, 32, 16, 8, 4, 2, 129, 64, 32, 16, 124, 15, 6, 167, 11, 240, 226, 170, 240, 12, 50, 0, 0,
+            0, 0, 73, 69, 78, 68, 174, 66, 96, 130
+        };
     }
 }

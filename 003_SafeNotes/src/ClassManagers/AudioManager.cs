@@ -7,6 +7,7 @@ using Acr.UserDialogs;
 using MediaManager;
 using MediaManager.Library;
 using MediaManager.Media;
+using MediaManager.Playback;
 using MediaManager.Player;
 using Plugin.AudioRecorder;
 using SafeNotes.Helpers;

@@ -15,14 +15,9 @@ namespace SafeNotes.Views
             Title = AppResources.Help;
             var continueButton = new Button { Text = AppResources.Continue };
             continueButton.SetBinding(Button.CommandProperty, nameof(HelpViewModel.ContinueCommand));
-            Content = new ScrollView
-            {
-                Content = new StackLayout
-                {
-                    Padding = 20,
-                    Children = { new Label { Text = AppResources.HelpText }, continueButton }
-                }
-            };
+            var layout = new StackLayout { Children = { new Label { Text = AppResources.HelpText }, continueButton } };
+            layout.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "Size20");
+            Content = new ScrollView { Content = layout };
         }
     }
 }

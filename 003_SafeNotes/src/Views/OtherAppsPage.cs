@@ -21,7 +21,8 @@ namespace SafeNotes.Views
                     description.SetBinding(Label.TextProperty, nameof(MobileApp.Description));
                     var tap = new TapGestureRecognizer { Command = context.GoToStoreCommand };
                     tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
-                    var item = new StackLayout { Padding = 10, Children = { name, description } };
+                    var item = new StackLayout { Children = { name, description } };
+                    item.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "Size10");
                     item.GestureRecognizers.Add(tap);
                     return item;
                 })

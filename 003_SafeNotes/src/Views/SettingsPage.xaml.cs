@@ -1,4 +1,3 @@
-using SafeNotes.Resources;
 using Syncfusion.SfPicker.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -72,7 +71,7 @@ namespace SafeNotes.Views
 			layout.Children.Add(colorPicker);
 			layout.Children.Add(CreateSwitchRow("Dark mode", CreateSwitch("UseDarkMode")));
 			layout.Children.Add(CreateSwitchRow("Show only titles", CreateSwitch("ShowOnlyTitles")));
-			layout.Children.Add(CreateRow(AppResources.Font_size, CreateStepper("FontSize", 0, 4, 1)));
+			layout.Children.Add(CreateRow("Font size", CreateStepper("FontSize", 0, 4, 1)));
 			layout.Children.Add(CreateSwitchRow("Larger font for notes", CreateSwitch("IncreaseFontSizeForNotes")));
 			layout.Children.Add(CreateSwitchRow("Use the phone's language", CreateSwitch("UseLanguagePhoneSettings")));
 			layout.Children.Add(CreateRow("Language", CreatePicker("Languages", "SelectedLanguage")));
@@ -81,16 +80,16 @@ namespace SafeNotes.Views
 			voicePicker.ItemDisplayBinding = new Binding("Name");
 			layout.Children.Add(CreateRow("Voice", voicePicker));
 			layout.Children.Add(CreateSwitchRow("Show reminder icons", CreateSwitch("ShowReminderIcons")));
-			layout.Children.Add(CreateCommandButton(AppResources.Remove_all_reminders, "RemoveAllRemindersCommand"));
+			layout.Children.Add(CreateCommandButton("Remove all reminders", "RemoveAllRemindersCommand"));
 			layout.Children.Add(CreateSwitchRow("Animate notes", CreateSwitch("EnableAnimationOnNotes")));
 			layout.Children.Add(CreateSwitchRow("Scroll compatibility mode", CreateSwitch("EnableScrollCompatibiltyMode")));
 			// The parameter picks the orientation: "0" portrait, any other landscape.
 			layout.Children.Add(CreateCounterRow("Columns in portrait", "ReduceColumnsCommand", "NumColumnsPortrait", "IncreaseColumnsCommand", "0"));
-			layout.Children.Add(CreateCounterRow(AppResources.Columns_in_landscape, "ReduceColumnsCommand", "NumColumnsLandscape", "IncreaseColumnsCommand", "1"));
+			layout.Children.Add(CreateCounterRow("Columns in landscape", "ReduceColumnsCommand", "NumColumnsLandscape", "IncreaseColumnsCommand", "1"));
 
 			layout.Children.Add(CreateHeader("Pro"));
-			layout.Children.Add(CreateCommandButton(AppResources.Buy, "ShowRemoveAdsCommand"));
-			layout.Children.Add(CreateCommandButton(AppResources.Restore, "RestoreAdsCommand"));
+			layout.Children.Add(CreateCommandButton("Buy", "ShowRemoveAdsCommand"));
+			layout.Children.Add(CreateCommandButton("Restore", "RestoreAdsCommand"));
 
 			Content = new ScrollView { Content = layout };
 		}

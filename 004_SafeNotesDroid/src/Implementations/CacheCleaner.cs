@@ -6,7 +6,6 @@ using Android.Content;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
-using Android.Widget;
 using SafeNotes.Interfaces;
 using Xamarin.Essentials;
 
