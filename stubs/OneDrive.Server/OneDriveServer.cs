@@ -15,15 +15,12 @@ using System.Web;
 namespace OneDrive.Server
 {
     /// <summary>
-    /// Serves POST /token (form field username), and with that bearer token: GET me/drive/special/approot/children
-    /// (pages of 200), POST me/drive/special/approot:/{name}:/createUploadSession, GET me/drive/items/{id}/content and
+    /// Serves POST /token (form field username), and with that bearer token: GET me/drive/special/approot/children,
+    /// POST me/drive/special/approot:/{name}:/createUploadSession, GET me/drive/items/{id}/content and
     /// DELETE me/drive/items/{id}. The upload URL takes PUTs with Content-Range and needs no token, as in Graph.
     /// </summary>
     public sealed class OneDriveServer : IDisposable
     {
-        private const int PageSize = 200;
-        private const int ChunkUnit = 320 * 1024;
-        private const int MaxChunk = 60 * 1024 * 1024;
         private const int MaxSmallBody = 64 * 1024;
 
         private static readonly Regex CreateSessionPath = new Regex("^/me/drive/special/approot:/([^/]+):/createUploadSession$");
@@ -161,7 +158,7 @@ namespace OneDrive.Server
             }
 
             if (path == "/me/drive/special/approot/children" && method == "GET")
-                ListChildren(request, response);
+                ListChildren(response);
             else if ((match = CreateSessionPath.Match(path)).Success && method == "POST")
                 CreateSession(Uri.UnescapeDataString(match.Groups[1].Value), request, response);
             else if ((match = ContentPath.Match(path)).Success && method == "GET")
@@ -185,34 +182,19 @@ namespace OneDrive.Server
             SendJson(response, 200, new JsonObject { ["access_token"] = token, ["token_type"] = "Bearer" });
         }
 
-        private void ListChildren(HttpListenerRequest request, HttpListenerResponse response)
+        private void ListChildren(HttpListenerResponse response)
         {
-            int.TryParse(request.QueryString["$skiptoken"], out var skip);
-            var files = new DirectoryInfo(_folder).GetFiles().OrderBy(x => x.Name, StringComparer.Ordinal).ToList();
-            var page = new JsonArray(files.Skip(skip).Take(PageSize).Select(x => (JsonNode)ItemJson(x)).ToArray());
-            var json = new JsonObject { ["value"] = page };
-            if (skip + PageSize < files.Count)
-                json["@odata.nextLink"] = $"{BaseUrl}/me/drive/special/approot/children?$skiptoken={skip + PageSize}";
-            SendJson(response, 200, json);
+            var files = new DirectoryInfo(_folder).GetFiles().OrderBy(x => x.Name, StringComparer.Ordinal);
+            SendJson(response, 200, new JsonObject { ["value"] = new JsonArray(files.Select(x => (JsonNode)ItemJson(x)).ToArray()) });
         }
 
         private void CreateSession(string name, HttpListenerRequest request, HttpListenerResponse response)
         {
-            if (!IsValidName(name))
-            {
-                SendError(response, 400, "invalidRequest", "The file name is not valid.");
-                return;
-            }
             var body = ReadSmallBody(request);
             var behavior = body.Length == 0 ? null : (string)JsonNode.Parse(body)?["item"]?["@microsoft.graph.conflictBehavior"];
-            if (behavior != null && behavior != "replace" && behavior != "fail")
+            if (behavior != null && behavior != "replace")
             {
                 SendError(response, 400, "invalidRequest", $"conflictBehavior {behavior} is not served here.");
-                return;
-            }
-            if (behavior == "fail" && File.Exists(Path.Combine(_folder, name)))
-            {
-                SendError(response, 409, "nameAlreadyExists", "A file with this name already exists.");
                 return;
             }
 
@@ -250,10 +232,9 @@ namespace OneDrive.Server
                 SendError(response, 416, "invalidRange", $"The next expected range starts at {session.Received}.");
                 return;
             }
-            if (length <= 0 || length > MaxChunk || to >= total || request.ContentLength64 != length
-                || (session.Total >= 0 && session.Total != total) || (to + 1 < total && length % ChunkUnit != 0))
+            if (length <= 0 || to >= total || request.ContentLength64 != length)
             {
-                SendError(response, 400, "invalidRange", "The Content-Range does not fit this chunk or this session.");
+                SendError(response, 400, "invalidRange", "The Content-Range does not fit this chunk.");
                 return;
             }
 
@@ -274,7 +255,6 @@ namespace OneDrive.Server
                     return;
                 }
             }
-            session.Total = total;
             session.Received += length;
 
             if (session.Received < total)
@@ -339,13 +319,7 @@ namespace OneDrive.Server
                 return null;
             }
             var file = new FileInfo(Path.Combine(_folder, name));
-            return IsValidName(name) && file.Exists ? file : null;
-        }
-
-        private static bool IsValidName(string name)
-        {
-            return name.Length > 0 && name.Length <= 255 && name != "." && name != ".." && name != ".uploads"
-                && name.IndexOfAny("\"*:<>?/\\|\0".ToCharArray()) < 0;
+            return file.Exists ? file : null;
         }
 
         private static JsonObject ItemJson(FileInfo file)
@@ -394,7 +368,6 @@ namespace OneDrive.Server
         {
             public string Name;
             public string TempPath;
-            public long Total = -1;
             public long Received;
         }
     }
