@@ -227,11 +227,15 @@ namespace SafeNotes.Tests
         [Fact]
         public void TheAutomaticBackupRunsFromTheNotesListForProUsersEveryDaysPerBackupDays()
         {
-            var data = SignIn();
+            var data = AppHost.Start(showHelp: false);
             AddNote("auto", withMedia: true);
+            // The notes list first shows on the next start: it settles a pending purchase that the store cancelled
+            // right before it decides on the backup.
+            BillingStandIn.SetPurchase(MyController.ProVersionItem, PurchaseState.Canceled);
+            Settings.PendingPurchase = MyController.ProVersionItem;
             SignIn(data);
-            System.Threading.Thread.Sleep(1000);
-            Assert.False(File.Exists(AutoBackupPath));
+            AppHost.WaitFor(() => Settings.PendingPurchase == null);
+            Assert.DoesNotContain(DialogStandIn.Shown, d => d.Message == "Automatically backing up your notes...");
 
             BuyPro();
             BackToNotes();
@@ -241,10 +245,12 @@ namespace SafeNotes.Tests
             Assert.Equal((BackupHelper.AutoBackupFileName, AutoBackupPath), (auto.Name, auto.Path));
             Assert.Equal((1, 1, 1, 1), (auto.NumNotes, auto.NumTags, auto.NumImages, auto.NumAudio));
 
+            // Not due yet: a purchase token left unacknowledged is acknowledged right before the backup is decided on.
             AddNote("later");
+            Settings.PurchaseToken = "left";
             SignIn(data);
-            System.Threading.Thread.Sleep(1000);
-            Assert.Equal(1, SqlHelper._sqlConnection.Table<Backup>().Single().NumNotes);
+            AppHost.WaitFor(() => Settings.PurchaseToken == null);
+            Assert.DoesNotContain(DialogStandIn.Shown, d => d.Message == "Automatically backing up your notes...");
 
             auto.UpdatedAt = DateTimeOffset.Now.AddDays(-Settings.DaysPerBackup);
             SqlHelper._sqlConnection.Update(auto);

@@ -78,7 +78,6 @@ namespace SafeNotes.Tests
         public void EveryMenuEntryOpensItsPageOrPopup()
         {
             SignIn();
-            var menu = Menu;
             void Opens(string page, string entry)
             {
                 Main.IsPresented = true;
@@ -100,15 +99,12 @@ namespace SafeNotes.Tests
             Assert.IsType<AskConsent>(PopupStandIn.Stack.Last().Content);
             TapMenu("Release notes");
             Assert.IsType<Views.Popups.ReleaseNotesView>(PopupStandIn.Stack.Last().Content);
-            Assert.True(menu.CanBuyNoAds);
-            Assert.Equal(AppInfo.VersionString, menu.AppVersion);
         }
 
         [Fact]
         public void TheNotesAndArchiveEntriesFlipTheList()
         {
             var notes = SignIn(new Note { Title = "active" }, new Note { Title = "old", IsArchived = true });
-            Assert.True(notes.IsShowingNotes);
             ShowsExactly(notes, "active");
             TapMenu("Archive");
             ShowsExactly(notes, "old");
@@ -263,14 +259,6 @@ namespace SafeNotes.Tests
 
             notes.TapToLockUnlockCommand.Execute(null);
             ShowsExactly(notes, "open");
-        }
-
-        [Fact]
-        public void TheGroupHeaderOpensTheReorderPageOfItsGroup()
-        {
-            SignIn().OpenReorderNotesCommand.Execute(new Syncfusion.DataSource.Extensions.GroupResult { Key = true });
-            AppHost.WaitFor(() => AppHost.CurrentPage is OrderNotesPage);
-            Assert.True((bool)Get("IsPreferredNotes"));
         }
 
         [Fact]

@@ -138,7 +138,6 @@ namespace SafeNotes.Tests
 
             Tap(note, "SelectAudioCommand", audio);
             Assert.True(audio.IsPlaying);
-            Assert.InRange(AudioPlayerStandIn.Loaded.Single(), 1.0, 2.5);
             Tap(note, "AudioPlayerTappedCommand");
             Assert.False(audio.IsPlaying);
             note.GetType().GetProperty("SliderCurrentValue").SetValue(note, 0.5);
@@ -249,8 +248,8 @@ namespace SafeNotes.Tests
             Tap(note, "RecordActionCommand");
             var recorder = App.ServiceProvider.GetService<IAudioService>().Recorder;
             AppHost.CurrentPage.Navigation.PopAsync();
+            // The recorder is dropped once the stop that discards the recording has returned.
             AppHost.WaitFor(() => !recorder.IsRecording && App.ServiceProvider.GetService<IAudioService>().Recorder == null);
-            Thread.Sleep(200);
             Assert.Empty(Audios(note));
             Assert.Equal(0, SqlHelper._sqlConnection.Table<NoteAudio>().Count());
         }

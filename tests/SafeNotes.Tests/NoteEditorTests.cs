@@ -214,16 +214,7 @@ namespace SafeNotes.Tests
         }
 
         [Fact]
-        public void DraggingAnItemStoresTheNewOrder()
-        {
-            var note = Checklist("Milk", "Eggs", "Bread");
-            // A drop with UpdateSource moves the item in the bound list.
-            note.NoteItems.Move(2, 0);
-            Assert.Equal(new[] { "Bread", "Milk", "Eggs" }, StoredTexts(note, false));
-        }
-
-        [Fact]
-        public void SortingOrdersTheItemsOfTheTabShown()
+        public void SortingOrdersTheItemsOfTheTabShownAndADragAfterwardsIsStored()
         {
             var note = Checklist("b", "c", "a", "Completed tasks:", "z", "x");
             More("Sort ascending");
@@ -237,7 +228,7 @@ namespace SafeNotes.Tests
             AppHost.WaitFor(() => Texts(note.NoteItemsCompleted).SequenceEqual(new[] { "x", "z" }));
             Assert.Equal(new[] { "a", "b", "c" }, StoredTexts(note, false));
 
-            // Dragging after a sort is still stored.
+            // A drop with UpdateSource moves the item in the bound list; after a sort, in the sorted one.
             note.NoteItems.Move(0, 2);
             Assert.Equal(new[] { "b", "c", "a" }, StoredTexts(note, false));
         }

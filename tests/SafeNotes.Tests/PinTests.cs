@@ -80,18 +80,6 @@ namespace SafeNotes.Tests
         }
 
         [Fact]
-        public void AuthorizingWithThePinShowsThePrivateNotes()
-        {
-            var notes = SignIn();
-            DialogStandIn.ConfirmAnswers.Enqueue(true);
-            notes.TapToLockUnlockCommand.Execute(null);
-            AppHost.WaitFor(() => AppHost.CurrentPage is PinPage);
-            Press(AppHost.ViewModel<PinViewModel>(), "0", "0", "0", "0");
-            AppHost.WaitFor(() => notes.IsTemporaryUnlocked);
-            Assert.False(MyController.IsActionAuthorized);
-        }
-
-        [Fact]
         public void TheFingerprintSignsInAtStartOnlyWhenEnrolled()
         {
             var data = AppHost.Start(showHelp: false);

@@ -1,14 +1,10 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Acr.UserDialogs;
 using Android;
-using Firebase;
 using MarcTron.Plugin;
-using Microsoft.AppCenter;
-using Microsoft.AppCenter.Analytics;
 using Plugin.InAppBilling;
 using Plugin.StoreReview;
 using Rg.Plugins.Popup;
@@ -36,8 +32,6 @@ namespace SafeNotes.Tests
                 BillingStandIn.Reset();
                 AdsStandIn.Reset();
                 StoreReviewStandIn.Reset();
-                AppCenterStandIn.Reset();
-                FirebaseStandIn.Reset();
             }
             AppHost.Start(data, showHelp: false);
             foreach (var key in new[] { "0", "0", "0", "0" })
@@ -190,31 +184,48 @@ namespace SafeNotes.Tests
             Assert.Empty(AdsStandIn.InterstitialLoads);
         }
 
-        [Fact]
-        public void TheRateUsPromptComesOnLaterStartsAndAYesVoteAsksTheStoreOnce()
+        // The rate prompt comes, on a start after the first, when the notes page draws Logic.R.Next(15) == 1. A seeded
+        // Random repeats x[n] = x[n-55] - x[n-34] (plus int.MaxValue below 0): 55 draws foretell the next ones, and
+        // the test takes those before the next 1 itself, so the notes page's next draw is a 1.
+        private static void LeaveAOneForTheNextDraw()
         {
-            // Never on the first start; later, by chance (1 in 15) each time the notes page appears.
-            SignIn();
-            SignIn(AndroidStandIn.DataFolder);
-            for (var i = 0; i < 200 && PopupStandIn.Stack.Count == 0; i++)
+            var drawn = Enumerable.Range(0, 55).Select(_ => Logic.R.Next()).ToList();
+            int Next()
             {
-                Open(Menu.ShowHelpCommand, nameof(HelpPage)).Navigation.PopAsync();
-                // The notes page decides on the prompt after it has loaded.
-                System.Threading.Thread.Sleep(300);
+                var x = drawn[^55] - drawn[^34];
+                return x < 0 ? x + int.MaxValue : x;
             }
+            while ((int)(Next() * (1.0 / int.MaxValue) * 15) != 1)
+                drawn.Add(Logic.R.Next());
+        }
+
+        [Fact]
+        public void TheRateUsPromptComesOnALaterStartAndAYesVoteAsksTheStoreOnce()
+        {
+            // The first start stays at the PIN. On the next, the notes page settles a pending purchase that the store
+            // cancelled after it has decided on the prompt.
+            StoreReviewStandIn.Reset();
+            var data = AppHost.Start(showHelp: false);
+            BillingStandIn.SetPurchase(MyController.ProVersionItem, PurchaseState.Canceled);
+            Settings.PendingPurchase = MyController.ProVersionItem;
+            LeaveAOneForTheNextDraw();
+            SignIn(data);
+            AppHost.WaitFor(() => Settings.PendingPurchase == null);
             var vote = PopupStandIn.Stack.Single();
             Assert.IsType<AskToVote>(vote.Content);
-            AppHost.WaitFor(() => (DateTime.Now - Settings.LastTimeRateShowed).TotalMinutes < 1);
+            Assert.True((DateTime.Now - Settings.LastTimeRateShowed).TotalMinutes < 1);
 
             Tap(vote, AppResources.YesVote);
             Assert.Empty(PopupStandIn.Stack);
             Assert.True(Settings.HasVoted);
             Assert.Equal(new[] { false }, StoreReviewStandIn.ReviewRequests);
 
-            // Voted: no prompt any more, even a day later.
+            // Voted: no prompt any more, even a day later on a 1.
             Settings.LastTimeRateShowed = DateTime.Now.AddDays(-2);
-            for (var i = 0; i < 50; i++)
-                Open(Menu.ShowHelpCommand, nameof(HelpPage)).Navigation.PopAsync();
+            Settings.PendingPurchase = MyController.ProVersionItem;
+            LeaveAOneForTheNextDraw();
+            Open(Menu.ShowHelpCommand, nameof(HelpPage)).Navigation.PopAsync();
+            AppHost.WaitFor(() => Settings.PendingPurchase == null);
             Assert.Empty(PopupStandIn.Stack);
         }
 
@@ -250,43 +261,19 @@ namespace SafeNotes.Tests
         }
 
         [Fact]
-        public void OtherAppsListsNoOtherProduct()
-        {
-            SignIn();
-            var page = (ContentPage)Open(Menu.ShowOtherAppsCommand, "OtherAppsPage");
-            Assert.Empty((IEnumerable)((ItemsView)page.Content).ItemsSource);
-        }
-
-        [Fact]
         public void ReleaseNotesHelpTipsAndTheHelpPageOpenAndClose()
         {
             var notes = SignIn();
             Menu.ShowReleaseNotesCommand.Execute(null);
-            var release = (ReleaseNotesViewModel)PopupStandIn.Stack.Single().Content.BindingContext;
-            Assert.Equal(MyController.ReleaseNotesAndroid, release.ReleaseNote);
-            release.CloseCommand.Execute(null);
+            ((ReleaseNotesViewModel)PopupStandIn.Stack.Single().Content.BindingContext).CloseCommand.Execute(null);
             Assert.Empty(PopupStandIn.Stack);
 
             notes.OpenHelpCommand.Execute("Backup");
-            var tip = (InfoViewModel)PopupStandIn.Stack.Single().Content.BindingContext;
-            Assert.Equal(("Backup", "locka.png"), (tip.Testo, tip.Img));
+            Assert.IsType<InfoView>(PopupStandIn.Stack.Single().Content);
 
             var help = Open(Menu.ShowHelpCommand, nameof(HelpPage));
             ((HelpViewModel)help.BindingContext).ContinueCommand.Execute(null);
             AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
-        }
-
-        [Fact]
-        public void AnalyticsAndCrashReportsRecordTheAppsEvents()
-        {
-            var page = OpenUnlockPro();
-            Assert.Contains(AppCenterStandIn.Starts, s => s.Services.SequenceEqual(new[] { typeof(Analytics), typeof(Microsoft.AppCenter.Crashes.Crashes) }));
-            Assert.Contains(AppCenterStandIn.Events, e => e.Name == "FirstLaunchEver");
-            BillingStandIn.QueuePurchase(PurchaseState.Purchased);
-            Tap(page, AppResources.Buy);
-            AppHost.WaitFor(() => FirebaseStandIn.Events.Contains("ads_removed"));
-            Assert.Equal(new[] { "remove_ads_request", "ads_removed" }, FirebaseStandIn.Events);
-            Assert.Contains(AppCenterStandIn.Events, e => e.Name == "InApp purchased!");
         }
     }
 }

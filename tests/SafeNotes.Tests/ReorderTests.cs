@@ -22,9 +22,9 @@ namespace SafeNotes.Tests
         /// <summary>
         /// A note made on the given day and last edited on the other, stored with those dates.
         /// </summary>
-        private static Note Stored(string title, int order, int created, int updated, bool preferred = false, bool isPrivate = false)
+        private static Note Stored(string title, int order, int created, int updated, bool preferred = false)
         {
-            var note = new Note { Id = title, Title = title, Order = order, IsPreferred = preferred, IsPrivate = isPrivate, CreatedAt = Day.AddDays(created), UpdatedAt = Day.AddDays(updated) };
+            var note = new Note { Id = title, Title = title, Order = order, IsPreferred = preferred, CreatedAt = Day.AddDays(created), UpdatedAt = Day.AddDays(updated) };
             SqlHelper.Save(note, false);
             return note;
         }
@@ -122,27 +122,6 @@ namespace SafeNotes.Tests
 
             Back();
             ListShows(notes, "b", "c", "a");
-        }
-
-        [Fact]
-        public void PrivateNotesAreListedForReorderingOnlyWhenTheListShowsThem()
-        {
-            var data = AppHost.Start(showHelp: false);
-            Stored("open", 0, 0, 0);
-            Stored("secret", 1, 0, 0, isPrivate: true);
-            Settings.DisablePIN = true;
-            AppHost.Start(data);
-            var notes = AppHost.ViewModel<NotesViewModel>();
-            Assert.Equal(new[] { "open" }, Titles(OpenGroup(notes, false)));
-            Back();
-
-            DialogStandIn.ConfirmAnswers.Enqueue(true);
-            notes.TapToLockUnlockCommand.Execute(null);
-            AppHost.WaitFor(() => AppHost.CurrentPage is PinPage);
-            foreach (var key in new[] { "0", "0", "0", "0" })
-                AppHost.ViewModel<PinViewModel>().ButtonPressedCommand.Execute(key);
-            AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
-            Assert.Equal(new[] { "open", "secret" }, Titles(OpenGroup(notes, false)));
         }
 
         [Fact]

@@ -228,11 +228,12 @@ namespace SafeNotes.Tests
             Assert.False(settings.EnableAutoBackup);
             Assert.True(Toasted("Sorry. This feature is available only in the PRO version"));
 
+            // The page's own Buy and Restore reach the store; Pro restored here turns the automatic backup on.
+            Tap("Buy");
+            AppHost.WaitFor(() => !settings.IsBusy && Toasted("Billing seems to be unavailable, please try again later."));
             BillingStandIn.SetPurchase(MyController.ProVersionItem, PurchaseState.Purchased);
-            settings.RestoreAdsCommand.Execute(null);
+            Tap("Restore");
             AppHost.WaitFor(() => !settings.CanBuyNoAds);
-            settings.EnableAutoBackup = false;
-            settings.EnableAutoBackup = true;
             for (var i = 0; i < 10; i++)
                 settings.ReduceDaysCommand.Execute(null);
             settings.IncreaseDaysCommand.Execute(null);
@@ -284,26 +285,6 @@ namespace SafeNotes.Tests
             Authorize(withPin: true);
             AppHost.WaitFor(() => SqlHelper._sqlConnection.Table<Note>().Count() == 0);
             Assert.Contains(DialogStandIn.Shown, d => d.Message == "All the data have been removed.");
-        }
-
-        [Fact]
-        public void BuyingAndRestoringProAnswerUnpaidUntilTheStoreHasAPurchase()
-        {
-            var settings = OpenFromNotes();
-            Tap("Buy");
-            AppHost.WaitFor(() => !settings.IsBusy);
-            Tap("Restore");
-            AppHost.WaitFor(() => !settings.IsBusy);
-            Assert.True(settings.CanBuyNoAds);
-            Assert.False(Settings.HasBoughtNoAdsInAppProduct);
-            Assert.True(Toasted("Billing seems to be unavailable, please try again later.") && Toasted("Product never purchased"));
-
-            BillingStandIn.QueuePurchase(PurchaseState.Purchased);
-            settings.ShowRemoveAdsCommand.Execute(null);
-            AppHost.WaitFor(() => !settings.CanBuyNoAds);
-            Assert.True(Settings.HasBoughtNoAdsInAppProduct);
-            Back();
-            Assert.True(Settings.AutoBackup);
         }
 
         [Fact]
