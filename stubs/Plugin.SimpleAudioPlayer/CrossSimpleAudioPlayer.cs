@@ -1,6 +1,5 @@
 // Stand-in for Xam.Plugin.SimpleAudioPlayer (not served here): a speaker that reads a WAV's length from its header and moves its position with the clock.
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -15,17 +14,10 @@ namespace Plugin.SimpleAudioPlayer
 
     public static class AudioPlayerStandIn
     {
-        /// <summary>Duration in seconds of each clip loaded into the player, in order.</summary>
-        public static readonly List<double> Loaded = new List<double>();
-
         /// <summary>Stops and empties the player and drops its PlaybackEnded handlers.</summary>
         public static void Reset()
         {
             CrossSimpleAudioPlayer.Current.Unload();
-            lock (Loaded)
-            {
-                Loaded.Clear();
-            }
         }
     }
 
@@ -76,13 +68,6 @@ namespace Plugin.SimpleAudioPlayer
                 _loaded = _duration >= 0;
                 if (!_loaded)
                     _duration = 0;
-            }
-            if (_loaded)
-            {
-                lock (AudioPlayerStandIn.Loaded)
-                {
-                    AudioPlayerStandIn.Loaded.Add(_duration);
-                }
             }
             return _loaded;
         }

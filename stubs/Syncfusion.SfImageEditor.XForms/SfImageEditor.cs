@@ -11,11 +11,6 @@ namespace Syncfusion.SfImageEditor.XForms
     public static class ImageEditorStandIn
     {
         public static List<byte[]> SavedImages { get; } = new List<byte[]>();
-
-        public static void Reset()
-        {
-            SavedImages.Clear();
-        }
     }
 
     public class ImageSavingEventArgs : EventArgs

@@ -48,10 +48,5 @@ namespace Xamarin.CommunityToolkit.Helpers
             resourceManager = resource ?? throw new ArgumentNullException(nameof(resource));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
         }
-
-        internal static void Renew()
-        {
-            current = new LocalizationResourceManager();
-        }
     }
 }

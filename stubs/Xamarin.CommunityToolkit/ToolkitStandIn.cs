@@ -23,13 +23,5 @@ namespace Xamarin.CommunityToolkit
             command.Execute(parameter);
             return true;
         }
-
-        /// <summary>
-        /// Gives LocalizationResourceManager.Current a fresh instance (no resources, no subscribers).
-        /// </summary>
-        public static void Reset()
-        {
-            LocalizationResourceManager.Renew();
-        }
     }
 }

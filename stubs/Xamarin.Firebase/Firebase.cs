@@ -1,21 +1,5 @@
-// Stand-in for Firebase Analytics and Crashlytics (services not rebuilt): events and crashes are recorded.
+// Stand-in for Firebase Analytics and Crashlytics (services not rebuilt): nothing is sent or kept.
 using System;
-using System.Collections.Generic;
-
-namespace Firebase
-{
-    public static class FirebaseStandIn
-    {
-        public static readonly List<string> Events = new List<string>();
-        public static readonly List<Exception> Crashes = new List<Exception>();
-
-        public static void Reset()
-        {
-            Events.Clear();
-            Crashes.Clear();
-        }
-    }
-}
 
 namespace Firebase.Analytics
 {
@@ -23,7 +7,9 @@ namespace Firebase.Analytics
     {
         public static FirebaseAnalytics GetInstance(Android.Content.Context context) => new FirebaseAnalytics();
 
-        public void LogEvent(string name, Android.OS.Bundle parameters) => FirebaseStandIn.Events.Add(name);
+        public void LogEvent(string name, Android.OS.Bundle parameters)
+        {
+        }
     }
 }
 
@@ -33,6 +19,8 @@ namespace Firebase.Crashlytics
     {
         public static FirebaseCrashlytics Instance { get; } = new FirebaseCrashlytics();
 
-        public void RecordException(Exception exception) => FirebaseStandIn.Crashes.Add(exception);
+        public void RecordException(Exception exception)
+        {
+        }
     }
 }
