@@ -38,14 +38,9 @@ namespace SafeNotes.Views
                 row.GestureRecognizers.Add(associate);
                 return row;
             }));
-            Content = new ScrollView
-            {
-                Content = new StackLayout
-                {
-                    Padding = new Thickness((int)Application.Current.Resources["Size10"]),
-                    Children = { new StackLayout { Orientation = StackOrientation.Horizontal, Children = { entry, addButton } }, tags }
-                }
-            };
+            var layout = new StackLayout { Children = { new StackLayout { Orientation = StackOrientation.Horizontal, Children = { entry, addButton } }, tags } };
+            layout.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "Size10");
+            Content = new ScrollView { Content = layout };
         }
     }
 }
