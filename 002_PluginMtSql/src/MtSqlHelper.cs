@@ -30,7 +30,8 @@ namespace Plugin.MtSql
     /// </param>
     public void Initialize(string dbName = "database.db3")
     {
-      // Each call replaces Conn with a newly opened connection.
+      // Each call closes the earlier connection and replaces Conn with a newly opened one.
+      Conn?.Close();
       Conn = CrossMtSql.Current.GetConnection(dbName);
     }
 
@@ -44,6 +45,7 @@ namespace Plugin.MtSql
     /// </param>
     public void Initialize(string dbName, string path)
     {
+      Conn?.Close();
       Conn = CrossMtSql.Current.GetConnection(dbName, path);
     }
 

@@ -194,6 +194,12 @@ namespace SafeNotes.Tests
             Assert.Equal(tag.Id, db.Table<NoteTags>().Single(x => x.NoteId == note.Id).TagId);
             Assert.Equal("aW1hZ2U=", db.Table<NoteImage>().Single(x => x.NoteId == note.Id).DataImage);
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(db.Table<NoteAudio>().Single(x => x.NoteId == note.Id).AudioPath));
+
+            // Restored again, the backup adds nothing, its recording included.
+            DialogStandIn.ConfirmAnswers.Enqueue(true);
+            SwipeTap(Listed().Single(x => x.Path == backup.Path), "\uF05C");
+            AppHost.WaitFor(() => DialogStandIn.Shown.Any(d => d.Message == "No data restored for the selected backup."));
+            Assert.Single(Directory.GetFiles(FileSystem.AppDataDirectory, "*.wav"));
         }
 
         [Fact]
@@ -295,6 +301,20 @@ namespace SafeNotes.Tests
             Assert.Equal("elsewhere", SqlHelper._sqlConnection.Table<Note>().Single().Title);
             Assert.Equal(File.ReadAllBytes(picked), File.ReadAllBytes(Listed().Single().Path));
             Assert.Equal(FileSystem.AppDataDirectory, Path.GetDirectoryName(Listed().Single().Path));
+        }
+
+        [Fact]
+        public void AnImportedBackupWithNotesButNoItemListRestoresItsNotes()
+        {
+            var picked = Path.Combine(SignIn(), "old.snb");
+            File.WriteAllText(picked, "{\"Name\":\"old.snb\",\"Notes\":[{\"Id\":\"old\",\"Title\":\"old note\"}]}");
+            OpenBackupPage();
+            DialogStandIn.ActionSheetAnswers.Enqueue("Your phone");
+            DeviceStandIn.FilePicks.Enqueue(picked);
+            Press("Import backup");
+
+            AppHost.WaitFor(() => Listed().Count == 1);
+            Assert.Equal("old note", SqlHelper._sqlConnection.Table<Note>().Single().Title);
         }
 
         [Fact]

@@ -15,13 +15,14 @@ namespace SafeNotes.Tests
             File.WriteAllText(Path.Combine(cache, "pictures", "photo.png"), "x");
             File.WriteAllText(Path.Combine(cache, "note.wav"), "x");
             var files = Directory.CreateDirectory(Path.Combine(data, "external", "files", "sub")).Parent.FullName;
-            foreach (var name in new[] { "database.db3", "memo.wav", "backup.snb", "export.pdf", "sub/old.wav" })
+            foreach (var name in new[] { "database.db3", "memo.wav", "backup.snb", "export.pdf", "sub/old.wav", "sub/old.pdf" })
                 File.WriteAllText(Path.Combine(files, name), "x");
 
             Utils.CleanCache();
 
             Assert.Empty(Directory.GetFileSystemEntries(cache));
-            Assert.Equal(new[] { "backup.snb", "database.db3", "memo.wav" }, Directory.GetFileSystemEntries(files).Select(Path.GetFileName).OrderBy(x => x));
+            Assert.Equal(new[] { "backup.snb", "database.db3", "memo.wav", "sub" }, Directory.GetFileSystemEntries(files).Select(Path.GetFileName).OrderBy(x => x));
+            Assert.Equal(new[] { "old.wav" }, Directory.GetFileSystemEntries(Path.Combine(files, "sub")).Select(Path.GetFileName));
             Assert.True(File.Exists(Path.Combine(data, "files", "database.db3")));
         }
     }

@@ -199,6 +199,7 @@ namespace SafeNotes.Tests
             notes.DeleteNoteCommand.Execute(notes.Notes.Single());
             ShowsExactly(notes);
             Assert.Null(Find("a"));
+            AppHost.WaitFor(() => !notes.HasItems);
         }
 
         [Fact]

@@ -185,6 +185,14 @@ namespace SafeNotes.Tests
             Tap(note, "TapOnSpeechCommand");
             Assert.Contains(DialogStandIn.Shown, d => d.Message == AppResources.Your_note_is_empty__Write_something_and_I_ll_read_it_for_you_);
             Assert.Single(DeviceStandIn.Spoken);
+
+            // Blank text can't be spoken; the next tap reads the note again instead of stopping.
+            Get<Note>(note, "Note").Text = " ";
+            Tap(note, "TapOnSpeechCommand");
+            AppHost.WaitFor(() => DialogStandIn.Shown.Any(d => d.Message == AppResources.Cannot_read_the_note_right_now_));
+            Get<Note>(note, "Note").Text = "Read";
+            Tap(note, "TapOnSpeechCommand");
+            AppHost.WaitFor(() => DeviceStandIn.Spoken.Count == 2);
         }
 
         [Fact]

@@ -168,15 +168,16 @@ namespace SafeNotes.Tests
             Assert.Null(note.CurrentItem);
             Assert.Equal(new[] { "Milk", "Eggs" }, StoredTexts(note, false));
 
+            // Only the capitalisation changes.
             note.SetEditModeCommand.Execute(note.NoteItems[0]);
-            note.NoteItems[0].Text = "Oat milk";
+            note.NoteItems[0].Text = "milk";
             note.UpdateNoteItemCommand.Execute(note.NoteItems[0]);
-            Assert.Equal(new[] { "Oat milk", "Eggs" }, StoredTexts(note, false));
+            Assert.Equal(new[] { "milk", "Eggs" }, StoredTexts(note, false));
 
             DialogStandIn.ConfirmAnswers.Enqueue(true);
             note.DeleteNoteItemCommand.Execute(item);
             AppHost.WaitFor(() => note.NoteItems.Count == 1);
-            Assert.Equal(new[] { "Oat milk" }, StoredTexts(note, false));
+            Assert.Equal(new[] { "milk" }, StoredTexts(note, false));
             Assert.Equal("To do (1)", note.ToDoText);
         }
 
@@ -267,11 +268,13 @@ namespace SafeNotes.Tests
             note.TapOnDeleteCommand.Execute(null);
             AppHost.WaitFor(() => !note.IsMultiItemEnabled);
             Assert.Equal(new[] { "Eggs" }, StoredTexts(note, false));
+            Assert.True(note.IsAddToDoVisibile && note.ShowReminderIcons);
 
             More("Multi selection");
             note.DisableMultiSelectionCommand.Execute(null);
             Assert.False(note.IsMultiItemEnabled);
             Assert.All(note.NoteItems, x => Assert.False(x.IsSelected));
+            Assert.True(note.ShowReminderIcons);
         }
 
         [Fact]

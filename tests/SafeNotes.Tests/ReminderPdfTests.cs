@@ -5,6 +5,7 @@ using System.Linq;
 using Acr.UserDialogs;
 using Android;
 using Android.Content;
+using Plugin.InAppBilling;
 using Plugin.LocalNotification;
 using Rg.Plugins.Popup;
 using SafeNotes.Droid;
@@ -231,6 +232,37 @@ namespace SafeNotes.Tests
             More("Share PDF");
             var share = (ShareFileRequest)DeviceStandIn.Shares.Single();
             Assert.Equal((note.Note.PdfLocation, "application/pdf"), (share.File.FullPath, share.File.ContentType));
+        }
+
+        [Fact]
+        public void AnExportThatFailsSaysSoAndKeepsThePreviousPdf()
+        {
+            AppHost.Start(showHelp: false);
+            SignIn();
+            // Pro, bought from the menu, exports the note's photos.
+            BillingStandIn.QueuePurchase(PurchaseState.Purchased);
+            ((MenuViewModel)((FlyoutPage)((NavigationPage)Application.Current.MainPage).CurrentPage).Flyout.BindingContext).ShowRemoveAdsCommand.Execute(null);
+            AppHost.WaitFor(() => AppHost.CurrentPage is UnlockProPage);
+            AppHost.ViewModel<UnlockProViewModel>().BuyInAppCommand.Execute("ProVersion");
+            AppHost.WaitFor(() => Settings.HasBoughtNoAdsInAppProduct);
+            BillingStandIn.Reset();
+            AppHost.CurrentPage.Navigation.PopAsync();
+            var previous = Path.Combine(FileSystem.AppDataDirectory, "previous.pdf");
+            File.WriteAllText(previous, "%PDF");
+            var note = new Note { Title = "Shop", Text = "milk", IsSingleText = true, PdfLocation = previous };
+            SqlHelper.Save(note);
+            // A photo whose data is no image.
+            SqlHelper.Save(new NoteImage { NoteId = note.Id, DataImage = "aW1hZ2U=" });
+            AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
+            AppHost.ViewModel<NotesViewModel>().OpenNoteCommand.Execute(note);
+            AppHost.WaitFor(() => AppHost.CurrentPage is NotePage && AppHost.ViewModel<NoteViewModel>().NoteImages.Any());
+
+            var export = OpenExport();
+            export.CreatePDFCommand.Execute(null);
+            AppHost.WaitFor(() => DialogStandIn.Shown.Any(d => d.Message == "Cannot execute the action right now."));
+            Assert.Equal(DialogKind.HideLoading, DialogStandIn.Shown.Last(d => d.Kind == DialogKind.ShowLoading || d.Kind == DialogKind.HideLoading).Kind);
+            Assert.True(File.Exists(previous));
+            Assert.Equal(previous, export.Note.PdfLocation);
         }
 
         [Fact]

@@ -143,8 +143,10 @@ namespace SafeNotes.ClassManagers
                 }
                 else
                 {
-                    await LoadAndPlayCurrentAudio(currentAudio);
+                    // Marked as playing before the load, so a load that fails and stops it is
+                    // shown as stopped.
                     currentAudio.IsPlaying = true;
+                    await LoadAndPlayCurrentAudio(currentAudio);
                 }
             }
         }
@@ -196,6 +198,9 @@ namespace SafeNotes.ClassManagers
             catch (Exception)
             {
                 // Also reached when note is null, because reading note.Text throws inside the try.
+                // A failed read leaves no loading dialog up and nothing marked as speaking.
+                DialogUtils.HideLoading();
+                IsSpeaking = false;
                 Acr.UserDialogs.UserDialogs.Instance.Toast(AppResources.Cannot_read_the_note_right_now_);
             }
         }

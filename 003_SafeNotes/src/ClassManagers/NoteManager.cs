@@ -207,7 +207,8 @@ namespace SafeNotes.ClassManagers
 					}
 
 					note.Title = fileData.FileName;
-					var data = Utils.StreamToBytes(await fileData.OpenReadAsync());
+					using var stream = await fileData.OpenReadAsync();
+					var data = Utils.StreamToBytes(stream);
 
 					note.Text = Encoding.Default.GetString(data);
 				}

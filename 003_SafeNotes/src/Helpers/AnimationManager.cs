@@ -88,10 +88,14 @@ namespace SafeNotes.Helpers
             }
         }
 
+        /// <summary>
+        /// The end offset of parent Height-Y puts the element's top edge at its parent's bottom,
+        /// moving it fully below its parent.
+        /// </summary>
         public static void ExitAnimateToBottom(VisualElement element, uint speed = AnimationSpeed, Easing easing = null)
         {
             if (element.Bounds.Width >= 0)
-                element.TranslateTo(0, element.Y - element.Height, length: speed, easing: easing ?? Easing.SinIn);
+                element.TranslateTo(0, ((VisualElement)element.Parent).Height - element.Y, length: speed, easing: easing ?? Easing.SinIn);
         }
 
         /// <summary>

@@ -151,8 +151,9 @@ namespace SafeNotes.Services
                     currentAudio.IsPlaying = true;
                     OnStateChanged(this, null);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Crashes.TrackError(ex);
                     StopAudio(currentAudio);
                 }
             }
@@ -214,6 +215,9 @@ namespace SafeNotes.Services
             }
             catch (Exception ex)
             {
+                // A failed read leaves no loading dialog up and nothing marked as speaking.
+                DialogUtils.HideLoading(nameof(PlayTextToSpeech));
+                IsSpeaking = false;
                 UserDialogs.Instance.Toast(AppResources.Cannot_read_the_note_right_now_);
             }
         }

@@ -209,9 +209,9 @@ namespace SafeNotes.ViewModels
         {
             base.OnResetProperty();
 
-            // OpenCloudCommand and UploadBackupCommand are not refreshed here, so their enabled
-            // state can stay stale after IsBusy changes.
             BackupCommand.ChangeCanExecute();
+            OpenCloudCommand.ChangeCanExecute();
+            UploadBackupCommand.ChangeCanExecute();
             ImportBackupCommand.ChangeCanExecute();
             DeleteBackupCommand.ChangeCanExecute();
             RestoreBackupCommand.ChangeCanExecute();
@@ -524,7 +524,7 @@ namespace SafeNotes.ViewModels
                        
                     }
 
-                    var read = await filename.OpenReadAsync();
+                    using var read = await filename.OpenReadAsync();
 
                     var getBytes = Utils.StreamToBytes(read);
 
@@ -586,6 +586,7 @@ namespace SafeNotes.ViewModels
                     var existingNoteItems = SqlHelper.GetAll<NoteItem>();
                     var existingTags = SqlHelper.GetAll<Tags>();
                     var existingNoteImages = SqlHelper.GetAll<NoteImage>();
+                    var existingNoteAudio = SqlHelper.GetAll<NoteAudio>();
 
 
                     // Note, note item, tag, note-tag and image rows are saved in one transaction
@@ -608,10 +609,9 @@ namespace SafeNotes.ViewModels
                             numNotes++;
                         }
                         
-                        // Runs only when Notes is not null, and it has no null check of its own,
-                        // so a file with notes but a null NoteItems list throws here and the whole
-                        // restore falls into the catch with the transaction still open.
-                        foreach (var mNoteItem in obj.NoteItems)
+                        // Runs only when Notes is not null; a file with notes but no NoteItems
+                        // list restores its notes without items.
+                        foreach (var mNoteItem in obj.NoteItems ?? new List<NoteItem>())
                         {
                             if (existingNoteItems.Exists(x => x.Id == mNoteItem.Id))
                                 continue;
@@ -664,9 +664,9 @@ namespace SafeNotes.ViewModels
                     {
                         foreach (var item in obj.NoteAudio)
                         {
-                            // An audio entry without data is skipped entirely, with no row saved
-                            // and nothing counted.
-                            if (item.AudioData != null)
+                            // An audio entry without data, or whose Id already exists, is skipped
+                            // entirely, with no file written, no row saved and nothing counted.
+                            if (item.AudioData != null && !existingNoteAudio.Exists(x => x.Id == item.Id))
                             {
                                 // Each audio clip gets a fresh file named from the current tick
                                 // count, and the loop draws a new name while one already exists,
@@ -695,9 +695,9 @@ namespace SafeNotes.ViewModels
                         }
                     }
 
-                    // The summary counts only rows that were added; notes, tags and images already
-                    // present are not counted, so a backup that is fully stored already reports
-                    // that no data was restored.
+                    // The summary counts only rows that were added; notes, tags, images and audio
+                    // already present are not counted, so a backup that is fully stored already
+                    // reports that no data was restored.
                     if (numNotes + numTags + numImages + numAudio > 0)
                     {
                         var textMessage = string.Format(AppResources.We_have_restored__0__Notes___1__Tags___2__Images_and__3__audio_files, numNotes, numTags, numImages, numAudio);
@@ -756,8 +756,9 @@ namespace SafeNotes.ViewModels
             }
             catch (Exception)
             {
-                // The short delay lets the dialog that opened this flow close before the alert is
-                // shown.
+                // A failed restore leaves nothing of its transaction behind. The short delay lets
+                // the dialog that opened this flow close before the alert is shown.
+                SqlHelper._sqlConnection.Rollback();
                 await Task.Delay(100);
                 UserDialogs.Instance.Alert(AppResources.Cannot_restore_this_backup_);
             }

@@ -129,6 +129,7 @@ namespace SafeNotes.ViewModels
         public void OnIsBusyChanged()
         {
             OnResetProperty();
+            OpenHelpCommand.ChangeCanExecute();
         }
 
 

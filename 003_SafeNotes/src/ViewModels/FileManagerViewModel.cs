@@ -191,6 +191,8 @@ namespace SafeNotes.ViewModels
 
             // Re-queries CanExecute so the buttons follow the IsBusy value that was just reset.
             BackupCommand.ChangeCanExecute();
+            UploadBackupCommand.ChangeCanExecute();
+            OpenCloudCommand.ChangeCanExecute();
             ImportBackupCommand.ChangeCanExecute();
             DeleteBackupCommand.ChangeCanExecute();
             RestoreBackupCommand.ChangeCanExecute();
@@ -524,7 +526,7 @@ namespace SafeNotes.ViewModels
                         return;
                     }
 
-                    var result = await file.OpenReadAsync();
+                    using var result = await file.OpenReadAsync();
                     // The whole file is read into memory before parsing.
                     var bytes = Utils.StreamToBytes(result);
 
@@ -577,7 +579,7 @@ namespace SafeNotes.ViewModels
 
         /// <summary>
         /// Parses a backup payload and merges it into the database, skipping notes, note items,
-        /// tags and images whose Id already exists. It returns true only when the payload
+        /// tags, images and audio whose Id already exists. It returns true only when the payload
         /// deserializes to a non-null object and nothing throws. Every failure is reported to the
         /// user here, so callers get no exception.
         /// </summary>
@@ -605,6 +607,7 @@ namespace SafeNotes.ViewModels
                     var currentNoteItems = SqlHelper.GetAll<NoteItem>();
                     var currentTags = SqlHelper.GetAll<Tags>();
                     var currentImages = SqlHelper.GetAll<NoteImage>();
+                    var currentAudio = SqlHelper.GetAll<NoteAudio>();
 
                     // Inserts between here and Commit run as one transaction. Audio rows are saved
                     // after the commit, so they fall outside it.
@@ -625,7 +628,7 @@ namespace SafeNotes.ViewModels
 
                         // Note items are only visited when Notes is non-null, and they are not
                         // counted in the summary.
-                        foreach (var noteItem in result.NoteItems)
+                        foreach (var noteItem in result.NoteItems ?? new List<NoteItem>())
                         {
                             if (!currentNoteItems.Exists(x => x.Id == noteItem.Id))
                             {
@@ -670,7 +673,7 @@ namespace SafeNotes.ViewModels
                     if (result.NoteAudio != null)
                         foreach (var file in result.NoteAudio)
                         {
-                            if (file.AudioData != null)
+                            if (file.AudioData != null && !currentAudio.Exists(x => x.Id == file.Id))
                             {
                                 // Each audio file gets a tick-based name under the app data
                                 // folder. The loop draws a new tick value until no file by that
@@ -756,6 +759,8 @@ namespace SafeNotes.ViewModels
             }
             catch (Exception ex)
             {
+                // A failed restore leaves nothing of its transaction behind.
+                SqlHelper._sqlConnection.Rollback();
                 await Task.Delay(100); // wait until second (restore) dialog is closed
                 UserDialogs.Instance.Alert(AppResources.Cannot_restore_this_backup_, null, null);
             }

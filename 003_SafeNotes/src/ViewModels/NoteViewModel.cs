@@ -1306,6 +1306,7 @@ namespace SafeNotes.ViewModels
         {
             // This always turns the mode off, unlike EnableMultiSelect, which toggles it.
             IsMultiItemEnabled = false;
+            ShowReminderIcons = Settings.ShowReminderIcons && !IsMultiItemEnabled;
             IsAddToDoVisibile = CheckIsAddVisibiliy();
             Utils.HapticPerform(HapticFeedbackType.LongPress);
             ItemManager.ResetSelection(NoteItems);
@@ -1332,10 +1333,13 @@ namespace SafeNotes.ViewModels
 
         private async Task TapOnDelete()
         {
-            // After deletion the tab counts are refreshed and multi-selection ends.
+            // After deletion the tab counts are refreshed and multi-selection ends, bringing back
+            // the add row and the reminder icons.
             await _noteService.DeleteSelectedNotes(NoteItems, NoteItemsCompleted);
             UpdateTexts();
             IsMultiItemEnabled = false;
+            ShowReminderIcons = Settings.ShowReminderIcons && !IsMultiItemEnabled;
+            IsAddToDoVisibile = CheckIsAddVisibiliy();
         }
 
         private async Task TapOnCopy()
@@ -1679,8 +1683,7 @@ namespace SafeNotes.ViewModels
                 }
                 else
                 {
-                    // The loader is hidden only on the normal path. An exception thrown while
-                    // picking skips HideLoading.
+                    // The loader is hidden on the normal path here and in the catch on failure.
                     UserDialogs.Instance.ShowLoading();
                     var files = await PhotoUtils.PickPhotos(PhotoUtils.GetPickOption());
                     if (files != null)
@@ -1708,6 +1711,7 @@ namespace SafeNotes.ViewModels
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                UserDialogs.Instance.HideLoading();
             }
             finally
             {
@@ -1721,6 +1725,7 @@ namespace SafeNotes.ViewModels
             // The whole stream is read into memory and stored as a Base64 string in the database.
             // Memory use grows with the size of the image.
             var base64String = Convert.ToBase64String(stream.ReadFully());
+            stream.Dispose();
             var image = new NoteImage
             {
                 NoteId = Note.Id,
@@ -1848,9 +1853,9 @@ namespace SafeNotes.ViewModels
                 if (oldItem == null)
                     return;
 
-                // The text comparison ignores case. A change that only alters capitalisation and
-                // leaves completion unchanged is treated as no change and is not saved.
-                if (oldItem.Text?.ToLower() == currentItem.Text.ToLower() && oldItem.IsCompleted == currentItem.IsCompleted)
+                // The text comparison is exact, so a change that only alters capitalisation is
+                // saved too.
+                if (oldItem.Text == currentItem.Text && oldItem.IsCompleted == currentItem.IsCompleted)
                 {
                     // When an unchanged item has empty text, it is removed instead of kept blank.
                     if (string.IsNullOrEmpty(currentItem.Text))
@@ -2170,10 +2175,9 @@ namespace SafeNotes.ViewModels
             if (Device.RuntimePlatform == "iOS")
             {
                 // The colour setter ignores equal values. Assigning Accent first forces the
-                // contrast colour below to raise a change, even when it matches the previous
-                // value.
+                // text colour below to raise a change, even when it matches the previous value.
                 InverseColor = Color.Accent;
-                InverseColor = Helpers.Logic.GetContrast(Color.FromHex(Note.BackgroundColor), true);
+                InverseColor = string.IsNullOrEmpty(Note.TextColor) ? Helpers.Logic.GetContrast(Color.FromHex(Note.BackgroundColor), true) : Color.FromHex(Note.TextColor);
             }
 
             // The interstitial check runs off the UI thread so page appearance is not delayed. The
@@ -2430,6 +2434,9 @@ namespace SafeNotes.ViewModels
             }
             catch (Exception)
             {
+                IsRecording = false;
+                RecorderStatus = AppResources.NoteViewModel_NoteViewModel_RecorderStopped;
+                UserDialogs.Instance.Toast(AppResources.NoteViewModel_RecordAction_Cannot_record_the_audio_right_now__Try_again_);
             }
         }
 

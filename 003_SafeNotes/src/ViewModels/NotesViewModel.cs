@@ -906,6 +906,7 @@ namespace SafeNotes.ViewModels
                 Notes.Remove(note);
 
                 OnPropertyChanged(nameof(Notes));
+                HasItems = Notes.Any();
                 IsBusy = false;
             }
         }

@@ -167,10 +167,9 @@ namespace SafeNotes.ViewModels
             }
             catch (Exception)
             {
-                // On failure IsSignedIn has not been refreshed yet, so the label reflects the
-                // state from before the attempt. The re-read after the finally block then corrects
-                // IsSignedIn.
-                ToolbarText = IsSignedIn ? "Sign out" : "Sign in";
+                // On failure IsSignedIn has not been refreshed yet, so the label is taken from the
+                // session itself, as the re-read after the finally block does for IsSignedIn.
+                ToolbarText = Helpers.AzureSignIn.Instance.IsSignedIn ? "Sign out" : "Sign in";
             }
             finally
             {
@@ -240,9 +239,9 @@ namespace SafeNotes.ViewModels
             base.OnAppearing();
             if (Helpers.AzureSignIn.Instance.IsSignedIn)
             {
-                // Fire-and-forget on a pool thread. LoadData is not awaited here, so exceptions
-                // from it are not observed.
-                Task.Run(async () => await LoadData());
+                // Fire-and-forget on the UI thread, which the bound list needs. LoadData is not
+                // awaited here, so exceptions from it are not observed.
+                Device.BeginInvokeOnMainThread(async () => await LoadData());
             }
         }
 
@@ -251,6 +250,7 @@ namespace SafeNotes.ViewModels
             base.OnResetProperty();
             ImportBackupCommand.ChangeCanExecute();
             DeleteBackupCommand.ChangeCanExecute();
+            SignInCommand.ChangeCanExecute();
         }
 
         private async Task LoadData()

@@ -82,9 +82,9 @@ namespace SafeNotes.ViewModels
         {
             shouldReorder = false;
 
-            // A private note is listed only when the PIN is disabled, the app is temporarily
-            // unlocked, or the note is not private. Ties in Order fall back to newest created
-            // first.
+            // A private note is listed only when the PIN is enabled (the app was opened with it),
+            // the app is temporarily unlocked, or the note is not private, as on the notes list.
+            // Ties in Order fall back to newest created first.
             var _notes = SqlHelper.GetAll<Note>()
                                     .Where(x => ((!Settings.DisablePIN || MyController.IsTemporaryUnlocked || !x.IsPrivate) && //if is not private
                                                 !x.IsArchived && // if is not archived
@@ -157,7 +157,7 @@ namespace SafeNotes.ViewModels
         private async Task OrderAlphabeticallyASC()
         {
             // On non-Android platforms this string is passed as the destructive button, while the
-            // Cancel resource is the cancel button.
+            // Cancel resource is the cancel button; either one sorts nothing.
             string Cancel = AppResources.Delete;
 
             string sortAsc = AppResources.SortByAlphabeticallyAsc;
@@ -190,7 +190,7 @@ namespace SafeNotes.ViewModels
                 output = await UserDialogs.Instance.ActionSheetAsync(AppResources.SortBy, AppResources.Cancel, Cancel, App.CancellationSource.Token, items.ToArray());
             }
 
-            if (output.Equals(AppResources.Cancel) || output.Equals(""))
+            if (output.Equals(AppResources.Cancel) || output.Equals("") || output.Equals(Cancel))
             {
                 return;
             }

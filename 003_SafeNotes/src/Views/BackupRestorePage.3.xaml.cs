@@ -43,13 +43,13 @@ namespace SafeNotes.Views
 
             if (hasCheckedCanAccessCloud)
             {   
+                // A later load that reaches the cloud clears a failure shown earlier.
+                showBackupFailed = false;
                 await GetBackups();
             }
             else
             { 
                 LoadingLabelText = "Not connected";
-                // This is the only place that sets showBackupFailed, and nothing here clears it,
-                // so once set it stays true for later loads of this page instance.
                 showBackupFailed = true;
             }
             

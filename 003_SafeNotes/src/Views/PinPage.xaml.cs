@@ -43,13 +43,22 @@ public partial class PinPage : BasePage
 
     internal async void RemoveLabel()
     {
-        if (MyStack2.Children.Count == 0)
-            return;
+        // One removal at a time, as in RemoveLast, so two quick deletes take two stars.
+        await semaphoreSlim.WaitAsync();
+        try
+        {
+            if (MyStack2.Children.Count == 0)
+                return;
 
-        // The last child is the newest star; the slide finishes before it leaves the stack.
-        var l = (Label)MyStack2.Children[^1];
-        await l.TranslateTo(0, App.ResizeValue(20), speed, Easing.SinOut);
-        MyStack2.Children.Remove(l);
+            // The last child is the newest star; the slide finishes before it leaves the stack.
+            var l = (Label)MyStack2.Children[^1];
+            await l.TranslateTo(0, App.ResizeValue(20), speed, Easing.SinOut);
+            MyStack2.Children.Remove(l);
+        }
+        finally
+        {
+            semaphoreSlim.Release();
+        }
     }
 
     internal async void ClearLabels(bool animate = true)
@@ -68,14 +77,14 @@ public partial class PinPage : BasePage
             {
                 var l = (Label)MyStack2.Children[^1];
                 await l.TranslateTo(move, move, speed / 3, Easing.SinOut);
-                l.FadeTo(opacity, speed / 2, Easing.SinIn);
+                await l.FadeTo(opacity, speed / 2, Easing.SinIn);
                 MyStack2.Children.Remove(l);
             }
             if (MyStack2.Children.Count >= 3)
             {
                 var l = (Label)MyStack2.Children[^1];
                 await l.TranslateTo(2 * move, 2 * move, speed, Easing.SinOut);
-                l.FadeTo(opacity, speed / 2, Easing.SinIn);
+                await l.FadeTo(opacity, speed / 2, Easing.SinIn);
                 MyStack2.Children.Remove(l);
             }
 
@@ -83,7 +92,7 @@ public partial class PinPage : BasePage
             {
                 var l = (Label)MyStack2.Children[^1];
                 l.TranslateTo(3 * move, 3 * move, 2 * speed, Easing.SinOut);
-                l.FadeTo(opacity, 2 * speed, Easing.SinOut);
+                await l.FadeTo(opacity, 2 * speed, Easing.SinOut);
                 MyStack2.Children.Remove(l);
             }
 
@@ -91,7 +100,7 @@ public partial class PinPage : BasePage
             {
                 var l = (Label)MyStack2.Children[^1];
                 l.TranslateTo(-3 * move, -3 * move, 2 * speed, Easing.SinOut);
-                l.FadeTo(opacity, 2 * speed, Easing.SinOut);
+                await l.FadeTo(opacity, 2 * speed, Easing.SinOut);
                 MyStack2.Children.Remove(l);
             }
 

@@ -47,11 +47,11 @@ namespace SafeNotes.Droid.Implementations
             {
                 if (file.IsDirectory)
                 {
-                    // This call leaves isCache at its default of true, so only top-level files
-                    // keep the database, .wav and .snb exceptions; everything in subfolders is
-                    // deleted.
-                    DeleteRecursivelyJavaIo(file);
-                    // Deleted after its contents, since a non-empty directory won't delete.
+                    // Subfolders keep the same rule, so the database, .wav and .snb files stay
+                    // in them too.
+                    DeleteRecursivelyJavaIo(file, isCache);
+                    // Deleted after its contents, since a non-empty directory won't delete; one
+                    // that holds kept files stays.
                     file.Delete();
                 }
                 else

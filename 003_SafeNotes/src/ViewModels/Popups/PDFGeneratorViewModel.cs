@@ -168,9 +168,22 @@ namespace SafeNotes.ViewModels.Popups
             ExportImages = IsProVersion;
 
             // The create command is disabled while IsBusy is true, so a second tap cannot start an
-            // overlapping export.
-            CreatePDFCommand = new Command(async () => await CreatePDF(),
-                                            () => !IsBusy);
+            // overlapping export. A failed export hides the loading overlay and keeps the previous
+            // PDF.
+            CreatePDFCommand = new Command(async () =>
+            {
+                IsBusy = true;
+                try
+                {
+                    await CreatePDF();
+                }
+                catch (Exception)
+                {
+                    UserDialogs.Instance.HideLoading();
+                    UserDialogs.Instance.Alert(AppResources.Cannot_execute_the_action_right_now_);
+                }
+                IsBusy = false;
+            }, () => !IsBusy);
 
             CloseCommand = new Command(async () => await Close());
         }
@@ -202,13 +215,6 @@ namespace SafeNotes.ViewModels.Popups
             // The chosen size is persisted before any drawing happens, so it is kept even if
             // generation throws.
             Settings.FontSizeForPDF = FontSize;
-
-            // Each export gets a new file name, so the previous file for this note is removed here
-            // to avoid leaving orphaned PDFs behind.
-            if (!string.IsNullOrEmpty(Note.PdfLocation) && File.Exists(Note.PdfLocation))
-            {
-                File.Delete(Note.PdfLocation);
-            }
 
             //Create a new PDF document.
             PdfDocument document = new PdfDocument();
@@ -413,6 +419,13 @@ namespace SafeNotes.ViewModels.Popups
             byte[] byteArray = Utils.ReadFully(stream);
 
             File.WriteAllBytes(ms, byteArray);
+
+            // Each export gets a new file name, so the previous file for this note is removed once
+            // the new one is written, to avoid leaving orphaned PDFs behind.
+            if (!string.IsNullOrEmpty(Note.PdfLocation) && File.Exists(Note.PdfLocation))
+            {
+                File.Delete(Note.PdfLocation);
+            }
 
             // Stored on the note so the next export can find and delete this file.
             Note.PdfLocation = ms;
