@@ -28,6 +28,9 @@ namespace SafeNotes.Tests
             foreach (var key in new[] { "0", "0", "0", "0" })
                 pin.ButtonPressedCommand.Execute(key);
             AppHost.WaitFor(() => AppHost.CurrentPage is NotesPage);
+            // The list's first load has ended, as a person sees it before tapping on: a slow one
+            // must not overwrite a later load.
+            AppHost.WaitFor(() => DialogStandIn.Shown.Any(d => d.Kind == DialogKind.HideLoading));
             return AppHost.ViewModel<NotesViewModel>();
         }
 
