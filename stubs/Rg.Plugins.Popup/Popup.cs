@@ -99,7 +99,7 @@ namespace Rg.Plugins.Popup.Services
 
 namespace Rg.Plugins.Popup.Extensions
 {
-    // Only imported (ColorPickerView.xaml.cs:1, ForgotPasswordView.xaml.cs:1, OrderNotesPage.6.xaml.cs:4);
+    // Only imported (ColorPickerView.xaml.cs, ForgotPasswordView.xaml.cs, OrderNotesPage.AdViewTemplate.cs);
     // no extension method is called, so the namespace stays empty of members.
     public static class NavigationExtension
     {
