@@ -32,7 +32,7 @@ namespace SafeNotes.Cells
 
                 var checkLabel = new Label
                 {
-                    Text = "\uF0C8",
+                    Text = FontAwesomeIcons.Square,
                     FontFamily = "FAR",
                     VerticalTextAlignment = TextAlignment.Center
                 };
@@ -49,7 +49,7 @@ namespace SafeNotes.Cells
                     Binding = new Binding("IsCompleted"),
                     Value = "True"
                 };
-                checkTrigger.Setters.Add(new Setter { Property = Label.TextProperty, Value = "\uF14A" });
+                checkTrigger.Setters.Add(new Setter { Property = Label.TextProperty, Value = FontAwesomeIcons.SquareCheck });
                 checkLabel.Triggers.Add(checkTrigger);
                 grid.Children.Add(checkLabel);
 

@@ -202,7 +202,7 @@ namespace SafeNotes.Cells
         {
             var themeBinding = new AppThemeBindingExtension { Light = light, Dark = dark };
             var serviceProvider = new XamlServiceProvider();
-            serviceProvider.Add(typeof(IProvideValueTarget), new SimpleValueTargetProvider(new object[] { setter }, typeof(Setter).GetProperty("Value"), (INameScope)null));
+            serviceProvider.Add(typeof(IProvideValueTarget), new SimpleValueTargetProvider(new object[] { setter }, typeof(Setter).GetProperty("Value"), null));
             return ((IMarkupExtension<BindingBase>)themeBinding).ProvideValue(serviceProvider);
         }
 

@@ -95,8 +95,7 @@ namespace SafeNotes.ClassManagers
 					SqlHelper.Delete(item);
 				}
 			}
-			var ret = builder.ToString();
-			return ret;
+			return builder.ToString();
 		}
 
 		internal ( List<NoteItem>, List<NoteItem>) ConvertTextToCheckboxes(Note note)
@@ -313,7 +312,7 @@ namespace SafeNotes.ClassManagers
 			// With no items stored it falls back to 0, so the first item gets Order 1, while
 			// ReOrderItems numbers from 0.
 			var orderIndex = SqlHelper.GetAll<NoteItem>().Where(x => x.NoteId == note.Id).OrderByDescending(x => x.Order).FirstOrDefault()?.Order ?? 0;
-			var item2 = new NoteItem
+			var newNoteItem = new NoteItem
 			{
 				NoteId = note.Id,
 				Text = "",
@@ -321,11 +320,11 @@ namespace SafeNotes.ClassManagers
 				IsInEditMode = true
 			};
 
-			SqlHelper.Save(item2);
+			SqlHelper.Save(newNoteItem);
 
-			noteItems.Add(item2);
+			noteItems.Add(newNoteItem);
 
-			return item2;
+			return newNoteItem;
 		}
 
 		/// <summary>

@@ -159,11 +159,11 @@ namespace SafeNotes.Helpers
             foreach (var item in SqlHelper.GetTable<NoteItem>().Where(x => x.NoteId == note.Id).ToList())
             {
                 // Only the first notification linked to each item is removed.
-                var not = SqlHelper.GetTable<Notification>().FirstOrDefault(x => x.NoteItemId == item.Id);
+                var itemNotification = SqlHelper.GetTable<Notification>().FirstOrDefault(x => x.NoteItemId == item.Id);
 
-                if (not != null)
+                if (itemNotification != null)
                 {
-                    SqlHelper.Delete(not);
+                    SqlHelper.Delete(itemNotification);
                 }
                 SqlHelper.Delete(item);
             }
@@ -190,10 +190,10 @@ namespace SafeNotes.Helpers
             }
 
             // Only the first notification tied to the note itself is removed.
-            var nots = SqlHelper.GetTable<Notification>().FirstOrDefault(x => x.NoteId == note.Id);
-            if (nots != null)
+            var noteNotification = SqlHelper.GetTable<Notification>().FirstOrDefault(x => x.NoteId == note.Id);
+            if (noteNotification != null)
             {
-                SqlHelper.Delete(nots);
+                SqlHelper.Delete(noteNotification);
             }
 
             // The note row is deleted last, after everything that refers to its Id.

@@ -127,9 +127,7 @@ namespace SafeNotes.Helpers
             {
                 var path = Path.Combine(FileSystem.AppDataDirectory, "database.db3");
 
-                var sourceExists = File.Exists(path);
-
-                if (sourceExists)
+                if (File.Exists(path))
                 {
                     int counter = 0;
                     string newfilename = null;
@@ -185,11 +183,11 @@ namespace SafeNotes.Helpers
         /// <summary>
         /// Returns null when no row has this key, because Get throws in that case.
         /// </summary>
-        internal static T GetById<T>(string noteId) where T : BaseModel, new()
+        internal static T GetById<T>(string id) where T : BaseModel, new()
         {
             try
             {
-                return _sqlConnection.Get<T>(noteId);
+                return _sqlConnection.Get<T>(id);
             }
             catch (Exception ex)
             {
@@ -197,12 +195,11 @@ namespace SafeNotes.Helpers
             }
         }
 
-        internal static async Task<T> GetByIdAsync<T>(string noteId) where T : BaseModel, new()
+        internal static async Task<T> GetByIdAsync<T>(string id) where T : BaseModel, new()
         {
             try
             {
-                var result = await _sqlAsyncConnection.GetAsync<T>(noteId);
-                return result;
+                return await _sqlAsyncConnection.GetAsync<T>(id);
             }
             catch (Exception ex)
             {
@@ -348,14 +345,12 @@ namespace SafeNotes.Helpers
 
         internal static List<T> GetAll<T>() where T : new()
         {
-            var list = _sqlConnection.Table<T>().ToList();
-            return list;
+            return _sqlConnection.Table<T>().ToList();
         }
 
         internal static async Task<List<T>> GetAllAsync<T>() where T : new()
         {
-            var list = await _sqlAsyncConnection.Table<T>().ToListAsync();
-            return list;
+            return await _sqlAsyncConnection.Table<T>().ToListAsync();
         }
 
         /// <summary>

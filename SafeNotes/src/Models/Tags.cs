@@ -97,11 +97,11 @@ namespace SafeNotes.Models
                 {
                     // Checking for an existing NoteId/TagId pair first keeps repeated true
                     // assignments from creating duplicate link rows.
-                    var noteTags
+                    var isLinked
                       = SqlHelper.GetAll<NoteTags>()
                                  .Any(x => x.NoteId == NoteId && x.TagId == Id);
 
-                    if (!noteTags)
+                    if (!isLinked)
                     {
                         NoteTags noteTag = new NoteTags
                         {
@@ -114,15 +114,15 @@ namespace SafeNotes.Models
                 }
                 else
                 {
-                    var noteTags
+                    var noteTag
                       = SqlHelper.GetAll<NoteTags>()
                                  .FirstOrDefault(x => x.NoteId == NoteId && x.TagId == Id);
 
                     // A missing link row is not an error, so detaching an unlinked tag does
                     // nothing.
-                    if (noteTags != null)
+                    if (noteTag != null)
                     {
-                        SqlHelper.Delete(noteTags);
+                        SqlHelper.Delete(noteTag);
                     }
                 }
             }

@@ -123,7 +123,7 @@ namespace SafeNotes.Services
             var lines = note.Text.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
 
             int order = 0;
-            bool sw = false;
+            bool isCompleted = false;
             var time = Stopwatch.StartNew();
             SqlHelper._sqlConnection.BeginTransaction();
             foreach (var line in lines)
@@ -131,16 +131,16 @@ namespace SafeNotes.Services
                 // From the first line that starts with the completed-tasks label, every later line
                 // is completed. The switch never turns back off. The check is StartsWith, so a
                 // line like "<label> extra" also turns it on and is kept as an item.
-                if (!sw && line.StartsWith(AppResources.CompletedTasks))
+                if (!isCompleted && line.StartsWith(AppResources.CompletedTasks))
                 {
-                    sw = true;
+                    isCompleted = true;
                 }
 
                 // The exact header line "<label>:" only marks the section and is never saved as an
                 // item.
                 if (!string.IsNullOrWhiteSpace(line) && !line.Equals(AppResources.CompletedTasks + ":"))
                 {
-                    var noteItem = new NoteItem { NoteId = note.Id, Text = line, Order = order++, IsCompleted = sw };
+                    var noteItem = new NoteItem { NoteId = note.Id, Text = line, Order = order++, IsCompleted = isCompleted };
                     SqlHelper.Save(noteItem);
                     if (!noteItem.IsCompleted)
                     {
@@ -160,9 +160,7 @@ namespace SafeNotes.Services
 
         public (ObservableRangeCollection<NoteItem>, ObservableRangeCollection<NoteItem>, ObservableRangeCollection<NoteImage>, ObservableRangeCollection<NoteAudio>) LoadNoteData(Note note)
         {
-            var loadNoteItems = LoadNoteItems(note);
-            var noteItems = loadNoteItems.Item1;
-            var noteItemsCompleted = loadNoteItems.Item2;
+            var (noteItems, noteItemsCompleted) = LoadNoteItems(note);
 
             var noteImages = new ObservableRangeCollection<NoteImage>();
             var noteAudios = new ObservableRangeCollection<NoteAudio>();
@@ -443,8 +441,7 @@ namespace SafeNotes.Services
 
                 // The lists are reloaded from storage, so the caller gets new collection
                 // instances.
-                var (noteItemsLoaded, noteItemsCompletedLoaded) = LoadNoteItems(note);
-                return (noteItemsLoaded, noteItemsCompletedLoaded);
+                return LoadNoteItems(note);
             }
 
             return (noteItems, noteItemsCompleted);

@@ -23,13 +23,13 @@ namespace SafeNotes.Services {
             foreach (Note possiblyEmptyNote in SqlHelper.GetTable<Note>()
                 .Where(x => String.IsNullOrEmpty(x.Title) && String.IsNullOrEmpty(x.Text)).ToList()) {
                 // Delete empty notes
-                TableQuery<NoteItem> note = SqlHelper.GetTable<NoteItem>().Where(x => x.NoteId == possiblyEmptyNote.Id);
+                TableQuery<NoteItem> noteItems = SqlHelper.GetTable<NoteItem>().Where(x => x.NoteId == possiblyEmptyNote.Id);
                 possiblyEmptyNote.HasImages = SqlHelper._sqlConnection.Query<NoteImage>(
                     "Select Id from NoteImage where NoteId = ?", possiblyEmptyNote.Id).Count > 0;
                 possiblyEmptyNote.HasAudios = SqlHelper._sqlConnection.Query<NoteAudio>
                 ("Select Id from NoteAudio where NoteId = ?", possiblyEmptyNote.Id).Count > 0;
 
-                if (note.Any() == false && possiblyEmptyNote.HasImages == false &&
+                if (noteItems.Any() == false && possiblyEmptyNote.HasImages == false &&
                     possiblyEmptyNote.HasAudios == false) {
                     SqlHelper.Delete(possiblyEmptyNote);
                     Acr.UserDialogs.UserDialogs.Instance.Toast(AppResources.EmptyNoteDiscarded);

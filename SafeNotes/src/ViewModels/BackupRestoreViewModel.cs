@@ -245,9 +245,9 @@ namespace SafeNotes.ViewModels
 
                     if (Device.RuntimePlatform == Device.iOS)
                     {
-                        var absoluteBounds = ViewHelpers.GetAbsoluteBounds(view);
+                        ViewHelpers.GetAbsoluteBounds(view);
                         // On iOS the share sheet is anchored to a 1×1 rectangle at the top-left
-                        // corner; absoluteBounds is computed but not used.
+                        // corner; the view's bounds are computed but not used.
                         request.PresentationSourceBounds = new System.Drawing.Rectangle(0, 0, 1, 1);
                     }
 
@@ -460,7 +460,7 @@ namespace SafeNotes.ViewModels
 
             // On Android the sheet gets an empty cancel label, so dismissing it returns "", which
             // is handled the same as Cancel below.
-            if(Device.RuntimePlatform == "Android")
+            if(Device.RuntimePlatform == Device.Android)
             {
                 action = await UserDialogs.Instance.ActionSheetAsync(AppResources.Import_your_backup_from_, "", AppResources.Cancel, cancelToken: App.CancellationSource.Token, buttons: options.ToArray());
             }
@@ -505,8 +505,8 @@ namespace SafeNotes.ViewModels
                     // in finally whatever the outcome.
                     MyController.ControlledMinimization = true;
 
-                    var filename = await FilePicker.PickAsync(null);
-                    if (filename == null)
+                    var file = await FilePicker.PickAsync(null);
+                    if (file == null)
                     {
                         IsBusy = false;
                         return;
@@ -514,7 +514,7 @@ namespace SafeNotes.ViewModels
 
                     // Only checks that the file name contains ".snb", not that it ends with it;
                     // the content is checked when it is parsed.
-                    if (!filename.FileName.Contains(".snb"))
+                    if (!file.FileName.Contains(".snb"))
                     {
                         await Task.Delay(100);
                         UserDialogs.Instance.Alert(AppResources.This_is_not_a_valid_backup_file_);
@@ -524,12 +524,12 @@ namespace SafeNotes.ViewModels
                        
                     }
 
-                    using var read = await filename.OpenReadAsync();
+                    using var stream = await file.OpenReadAsync();
 
-                    var getBytes = Utils.StreamToBytes(read);
+                    var bytes = Utils.StreamToBytes(stream);
 
 
-                    await RestoreData(getBytes, saveToInternalBackup: true);
+                    await RestoreData(bytes, saveToInternalBackup: true);
 
                 }
                 catch (Exception)

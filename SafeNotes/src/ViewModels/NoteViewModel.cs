@@ -22,7 +22,7 @@ using PCLExt.FileStorage;
 using Plugin.SimpleAudioPlayer;
 using SafeNotes.Extensions;
 using MarcTron.Plugin;
-using ObservableCollections = System.Collections.Specialized;
+using System.Collections.Specialized;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 
@@ -402,12 +402,11 @@ namespace SafeNotes.ViewModels
                 if (_isAddToDoVisibile == value)
                     return;
 
-                var tmp = _isAddToDoVisibile;
                 _isAddToDoVisibile = value;
 
                 // The entry animation plays only when the row becomes visible, never when it
                 // hides.
-                if (tmp != value && value)
+                if (value)
                 {
                     (Page as INotePage)?.StartAnimation();
                 }
@@ -1452,7 +1451,7 @@ namespace SafeNotes.ViewModels
                 list.Add(sharePDF);
             }
 
-            if (Device.RuntimePlatform != "iOS")
+            if (Device.RuntimePlatform != Device.iOS)
                 list.Add(delete);
 
             string action;
@@ -1460,7 +1459,7 @@ namespace SafeNotes.ViewModels
             // On Android the cancel slot gets an empty string and Cancel goes into the destructive
             // slot. Elsewhere Cancel is the cancel button and Delete is the destructive one, which
             // is why Delete is not added to the list on iOS.
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
                 action = await UserDialogs.Instance.ActionSheetAsync(AppResources.Additional_options, "", AppResources.Cancel, cancelToken: App.CancellationSource.Token, buttons: list.ToArray()); // cannot use "Cancel" on iOS, it shows an ASSERT error! not on Android
             else
                 action = await UserDialogs.Instance.ActionSheetAsync(AppResources.Additional_options, AppResources.Cancel, delete, cancelToken: App.CancellationSource.Token, buttons: list.ToArray()); // cannot use "Cancel" on iOS, it shows an ASSERT error! not on Android
@@ -1553,7 +1552,7 @@ namespace SafeNotes.ViewModels
                     var shareRequest = new ShareFileRequest("Share PDF", new ShareFile(Note.PdfLocation, "application/pdf"));                    
                     // On iOS the share sheet is anchored to the tapped view's on-screen bounds,
                     // which Xamarin.Essentials uses for popover presentation.
-                    if (Device.RuntimePlatform == "iOS")
+                    if (Device.RuntimePlatform == Device.iOS)
                     {
                         var bounds = element.GetAbsoluteBounds();
                         shareRequest.PresentationSourceBounds = bounds.ToSystemRectangle();
@@ -2172,7 +2171,7 @@ namespace SafeNotes.ViewModels
 
             SubscribeMessages();
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 // The colour setter ignores equal values. Assigning Accent first forces the
                 // text colour below to raise a change, even when it matches the previous value.
@@ -2264,29 +2263,29 @@ namespace SafeNotes.ViewModels
             MessagingCenter.Unsubscribe<App>(this, "NewNotification");
         }
 
-        private void NoteItems_CollectionChanged(object sender, ObservableCollections.NotifyCollectionChangedEventArgs e)
+        private void NoteItems_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             _noteService.ReOrderItems(NoteItems);
         }
 
-        private void SelectedLabels_CollectionChanged(object sender, ObservableCollections.NotifyCollectionChangedEventArgs e)
+        private void SelectedLabels_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // Only removals delete tag links. Additions are ignored here.
-            if (e.Action == ObservableCollections.NotifyCollectionChangedAction.Remove && e.OldItems.Count > 0)
+            if (e.Action == NotifyCollectionChangedAction.Remove && e.OldItems.Count > 0)
             {
                 foreach (Tags tag in e.OldItems)
                 {
                     // When no link exists for the tag, nothing is deleted.
-                    var noteToDelete = false;
+                    var linkExists = false;
                     foreach (var dataTag in DataManager.NoteTags.GetAll())
                     {
                         if (dataTag.NoteId == Note.Id && dataTag.TagId == tag.Id)
                         {
-                            noteToDelete = true;
+                            linkExists = true;
                             break;
                         }
                     }
-                    if (noteToDelete)
+                    if (linkExists)
                         SqlHelper.Delete(DataManager.NoteTags.GetAll().FirstOrDefault(x => x.NoteId == Note.Id && x.TagId == tag.Id));
                 }
             }

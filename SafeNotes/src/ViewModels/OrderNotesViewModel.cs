@@ -158,7 +158,7 @@ namespace SafeNotes.ViewModels
         {
             // On non-Android platforms this string is passed as the destructive button, while the
             // Cancel resource is the cancel button; either one sorts nothing.
-            string Cancel = AppResources.Delete;
+            string destructive = AppResources.Delete;
 
             string sortAsc = AppResources.SortByAlphabeticallyAsc;
             string sortDesc = AppResources.SortByAlphabeticallyDesc;
@@ -187,10 +187,10 @@ namespace SafeNotes.ViewModels
             }
             else
             {
-                output = await UserDialogs.Instance.ActionSheetAsync(AppResources.SortBy, AppResources.Cancel, Cancel, App.CancellationSource.Token, items.ToArray());
+                output = await UserDialogs.Instance.ActionSheetAsync(AppResources.SortBy, AppResources.Cancel, destructive, App.CancellationSource.Token, items.ToArray());
             }
 
-            if (output.Equals(AppResources.Cancel) || output.Equals("") || output.Equals(Cancel))
+            if (output.Equals(AppResources.Cancel) || output.Equals("") || output.Equals(destructive))
             {
                 return;
             }

@@ -103,7 +103,7 @@ namespace SafeNotes.ViewParts
             };
             ImageLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
             ImageLayout.SetBinding(BindableLayout.ItemsSourceProperty, "NoteImages");
-            BindableLayout.SetItemTemplate(ImageLayout, loadDataTemplate);
+            BindableLayout.SetItemTemplate(ImageLayout, imageTemplate);
             imageScroll.Content = ImageLayout;
             contentLayout.Children.Add(imageScroll);
 

@@ -8,12 +8,12 @@ namespace SafeNotes.ViewParts
 {
     public partial class PhotoAudioViewer : ContentView
     {
-        DataTemplate loadDataTemplate;
+        DataTemplate imageTemplate;
         public PhotoAudioViewer()
         {
             // Built in code before InitializeComponent; BuildExpander assigns it to ImageLayout
             // once it has created that element.
-            loadDataTemplate = new DataTemplate(() =>
+            imageTemplate = new DataTemplate(() =>
             {
                 Image image = new Image()
                 {
@@ -40,8 +40,8 @@ namespace SafeNotes.ViewParts
                         Children =
                         {
                             image,
-                            CreateIconButton("\uE80D", LayoutOptions.Start, "BindingContext.ShareImageCommand"),
-                            CreateIconButton("\uE872", LayoutOptions.End, "BindingContext.DeleteImageCommand")
+                            CreateIconButton(IconLabels.Share, LayoutOptions.Start, "BindingContext.ShareImageCommand"),
+                            CreateIconButton(IconLabels.Delete, LayoutOptions.End, "BindingContext.DeleteImageCommand")
                         }
                     }
                 };

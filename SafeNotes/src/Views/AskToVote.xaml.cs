@@ -11,7 +11,7 @@ namespace SafeNotes.Views {
     public AskToVote() {
       InitializeComponent();
       // The offer line is hidden on iOS.
-      if (Device.RuntimePlatform == "iOS")
+      if (Device.RuntimePlatform == Device.iOS)
       {
         UnlimitedOffer.IsVisible = false;
       }

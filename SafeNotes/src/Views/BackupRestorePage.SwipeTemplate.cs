@@ -1,3 +1,4 @@
+using SafeNotes.Helpers;
 using SafeNotes.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -38,16 +39,16 @@ namespace SafeNotes.Views
             var autoBackupTrigger = new DataTrigger(typeof(Label))
             {
                 Binding = new Binding("Name"),
-                Value = "AutoBackup.snb"
+                Value = BackupHelper.AutoBackupFileName
             };
             autoBackupTrigger.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = true });
             syncLabel.Triggers.Add(autoBackupTrigger);
             stack.Children.Add(syncLabel);
 
             stack.Children.Add(CreateIconLabel("\uE2C3", LayoutOptions.EndAndExpand, "UploadBackupCommand"));
-            stack.Children.Add(CreateIconLabel("\uE80D", LayoutOptions.EndAndExpand, "ShareBackupCommand"));
+            stack.Children.Add(CreateIconLabel(IconLabels.Share, LayoutOptions.EndAndExpand, "ShareBackupCommand"));
             stack.Children.Add(CreateIconLabel("\uF05C", LayoutOptions.End, "RestoreBackupCommand"));
-            stack.Children.Add(CreateIconLabel("\uE872", LayoutOptions.End, "DeleteBackupCommand"));
+            stack.Children.Add(CreateIconLabel(IconLabels.Delete, LayoutOptions.End, "DeleteBackupCommand"));
 
             frame.Content = stack;
             return frame;

@@ -56,7 +56,7 @@ namespace SafeNotes.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            AnimationManager.AnimateToUp(this.AddToDoItemButton, 600);
+            AnimationManager.AnimateToUp(this.AddToDoItemButton, AnimationManager.AnimationSpeed);
         }
 
         private void MtAdView_AdsClosed(object sender, EventArgs e)
@@ -124,7 +124,7 @@ namespace SafeNotes.Views
 
         public void StartAnimation()
         {
-            AnimationManager.AnimateToUp(this.AddToDoItemButton, 600);
+            AnimationManager.AnimateToUp(this.AddToDoItemButton, AnimationManager.AnimationSpeed);
         }
 
         void ViewSizeChanged(object sender, System.EventArgs e)

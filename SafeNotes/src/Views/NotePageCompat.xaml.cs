@@ -22,7 +22,7 @@ namespace SafeNotes.Views
 
             // The add button animates up over 600 ms on every appearance, the same animation that
             // StartAnimation runs.
-            AnimationManager.AnimateToUp(AddToDoItemButton, 600);
+            AnimationManager.AnimateToUp(AddToDoItemButton, AnimationManager.AnimationSpeed);
         }
 
         private void MtAdView_AdsClosed(object sender, System.EventArgs e)
@@ -84,7 +84,7 @@ namespace SafeNotes.Views
 
         public void StartAnimation()
         {
-            AnimationManager.AnimateToUp(AddToDoItemButton, 600);
+            AnimationManager.AnimateToUp(AddToDoItemButton, AnimationManager.AnimationSpeed);
         }
     }
 }

@@ -1,3 +1,4 @@
+using SafeNotes.Helpers;
 using SafeNotes.ViewModels;
 using Xamarin.CommunityToolkit.Converters;
 using Xamarin.CommunityToolkit.Helpers;
@@ -56,7 +57,7 @@ namespace SafeNotes.Views
 
             var deleteLabel = new Label
             {
-                Text = "\uE872",
+                Text = IconLabels.Delete,
                 FontFamily = "MIOR",
                 HorizontalOptions = LayoutOptions.End,
                 TextColor = (Color)FindStaticResource("PrimaryTextColor")

@@ -29,7 +29,7 @@ namespace SafeNotes.Views
 
 			var firstRow = new RowDefinition() { Height = new GridLength((int)Application.Current.Resources["Size25"]) };
 			MyGrid.RowDefinitions.Add(firstRow);
-			CheckLabel.Text = "\uF0C8";
+			CheckLabel.Text = FontAwesomeIcons.Square;
 			CheckLabel.SetBinding(Label.TextColorProperty, new Binding("BindingContext.BackgroundColor", converter: new Converters.StringToInverseColorConverter(), source: bindingSource));
 			CheckLabel.FontFamily = "FAR";
 			CheckLabel.SetDynamicResource(Label.FontSizeProperty, "Size14");
@@ -39,7 +39,7 @@ namespace SafeNotes.Views
 			var CheckstateTrigger = new DataTrigger(typeof(Label)) { Binding = new Binding("IsCompleted"), Value = "True" };
 			// While the trigger is active it replaces the text set above, and the original text
 			// returns when IsCompleted is no longer true.
-			CheckstateTrigger.Setters.Add(new Setter { Property = Label.TextProperty, Value = "\uF14A" });
+			CheckstateTrigger.Setters.Add(new Setter { Property = Label.TextProperty, Value = FontAwesomeIcons.SquareCheck });
 			CheckLabel.Triggers.Add(CheckstateTrigger);
 			MyGrid.Children.Add(CheckLabel);
 

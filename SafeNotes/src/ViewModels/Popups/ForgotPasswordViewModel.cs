@@ -70,11 +70,11 @@ namespace SafeNotes.ViewModels.Popups
             // The same key is used to show and hide the indicator. If SendForgotPassword throws,
             // the indicator is never hidden.
             DialogUtils.ShowLoading("SendEmail");
-            var r = await EmailHelper.SendForgotPassword();
+            var sent = await EmailHelper.SendForgotPassword();
             DialogUtils.HideLoading("SendEmail");
             // The popup closes only when sending worked. On failure it stays open so another
             // method can be tried.
-            if (r)
+            if (sent)
             {
                 await UserDialogs.Instance.AlertAsync(AppResources.An_e_mail_has_been_sent_to_the_e_mail_you_configured_in_the_app_);
                 await PopupNavigation.Instance.PopAsync(true);

@@ -296,7 +296,7 @@ namespace SafeNotes.ViewModels.Popups
                             {
                                 // Glyph marking an open item. The completed list below uses a
                                 // different glyph.
-                                graphics.DrawString("\uf0c8", fontAwesomeFont, PdfBrushes.Black,
+                                graphics.DrawString(FontAwesomeIcons.Square, fontAwesomeFont, PdfBrushes.Black,
                                     new PointF(0, y));
                             }
 
@@ -320,7 +320,7 @@ namespace SafeNotes.ViewModels.Popups
 
                             if (ShowCheckBoxes)
                             {
-                                graphics.DrawString("\uf14a", fontAwesomeFont, PdfBrushes.Black,
+                                graphics.DrawString(FontAwesomeIcons.SquareCheck, fontAwesomeFont, PdfBrushes.Black,
                                     new PointF(0, y));
                             }
 
@@ -393,9 +393,9 @@ namespace SafeNotes.ViewModels.Popups
 
             // The footer is centered horizontally from the measured 12 pt text width and placed 30
             // points down inside the 50 pt band.
-            SizeF width2 = new PdfStandardFont(PdfFontFamily.Helvetica, 12).MeasureString(compositeField.Text);
+            SizeF footerTextSize = new PdfStandardFont(PdfFontFamily.Helvetica, 12).MeasureString(compositeField.Text);
             compositeField.Bounds = footerTemplate.Bounds;
-            compositeField.Draw(footerTemplate.Graphics,new PointF(bounds.Width / 2 - (width2.Width / 2), 30));
+            compositeField.Draw(footerTemplate.Graphics,new PointF(bounds.Width / 2 - (footerTextSize.Width / 2), 30));
 
             //Add template to bottom of the document
             document.Template.Bottom = footerTemplate;
@@ -410,7 +410,7 @@ namespace SafeNotes.ViewModels.Popups
 
             // Tick-based names differ on every export, which is why the old path has to be deleted
             // explicitly.
-            var ms = Path.Combine(FileSystem.AppDataDirectory, $"SafeNotes_PDF_{DateTime.Now.Ticks}.pdf");
+            var pdfPath = Path.Combine(FileSystem.AppDataDirectory, $"SafeNotes_PDF_{DateTime.Now.Ticks}.pdf");
 
             // Rewinds the stream so reading starts at the first byte instead of the end left by
             // Save.
@@ -418,7 +418,7 @@ namespace SafeNotes.ViewModels.Popups
 
             byte[] byteArray = Utils.ReadFully(stream);
 
-            File.WriteAllBytes(ms, byteArray);
+            File.WriteAllBytes(pdfPath, byteArray);
 
             // Each export gets a new file name, so the previous file for this note is removed once
             // the new one is written, to avoid leaving orphaned PDFs behind.
@@ -428,7 +428,7 @@ namespace SafeNotes.ViewModels.Popups
             }
 
             // Stored on the note so the next export can find and delete this file.
-            Note.PdfLocation = ms;
+            Note.PdfLocation = pdfPath;
 
             UserDialogs.Instance.HideLoading();
 
