@@ -6,7 +6,7 @@ using Xamarin.Forms.Xaml;
 
 namespace SafeNotes.Cells
 {
-    public partial class NoteView : global::Xamarin.Forms.ContentView
+    public partial class NoteView : ContentView
     {
         private static DataTemplate CreateNoteImageTemplate()
         {

@@ -43,11 +43,11 @@ namespace SafeNotes.Controls
 
             // Removing the handler before adding it keeps exactly one handler, however often
             // Command is reassigned, so each toggle runs the command once.
-            extendedCheckBox.CheckedChanged -= EditorOnCheckedChanged;
-            extendedCheckBox.CheckedChanged += EditorOnCheckedChanged;
+            extendedCheckBox.CheckedChanged -= CheckBoxOnCheckedChanged;
+            extendedCheckBox.CheckedChanged += CheckBoxOnCheckedChanged;
         }
 
-        private static void EditorOnCheckedChanged(object sender, CheckedChangedEventArgs e)
+        private static void CheckBoxOnCheckedChanged(object sender, CheckedChangedEventArgs e)
         {
             // This runs on both checking and unchecking and passes CommandParameter, not
             // IsChecked. A null Command does nothing.
@@ -57,7 +57,7 @@ namespace SafeNotes.Controls
 
         ~ExtendedCheckBox()
         {
-            CheckedChanged -= EditorOnCheckedChanged;
+            CheckedChanged -= CheckBoxOnCheckedChanged;
         }
     }
 }

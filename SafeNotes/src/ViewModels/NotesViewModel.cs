@@ -625,8 +625,8 @@ namespace SafeNotes.ViewModels
             UpdateMultiItemStatusCommand = new Xamarin.Forms.Command(UpdateMultiItemStatus);
             DisableMultiSelectionCommand = new Xamarin.Forms.Command(DisableMultiSelection);
 
-            (_selectedTags as INotifyCollectionChanged).CollectionChanged += SelectedTags_CollectionChanged;
-            (_availableTags as INotifyCollectionChanged).CollectionChanged += AvailableTagsOnCollectionChanged;
+            _selectedTags.CollectionChanged += SelectedTags_CollectionChanged;
+            _availableTags.CollectionChanged += AvailableTagsOnCollectionChanged;
 
             Notes = new ObservableRangeCollection<Note>();
             NumColumns = Settings.NumColumnsPortrait;

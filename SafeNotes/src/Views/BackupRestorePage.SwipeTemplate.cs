@@ -10,9 +10,9 @@ namespace SafeNotes.Views
         /// <summary>
         /// One shared template builds a fresh card for every backup item.
         /// </summary>
-        private static readonly DataTemplate BackupItemTemplate = new DataTemplate(CreateBackupItemView);
+        private static readonly DataTemplate SwipeActionsTemplate = new DataTemplate(CreateSwipeActionsView);
 
-        private static object CreateBackupItemView()
+        private static object CreateSwipeActionsView()
         {
             var frame = new Frame
             {

@@ -10,7 +10,6 @@ namespace SafeNotes.Views
     public partial class BackupRestorePage : BasePage
     {
         private SfListView MyBackupList;
-        private DataTemplate RightSwipeTemplate;
 
         private void InitializeComponent()
         {
@@ -80,8 +79,7 @@ namespace SafeNotes.Views
             MyBackupList.Behaviors.Add(new global::SafeNotes.Behaviors.Behaviors());
 
             MyBackupList.ItemTemplate = LoadDataTemplate();
-            RightSwipeTemplate = BackupItemTemplate;
-            MyBackupList.RightSwipeTemplate = RightSwipeTemplate;
+            MyBackupList.RightSwipeTemplate = SwipeActionsTemplate;
             content.Children.Add(MyBackupList);
 
             var emptyView = new StackLayout

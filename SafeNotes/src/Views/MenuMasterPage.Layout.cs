@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SafeNotes.Views
 {
-    [XamlFilePath("Views/MenuMasterPage.xaml")]
     public partial class MenuMasterPage : BasePage
     {
         /// <summary>

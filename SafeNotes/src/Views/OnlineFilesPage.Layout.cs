@@ -88,15 +88,15 @@ namespace SafeNotes.Views
             MyList.SetDynamicResource(SfListView.SwipeOffsetProperty, "Size120");
 
             // Backup actions (import or delete the cloud file)
-            MyList.RightSwipeTemplate = new DataTemplate(LoadBackupItemTemplate);
+            MyList.RightSwipeTemplate = new DataTemplate(CreateSwipeActionsView);
 
             MyList.ItemTemplate = CreateFileItemTemplate();
             MainStackLayout.Children.Add(MyList);
 
             // Shown while there are no backups to list
-            StackLayout ButtonStack = new StackLayout { VerticalOptions = LayoutOptions.CenterAndExpand };
+            StackLayout emptyView = new StackLayout { VerticalOptions = LayoutOptions.CenterAndExpand };
 
-            ButtonStack.Triggers.Add(new DataTrigger(typeof(StackLayout))
+            emptyView.Triggers.Add(new DataTrigger(typeof(StackLayout))
             {
                 Binding = new Binding(nameof(OnlineFilesViewModel.HasItems)),
                 Value = true,
@@ -117,7 +117,7 @@ namespace SafeNotes.Views
                 HorizontalTextAlignment = TextAlignment.Center
             };
             NoBackupIcon.SetDynamicResource(Label.FontSizeProperty, "Size60");
-            ButtonStack.Children.Add(NoBackupIcon);
+            emptyView.Children.Add(NoBackupIcon);
 
             Label NoBackupLabel = new Label
             {
@@ -139,9 +139,9 @@ namespace SafeNotes.Views
                     }
                 }
             });
-            ButtonStack.Children.Add(NoBackupLabel);
+            emptyView.Children.Add(NoBackupLabel);
 
-            MainStackLayout.Children.Add(ButtonStack);
+            MainStackLayout.Children.Add(emptyView);
 
             Content = MainStackLayout;
         }

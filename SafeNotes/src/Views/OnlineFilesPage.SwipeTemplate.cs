@@ -15,7 +15,7 @@ namespace SafeNotes.Views
         /// Builds one backup-list entry: a framed horizontal row with a restore icon and a delete
         /// icon, both sending the entry's cloud file to the page's view model.
         /// </summary>
-        private object LoadBackupItemTemplate()
+        private object CreateSwipeActionsView()
         {
             var frame = new Frame
             {

@@ -10,7 +10,7 @@ namespace SafeNotes.Views
 {
     public partial class OrderNotesPage : BasePage
     {
-        private DataTemplate CreateNoteTemplate()
+        private DataTemplate CreateNoteItemTemplate()
         {
             // The factory runs once per created row, so each row gets its own grid, labels and
             // triggers; sharing these across rows would not work.
@@ -36,11 +36,11 @@ namespace SafeNotes.Views
 			CheckLabel.VerticalTextAlignment = TextAlignment.Center;
 			// Value is the string "True", so the trigger relies on IsCompleted being compared
 			// after conversion to text; a non-boolean value never matches.
-			var CheckstateTrigger = new DataTrigger(typeof(Label)) { Binding = new Binding("IsCompleted"), Value = "True" };
+			var checkedTrigger = new DataTrigger(typeof(Label)) { Binding = new Binding("IsCompleted"), Value = "True" };
 			// While the trigger is active it replaces the text set above, and the original text
 			// returns when IsCompleted is no longer true.
-			CheckstateTrigger.Setters.Add(new Setter { Property = Label.TextProperty, Value = FontAwesomeIcons.SquareCheck });
-			CheckLabel.Triggers.Add(CheckstateTrigger);
+			checkedTrigger.Setters.Add(new Setter { Property = Label.TextProperty, Value = FontAwesomeIcons.SquareCheck });
+			CheckLabel.Triggers.Add(checkedTrigger);
 			MyGrid.Children.Add(CheckLabel);
 
 
@@ -53,9 +53,9 @@ namespace SafeNotes.Views
 			// Long note text is cut to one line so every row stays the height of the single fixed
 			// row.
 			noteText.LineBreakMode = LineBreakMode.TailTruncation;
-			var StateTrigger = new DataTrigger(typeof(Label)) { Binding = new Binding("IsCompleted"), Value = "True" };
-			StateTrigger.Setters.Add(new Setter { Property = Label.TextDecorationsProperty, Value = new TextDecorationConverter().ConvertFromInvariantString("Strikethrough") });
-			noteText.Triggers.Add(StateTrigger);
+			var completedTrigger = new DataTrigger(typeof(Label)) { Binding = new Binding("IsCompleted"), Value = "True" };
+			completedTrigger.Setters.Add(new Setter { Property = Label.TextDecorationsProperty, Value = new TextDecorationConverter().ConvertFromInvariantString("Strikethrough") });
+			noteText.Triggers.Add(completedTrigger);
 			MyGrid.Children.Add(noteText);
 
                 return MyGrid;

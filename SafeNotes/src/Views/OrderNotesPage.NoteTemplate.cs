@@ -64,7 +64,7 @@ namespace SafeNotes.Views
             itemsLayout.SetValue(StackLayout.SpacingProperty, 0d);
             // Checklist entries show only when the note is not a single text note.
             itemsLayout.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsSingleText", converter: new BoolInvertConverter()));
-            itemsLayout.SetValue(BindableStackLayout.ItemDataTemplateProperty, CreateNoteTemplate());
+            itemsLayout.SetValue(BindableStackLayout.ItemDataTemplateProperty, CreateNoteItemTemplate());
             content.Children.Add(itemsLayout);
 
             grid.Children.Add(content);
