@@ -23,17 +23,17 @@ namespace SafeNotes.Droid.Implementations
             }
             
             // One entry per storage volume; unmounted volumes give null entries.
-            var javaExternalCacheDirs = Application.Context.GetExternalFilesDirs(null);
+            var javaExternalFilesDirs = Application.Context.GetExternalFilesDirs(null);
 
-            if (javaExternalCacheDirs != null)
+            if (javaExternalFilesDirs != null)
             {
-                foreach (var javaExternalCacheDir2 in javaExternalCacheDirs)
+                foreach (var javaExternalFilesDir in javaExternalFilesDirs)
                 {
-                    if (javaExternalCacheDir2 != null && javaExternalCacheDir2.Exists())
+                    if (javaExternalFilesDir != null && javaExternalFilesDir.Exists())
                     {
-                        if (javaExternalCacheDir2.Path != FileSystem.AppDataDirectory)
+                        if (javaExternalFilesDir.Path != FileSystem.AppDataDirectory)
                         {
-                            DeleteRecursivelyJavaIo(javaExternalCacheDir2, false);
+                            DeleteRecursivelyJavaIo(javaExternalFilesDir, false);
                         }
                     }
                 }
