@@ -55,35 +55,35 @@ namespace Plugin.MtSql
     /// will be updated, otherwise it will be created
     /// </summary>
     /// <returns>The id of the element</returns>
-    /// <param name="remoteType"></param>
-    public string Save<TType>(TType remoteType)
+    /// <param name="item">Item to save.</param>
+    public string Save<TType>(TType item)
       where TType : BaseModel, new()
     {
       // The lookup by Id decides between insert and update, so a record whose Id is set but not
       // yet stored is inserted under that Id.
       if (Conn.Table<TType>()
-        .FirstOrDefault(x => x.Id == remoteType.Id) == null)
+        .FirstOrDefault(x => x.Id == item.Id) == null)
       {
         // Only new records without an Id get a GUID; an Id supplied by the caller is kept.
-        if (string.IsNullOrEmpty(remoteType.Id))
+        if (string.IsNullOrEmpty(item.Id))
         {
-          remoteType.Id = Guid.NewGuid().ToString();
+          item.Id = Guid.NewGuid().ToString();
         }
 
         // Both stamps come from separate DateTime.Now reads in local time, so they can differ
         // slightly.
-        remoteType.CreatedAt = DateTime.Now;
-        remoteType.UpdatedAt = DateTime.Now;
+        item.CreatedAt = DateTime.Now;
+        item.UpdatedAt = DateTime.Now;
 
-        Conn.Insert(remoteType);
-        return remoteType.Id;
+        Conn.Insert(item);
+        return item.Id;
       }
 
       // CreatedAt is not touched here, and Update writes back whatever value the passed object
       // carries.
-      remoteType.UpdatedAt = DateTime.Now;
-      Conn.Update(remoteType);
-      return remoteType.Id;
+      item.UpdatedAt = DateTime.Now;
+      Conn.Update(item);
+      return item.Id;
     }
 
     /// <summary>

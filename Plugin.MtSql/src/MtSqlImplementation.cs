@@ -17,9 +17,8 @@ namespace Plugin.MtSql
     /// <param name="dbName">Database name.</param>
     private string GetDatabasePath(string dbName)
     {
-      var dbSQLite = dbName;
       // On Xamarin.Android, Personal maps to the app's private files directory.
-      return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), dbSQLite);
+      return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), dbName);
     }
 
     /// <summary>
